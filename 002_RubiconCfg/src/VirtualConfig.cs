@@ -1,0 +1,9 @@
+using RubiconSrv.Data;
+
+namespace RubiconCfg
+{
+    public class VirtualConfig : ConfigObject
+    {
+        public VirtualConfig() : base() { }
+    }
+}
