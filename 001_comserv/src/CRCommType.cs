@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO.Ports;
 using System.Threading;
 
+namespace comserv;
+
 public class CRCommType:BaseCommType
 {
 	private int baudrate;
@@ -130,7 +132,7 @@ public class CRCommType:BaseCommType
 
         pollingPeriod = 0;
 
-        connectionType = CONNECTION_TYPE.RS485_SLAVE;
+        connectionType = CONNECTION_TYPE.CN_RS485_SLAVE;
     }
 
     private void readThreadLoop()

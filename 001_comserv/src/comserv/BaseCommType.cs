@@ -32,7 +32,7 @@ namespace comserv
             numberRequest = 2;
             isConnected = false;
             isRetransmit = true;
-            connectionType = CONNECTION_TYPE.NONE;
+            connectionType = CONNECTION_TYPE.CN_NO_TYPE;
         }
 
         // Передача входящих данных подписчикам

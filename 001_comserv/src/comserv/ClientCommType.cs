@@ -41,7 +41,7 @@ namespace comserv
 
             SequenceNumber = true;
             isRetransmit = false;
-            connectionType = CONNECTION_TYPE.IN_TCP;
+            connectionType = CONNECTION_TYPE.CN_IN_TCP;
             clientThread = new Thread(new ThreadStart(ClientThreadLoop));
             System.DateTime now = System.DateTime.Now;
             clientThread.Name = "New client on port " + serverPort + " started " + now;
