@@ -20,21 +20,21 @@ namespace RubiconServerCtrls
 
             switch (e)
             {
-                case AISettings.BUSTER.AUTO_SWITCH_WITH_40MA:
+                case AISettings.BUSTER.AI_POWER_20V100MA:
                     return 4;
-                case AISettings.BUSTER.AUTO_SWITCH_WITH_100MA:
+                case AISettings.BUSTER.AI_POWER_20V40MA:
                     return 3;
-                case AISettings.BUSTER.POWER_40_100MA:
+                case AISettings.BUSTER.AI_POWER_40V100MA:
                     return 6;
-                case AISettings.BUSTER.POWER_40_40MA:
+                case AISettings.BUSTER.AI_POWER_40V40MA:
                     return 5;
-                case AISettings.BUSTER.MIXED_MODE:
+                case AISettings.BUSTER.AI_POWER_40VAUTO:
                     return 7;
-                case AISettings.BUSTER.ALWAYS_POWER_20_40MA:
+                case AISettings.BUSTER.AI_POWER_AUTO:
                     return 0;
-                case AISettings.BUSTER.ALWAYS_POWER_40_40MA:
+                case AISettings.BUSTER.AI_POWER_AUTO100MA:
                     return 2;
-                case AISettings.BUSTER.ALWAYS_POWER_20_100MA:
+                case AISettings.BUSTER.AI_POWER_AUTO40MA:
                     return 1;
                 default:
                     return 0;

@@ -19,15 +19,15 @@ namespace RubiconServerCtrls
 
             switch (e)
             {
-                case AISettings.TOPOLOGY.RING://00000000:
+                case AISettings.TOPOLOGY.AI_TOPOLOGY_RING://00000000:
                     return 0;
-                case AISettings.TOPOLOGY.TWO_RAYS://00000001:
+                case AISettings.TOPOLOGY.AI_TOPOLOGY_2RAYS://00000001:
                     return 1;
-                case AISettings.TOPOLOGY.ALL_OFF:
+                case AISettings.TOPOLOGY.AI_TOPOLOGY_OFF:
                     return 2;
-                case AISettings.TOPOLOGY.ALL_PLUS_ON:
+                case AISettings.TOPOLOGY.AI_TOPOLOGY_PLUS:
                     return 3;
-                case AISettings.TOPOLOGY.MIXED:
+                case AISettings.TOPOLOGY.AI_TOPOLOGY_2RAYS_STOP:
                     return 4;
                 default:
                     return 0;
@@ -45,17 +45,17 @@ namespace RubiconServerCtrls
             switch (e)
             {
                 case 0:
-                    return AISettings.TOPOLOGY.RING;
+                    return AISettings.TOPOLOGY.AI_TOPOLOGY_RING;
                 case 1:
-                    return AISettings.TOPOLOGY.TWO_RAYS;
+                    return AISettings.TOPOLOGY.AI_TOPOLOGY_2RAYS;
                 case 2:
-                    return AISettings.TOPOLOGY.ALL_OFF;
+                    return AISettings.TOPOLOGY.AI_TOPOLOGY_OFF;
                 case 3:
-                    return AISettings.TOPOLOGY.ALL_PLUS_ON;
+                    return AISettings.TOPOLOGY.AI_TOPOLOGY_PLUS;
                 case 4:
-                    return AISettings.TOPOLOGY.MIXED;
+                    return AISettings.TOPOLOGY.AI_TOPOLOGY_2RAYS_STOP;
                 default:
-                    return AISettings.TOPOLOGY.RING;
+                    return AISettings.TOPOLOGY.AI_TOPOLOGY_RING;
             }
         }
         #endregion

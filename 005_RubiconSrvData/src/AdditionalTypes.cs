@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ConfigObject;
+using static RubiconSrv.Data.ConfigObject;
 namespace RubiconSrv.Data
 {
     internal class RequestedStatusReplyV4

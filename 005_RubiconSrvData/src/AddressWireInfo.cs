@@ -17,7 +17,8 @@ namespace RubiconSrv.Data
             AUSTATE_NO_CONNECTION = 1,
             AUSTATE_NOT_SYNCED = 2,
             AUSTATE_ONLINE = 3,
-            AUSTATE_UNKNOWN = 255
+            AUSTATE_UNKNOWN = 255,
+            AU_UNKNOWN = AUSTATE_UNKNOWN
         }
 
         public AUSTATE[] austates;

@@ -1,6 +1,4 @@
 using RubiconSrv.Data;
-using RubiconSrv.Data.Archer;
-using RubiconSrv.Interfaces;
 using RubiconSrv.Links;
 
 namespace RubiconSrv.Data
@@ -27,9 +25,9 @@ namespace RubiconSrv.Data
 
         public RS232Settings.ArcherConfig ArcherConfig{ get; private set; }
 
-        public override DeviceCodes.HARDWARETYPE HWType
+        public override HARDWARETYPE HWType
         {
-            get { return DeviceCodes.HARDWARETYPE.HT_PPK; }
+            get { return HARDWARETYPE.HT_PPK; }
         }
 
         public override string ToString()

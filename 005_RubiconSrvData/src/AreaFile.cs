@@ -1,5 +1,4 @@
 using RubiconSrv.Links;
-using RubiconSrv.Logger;
 using System;
 using System.Collections.Generic;
 using System.Linq;

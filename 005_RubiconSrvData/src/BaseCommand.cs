@@ -7,11 +7,14 @@ namespace RubiconSrv.Data
         BC_VERSION = 0x80,
         BC_STATEWORD = 0x81,
         DC_CONFIGOBJ = 0x84,
+        BC_GET_CONFIGOBJ = DC_CONFIGOBJ,
 
         BC_GET_OBJSTATE = 0x85,
         BC_GET_EVENTS_LIC = 0x86,
         BC_OBJ_CONTROL = 0x87,
+        HARTCOMMAND = BC_OBJ_CONTROL,
         BC_SNID_NEW_STATUSES = 0x89,
+        BC_GET_STATUS = BC_SNID_NEW_STATUSES,
         BC_GET_LISTOBJINFO = 0x91,
 
         BC_PCCMD_USERS = 0x94,
@@ -36,6 +39,7 @@ namespace RubiconSrv.Data
         BC_NDID_NEW_EVENTS = 0xD0,
         BC_NDID_CONTROL = 0xD1,
         BC_NDID_NEW_STATUSES = 0xD2,
+        BC_NDID_REP_STATUS = BC_NDID_NEW_STATUSES,
         BC_NDID_INFO = 0xD3
     };
 }

@@ -4,6 +4,7 @@ namespace RubiconSrv.Data
     {
         CMDCODE_STATUS_CHANGED = 0,
         CMDCODE_RESET = 1,
+        CMDCODE_RESET_SYSTEM = 2, // перезагрузка ППК; значение не подтверждено
         CMDCODE_TURN_ON = 10,
         CMDCODE_TURN_OFF = 11,
         CMDCODE_ON_SIRENS = 20,
@@ -112,7 +113,15 @@ namespace RubiconSrv.Data
         LEDCODE_SILENT_ALARM = 0x10c,
         LEDCODE_EVACUATION = 0x10d,
         LEDCODE_START = 270,
-        LEDCODE_ACCOMPLISHED = 0x10f
+        LEDCODE_ACCOMPLISHED = 0x10f,
+        // команды SMS (значения не подтверждены)
+        SETDEVGROUP_ON_AREA = 0x600,
+        SETDEVGROUP_OFF_AREA = 0x601,
+        SETTCOGROUP_ON_AREA_TCO = 0x602,
+        SETTCOGROUP_OFF_AREA_TCO = 0x603,
+        SETTCOGROUP_ON_AREA_TCO_QUIET = 0x604,
+        SETTCOGROUP_OFF_AREA_TCO_QUIET = 0x605,
+        _INVALID = 0xFFFF
     }
     public enum CONFIGTYPE : byte
     {
@@ -253,6 +262,7 @@ namespace RubiconSrv.Data
     public enum RETCODE : int
     {
         RC_OK = 0,
+        RET_OK = RC_OK,
         RC_ERROR = 1,
         RC_NO_CONNECTION = 2,
         RC_CONFIG_ERROR = 5,
@@ -291,7 +301,10 @@ namespace RubiconSrv.Data
     {
         SW_PROTOCOL = 8,
         SW_NEW_STATUSES = 0x80,
-        PSW_SERIAL_SEARCH_RUNNING = 0x40
+        PSW_SERIAL_SEARCH_RUNNING = 0x40,
+        SW_STARTSERIALS = PSW_SERIAL_SEARCH_RUNNING,
+        SW_EVENT = SW_PROTOCOL,
+        SW_STATUS = SW_NEW_STATUSES
     }
 
     public enum SYSTEMTCOID : int
@@ -327,6 +340,8 @@ namespace RubiconSrv.Data
 
     public enum Usecase : ushort
     {
+        ID_USECASE_UNDEFINED = 0,
+        ID_USECASE_OUT_MUTE = 0x0F, // значение не подтверждено
         ID_USECASE_COMMON_OUT_BREAKS = 6,
         ID_USECASE_IN_TECHNO = 9,
         ID_USECASE_FIRE_API = 0x11,

@@ -1,8 +1,4 @@
-using RubiconSrv.Data.Archer;
-using RubiconSrv.Helpers;
-using RubiconSrv.Interfaces;
 using RubiconSrv.Links;
-using RubiconSrv.Manager;
 using System;
 using System.Collections.Generic;
 using FirmwareVersion = RubiconSrv.Links.RubiconLink.FirmwareVersion;
@@ -308,7 +304,7 @@ namespace RubiconSrv.Data
         {
 
             HardwareID id = hw.ID;
-            DeviceCodes.HARDWARETYPE hardware = id.HardwareType;
+            HARDWARETYPE hardware = id.HardwareType;
             List<TCO> list = new List<TCO>();
 
             if (hw is ArcherRrop)
@@ -336,16 +332,16 @@ namespace RubiconSrv.Data
             }
             else
             {
-                if ((hardware == DeviceCodes.HARDWARETYPE.HT_KA2) || (hardware == DeviceCodes.HARDWARETYPE.HT_RK_DEVICE) || (hardware == DeviceCodes.HARDWARETYPE.HT_IBP_DEVICE))
+                if ((hardware == HARDWARETYPE.HT_KA2) || (hardware == HARDWARETYPE.HT_RK_DEVICE) || (hardware == HARDWARETYPE.HT_IBP_DEVICE))
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)
                     {
                         ID = 0x20
                     });
                 }
-                if (((((((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) || (hardware == DeviceCodes.HARDWARETYPE.HT_SKASH)) || ((hardware == DeviceCodes.HARDWARETYPE.HT_KA2) || (hardware == DeviceCodes.HARDWARETYPE.HT_PUO3_DEVICE))) || ((hardware == DeviceCodes.HARDWARETYPE.HT_PUO3R_DEVICE) || (hardware == DeviceCodes.HARDWARETYPE.HT_TI_DEVICE))) || (hardware == DeviceCodes.HARDWARETYPE.HT_SKUP01_DEVICE)) || (hardware == DeviceCodes.HARDWARETYPE.HT_RK_DEVICE)))
+                if (((((((hardware == HARDWARETYPE.HT_PPK) || (hardware == HARDWARETYPE.HT_SKASH)) || ((hardware == HARDWARETYPE.HT_KA2) || (hardware == HARDWARETYPE.HT_PUO3_DEVICE))) || ((hardware == HARDWARETYPE.HT_PUO3R_DEVICE) || (hardware == HARDWARETYPE.HT_TI_DEVICE))) || (hardware == HARDWARETYPE.HT_SKUP01_DEVICE)) || (hardware == HARDWARETYPE.HT_RK_DEVICE)))
                 {
-                    if (hardware == DeviceCodes.HARDWARETYPE.HT_PPK)
+                    if (hardware == HARDWARETYPE.HT_PPK)
                     {
                         if ((
                                 version == FirmwareVersion.HW_BASE_VERSION.NONE || 
@@ -380,10 +376,10 @@ namespace RubiconSrv.Data
                         });
                     }
                 }
-                if (((((hardware == DeviceCodes.HARDWARETYPE.HT_BISR) || (hardware == DeviceCodes.HARDWARETYPE.HT_BIS01)) || (hardware == DeviceCodes.HARDWARETYPE.HT_PUO3_DEVICE)) || (hardware == DeviceCodes.HARDWARETYPE.HT_PUO3R_DEVICE)))
+                if (((((hardware == HARDWARETYPE.HT_BISR) || (hardware == HARDWARETYPE.HT_BIS01)) || (hardware == HARDWARETYPE.HT_PUO3_DEVICE)) || (hardware == HARDWARETYPE.HT_PUO3R_DEVICE)))
                 {
                     int indicatorCount = 0x40;
-                    if ((hardware == DeviceCodes.HARDWARETYPE.HT_PUO3_DEVICE) || (hardware == DeviceCodes.HARDWARETYPE.HT_PUO3R_DEVICE))
+                    if ((hardware == HARDWARETYPE.HT_PUO3_DEVICE) || (hardware == HARDWARETYPE.HT_PUO3R_DEVICE))
                     {
                         indicatorCount = 2;
                     }
@@ -395,7 +391,7 @@ namespace RubiconSrv.Data
                         });
                     }
                 }
-                if ((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKE))
+                if ((hardware == HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKE))
                 {
                     if (periphery != null)
                     {
@@ -408,32 +404,14 @@ namespace RubiconSrv.Data
                         }
                     }
                 }
-                if ((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.NONE || version == FirmwareVersion.HW_BASE_VERSION.PPKM || version == FirmwareVersion.HW_BASE_VERSION.PPKE9))
+                if ((hardware == HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.NONE || version == FirmwareVersion.HW_BASE_VERSION.PPKM || version == FirmwareVersion.HW_BASE_VERSION.PPKE9))
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
                         ID = 0x2101
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_SKASH)
-                {
-                    list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
-                    {
-                        ID = 0x2101
-                    });
-                    list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
-                    {
-                        ID = 0x2102
-                    });
-                }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_KA2)
-                {
-                    list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
-                    {
-                        ID = 0x2101
-                    });
-                }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_SKIU01)
+                if (hardware == HARDWARETYPE.HT_SKASH)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
@@ -443,16 +421,15 @@ namespace RubiconSrv.Data
                     {
                         ID = 0x2102
                     });
+                }
+                if (hardware == HARDWARETYPE.HT_KA2)
+                {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
-                        ID = 0x2103
-                    });
-                    list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
-                    {
-                        ID = 0x2104
+                        ID = 0x2101
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_SKIU02)
+                if (hardware == HARDWARETYPE.HT_SKIU01)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
@@ -471,7 +448,26 @@ namespace RubiconSrv.Data
                         ID = 0x2104
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_SKIU06)
+                if (hardware == HARDWARETYPE.HT_SKIU02)
+                {
+                    list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
+                    {
+                        ID = 0x2101
+                    });
+                    list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
+                    {
+                        ID = 0x2102
+                    });
+                    list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
+                    {
+                        ID = 0x2103
+                    });
+                    list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
+                    {
+                        ID = 0x2104
+                    });
+                }
+                if (hardware == HARDWARETYPE.HT_SKIU06)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
@@ -530,7 +526,7 @@ namespace RubiconSrv.Data
                         ID = 0x2808
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_PPO01_DEVICE)
+                if (hardware == HARDWARETYPE.HT_PPO01_DEVICE)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
@@ -549,14 +545,14 @@ namespace RubiconSrv.Data
                         ID = 0x2104
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_SKUP01_DEVICE)
+                if (hardware == HARDWARETYPE.HT_SKUP01_DEVICE)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
                         ID = 0x2100
                     });
                 }
-                if ((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKE9))
+                if ((hardware == HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKE9))
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)
                     {
@@ -567,7 +563,7 @@ namespace RubiconSrv.Data
                         ID = 0x2802
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_SKUP01_DEVICE)
+                if (hardware == HARDWARETYPE.HT_SKUP01_DEVICE)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)
                     {
@@ -578,7 +574,7 @@ namespace RubiconSrv.Data
                         ID = 0x2802
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_PPO01_DEVICE)
+                if (hardware == HARDWARETYPE.HT_PPO01_DEVICE)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)
                     {
@@ -601,7 +597,7 @@ namespace RubiconSrv.Data
                         ID = 0x2805
                     });
                 }
-                if ((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKE))
+                if ((hardware == HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKE))
                 {
                     if (periphery != null)
                     {
@@ -641,14 +637,14 @@ namespace RubiconSrv.Data
                     }
 
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_TI_DEVICE)
+                if (hardware == HARDWARETYPE.HT_TI_DEVICE)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)
                     {
                         ID = 0x2801
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_KA2)
+                if (hardware == HARDWARETYPE.HT_KA2)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)
                     {
@@ -659,7 +655,7 @@ namespace RubiconSrv.Data
                         ID = 0x2802
                     });
                 }
-                if ((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKE))
+                if ((hardware == HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKE))
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
@@ -685,7 +681,7 @@ namespace RubiconSrv.Data
                         });
                     }
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_KA2)
+                if (hardware == HARDWARETYPE.HT_KA2)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_OUTPUT)
                     {
@@ -696,7 +692,7 @@ namespace RubiconSrv.Data
                         ID = 0x2202
                     });
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_PPK)
+                if (hardware == HARDWARETYPE.HT_PPK)
                 {
                     if ((
                             version == FirmwareVersion.HW_BASE_VERSION.NONE ||
@@ -713,7 +709,7 @@ namespace RubiconSrv.Data
                         });
                     }
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_KA2)
+                if (hardware == HARDWARETYPE.HT_KA2)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)
                     {
@@ -725,7 +721,7 @@ namespace RubiconSrv.Data
                     });
                 }
                 if ((
-                        (hardware == DeviceCodes.HARDWARETYPE.HT_PPK) &&
+                        (hardware == HARDWARETYPE.HT_PPK) &&
                         (
                             version == FirmwareVersion.HW_BASE_VERSION.PPKE ||
                             version == FirmwareVersion.HW_BASE_VERSION.NONE ||
@@ -743,14 +739,14 @@ namespace RubiconSrv.Data
                         ID = 0xb000
                     });
                 }
-                if (((((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKM)) || (hardware == DeviceCodes.HARDWARETYPE.HT_PUO3_DEVICE)) || (hardware == DeviceCodes.HARDWARETYPE.HT_PUO3R_DEVICE)))
+                if (((((hardware == HARDWARETYPE.HT_PPK) && (version == FirmwareVersion.HW_BASE_VERSION.PPKM)) || (hardware == HARDWARETYPE.HT_PUO3_DEVICE)) || (hardware == HARDWARETYPE.HT_PUO3R_DEVICE)))
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.READER)
                     {
                         ID = 0x2501
                     });
                 }
-                if ((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) && 
+                if ((hardware == HARDWARETYPE.HT_PPK) && 
                     (version == FirmwareVersion.HW_BASE_VERSION.PPKE)
                 )
                 {
@@ -780,7 +776,7 @@ namespace RubiconSrv.Data
                         });
                     }
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_KD2)
+                if (hardware == HARDWARETYPE.HT_KD2)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_AP)
                     {
@@ -801,20 +797,20 @@ namespace RubiconSrv.Data
                 }
                 switch (hardware)
                 {
-                    case DeviceCodes.HARDWARETYPE.HT_SKSHS01_DEVICE:
-                    case DeviceCodes.HARDWARETYPE.HT_SKSHS02_DEVICE:
-                    case DeviceCodes.HARDWARETYPE.HT_SKSHS04_DEVICE:
-                    case DeviceCodes.HARDWARETYPE.HT_SKSHS16_DEVICE:
+                    case HARDWARETYPE.HT_SKSHS01_DEVICE:
+                    case HARDWARETYPE.HT_SKSHS02_DEVICE:
+                    case HARDWARETYPE.HT_SKSHS04_DEVICE:
+                    case HARDWARETYPE.HT_SKSHS16_DEVICE:
                         {
                             int inputCount = 0;
-                            DeviceCodes.HARDWARETYPE deviceType = hardware;
-                            if (deviceType != DeviceCodes.HARDWARETYPE.HT_SKSHS01_DEVICE)
+                            HARDWARETYPE deviceType = hardware;
+                            if (deviceType != HARDWARETYPE.HT_SKSHS01_DEVICE)
                             {
-                                if (deviceType != DeviceCodes.HARDWARETYPE.HT_SKSHS02_DEVICE)
+                                if (deviceType != HARDWARETYPE.HT_SKSHS02_DEVICE)
                                 {
-                                    if (deviceType != DeviceCodes.HARDWARETYPE.HT_SKSHS04_DEVICE)
+                                    if (deviceType != HARDWARETYPE.HT_SKSHS04_DEVICE)
                                     {
-                                        if (deviceType == DeviceCodes.HARDWARETYPE.HT_SKSHS16_DEVICE)
+                                        if (deviceType == HARDWARETYPE.HT_SKSHS16_DEVICE)
                                         {
                                             inputCount = 0x10;
                                         }
@@ -845,7 +841,7 @@ namespace RubiconSrv.Data
                     default:
                         break;
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_PPD01_DEVICE)
+                if (hardware == HARDWARETYPE.HT_PPD01_DEVICE)
                 {
                     for (int i = 1; i <= 8; i++)
                     {
@@ -855,14 +851,14 @@ namespace RubiconSrv.Data
                         });
                     }
                 }
-                if (hardware == DeviceCodes.HARDWARETYPE.HT_PPO01_DEVICE)
+                if (hardware == HARDWARETYPE.HT_PPO01_DEVICE)
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)
                     {
                         ID = 0x2700
                     });
                 }
-                if ((hardware == DeviceCodes.HARDWARETYPE.HT_PPK) &&
+                if ((hardware == HARDWARETYPE.HT_PPK) &&
                     ((version == FirmwareVersion.HW_BASE_VERSION.PPKE) || (version == FirmwareVersion.HW_BASE_VERSION.PPKE9) || (version == FirmwareVersion.HW_BASE_VERSION.PPKTEBOX)))
                 {
                     list.Add(new TCO(AreaVersion, TCO.TCOTYPE.SYS_INPUT)

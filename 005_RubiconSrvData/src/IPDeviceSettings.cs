@@ -196,7 +196,7 @@ namespace RubiconSrv.Data
                         for (; i < 40; i++)
                             if (m_Data[i + m_StartIndex + 16] == 0x00)
                                 break;
-                        result = Encoding.Default.GetString(m_Data, m_StartIndex + 16, i);
+                        result = ConfigObject.DeviceEncoding.GetString(m_Data, m_StartIndex + 16, i);
                     }
                     catch
                     {
@@ -210,7 +210,7 @@ namespace RubiconSrv.Data
                     if (value.Length > 40)
                         value = value.Substring(0, 40);
                     Byte[] bytes = new Byte[40];
-                    Byte[] adressBytes = Encoding.Default.GetBytes(value);
+                    Byte[] adressBytes = ConfigObject.DeviceEncoding.GetBytes(value);
 
                     Array.Copy(adressBytes, 0, bytes, 0, adressBytes.Length);
 

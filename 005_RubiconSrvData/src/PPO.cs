@@ -1,5 +1,4 @@
 using System;
-using RubiconSrv.Properties;
 using RubiconSrv.Links;
 
 namespace RubiconSrv.Data

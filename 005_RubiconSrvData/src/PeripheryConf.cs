@@ -1,4 +1,4 @@
-using KD2.KD2_AP;
+using static RubiconSrv.Data.KD2.KD2_AP;
 
 namespace RubiconSrv.Data
 {
@@ -38,7 +38,12 @@ namespace RubiconSrv.Data
             Mode1 = 0x00,
             Mode2 = 0x01,
             Mode3 = 0x02,
-            Mode4 = 0x07
+            Mode4 = 0x07,
+            Mode0 = Mode1,
+            Standard = Mode1,
+            Secure1 = Mode2,
+            Secure2 = Mode3,
+            SkdKey = Mode4
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 using RubiconSrv.Links;
-using KD2.KD2_AP;
+using static RubiconSrv.Data.KD2.KD2_AP;
 
 namespace RubiconSrv.Data
 {

@@ -90,7 +90,7 @@ namespace RubiconSrv.Data
                         {
                             if (m_Data[length + m_StartIndex + 14] == 0x00) break;
                         }
-                        value = Encoding.Default.GetString(m_Data, m_StartIndex + 14, length);
+                        value = ConfigObject.DeviceEncoding.GetString(m_Data, m_StartIndex + 14, length);
                     }
                     catch { }
 
@@ -104,7 +104,7 @@ namespace RubiconSrv.Data
                     }
 
                     byte[] fqdn = new byte[40];
-                    byte[] valueAsArray = Encoding.Default.GetBytes(value);
+                    byte[] valueAsArray = ConfigObject.DeviceEncoding.GetBytes(value);
                     Array.Copy(valueAsArray, 0, fqdn, 0, valueAsArray.Length);
                     fqdn.CopyTo(m_Data, m_StartIndex + 14);
                 }
@@ -122,7 +122,7 @@ namespace RubiconSrv.Data
                         {
                             if (m_Data[length + m_StartIndex + 54] == 0x00) break;
                         }
-                        value = Encoding.Default.GetString(m_Data, m_StartIndex + 54, length);
+                        value = ConfigObject.DeviceEncoding.GetString(m_Data, m_StartIndex + 54, length);
                     }
                     catch { }
 
@@ -136,7 +136,7 @@ namespace RubiconSrv.Data
                     }
 
                     byte[] apn = new byte[40];
-                    byte[] valueAsArray = Encoding.Default.GetBytes(value);
+                    byte[] valueAsArray = ConfigObject.DeviceEncoding.GetBytes(value);
                     Array.Copy(valueAsArray, 0, apn, 0, valueAsArray.Length);
                     apn.CopyTo(m_Data, m_StartIndex + 54); 
                 }
@@ -154,7 +154,7 @@ namespace RubiconSrv.Data
                         {
                             if (m_Data[length + m_StartIndex + 94] == 0x00) break;
                         }
-                        value = Encoding.Default.GetString(m_Data, m_StartIndex + 94, length);
+                        value = ConfigObject.DeviceEncoding.GetString(m_Data, m_StartIndex + 94, length);
                     }
                     catch { }
 
@@ -168,7 +168,7 @@ namespace RubiconSrv.Data
                     }
 
                     byte[] domain = new byte[40];
-                    byte[] valueAsArray = Encoding.Default.GetBytes(value);
+                    byte[] valueAsArray = ConfigObject.DeviceEncoding.GetBytes(value);
                     Array.Copy(valueAsArray, 0, domain, 0, valueAsArray.Length);
                     domain.CopyTo(m_Data, m_StartIndex + 94);
                 }
@@ -186,7 +186,7 @@ namespace RubiconSrv.Data
                         {
                             if (m_Data[length + m_StartIndex + 134] == 0x00) break;
                         }
-                        value = Encoding.Default.GetString(m_Data, m_StartIndex + 134, length);
+                        value = ConfigObject.DeviceEncoding.GetString(m_Data, m_StartIndex + 134, length);
                     }
                     catch { }
 
@@ -200,7 +200,7 @@ namespace RubiconSrv.Data
                     }
 
                     byte[] userName = new byte[16];
-                    byte[] valueAsArray = Encoding.Default.GetBytes(value);
+                    byte[] valueAsArray = ConfigObject.DeviceEncoding.GetBytes(value);
                     Array.Copy(valueAsArray, 0, userName, 0, valueAsArray.Length);
                     userName.CopyTo(m_Data, m_StartIndex + 134);
                 }
@@ -218,7 +218,7 @@ namespace RubiconSrv.Data
                         {
                             if (m_Data[length + m_StartIndex + 150] == 0x00) break;
                         }
-                        value = Encoding.Default.GetString(m_Data, m_StartIndex + 150, length);
+                        value = ConfigObject.DeviceEncoding.GetString(m_Data, m_StartIndex + 150, length);
                     }
                     catch { }
                     return value;
@@ -231,7 +231,7 @@ namespace RubiconSrv.Data
                     }
 
                     byte[] password = new byte[16];
-                    byte[] valueAsArray = Encoding.Default.GetBytes(value);
+                    byte[] valueAsArray = ConfigObject.DeviceEncoding.GetBytes(value);
                     Array.Copy(valueAsArray, 0, password, 0, valueAsArray.Length);
                     password.CopyTo(m_Data, m_StartIndex + 150);
                 }

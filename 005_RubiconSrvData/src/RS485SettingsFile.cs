@@ -1,5 +1,4 @@
 using RubiconSrv.Links;
-using RubiconSrv.Devices;
 
 namespace RubiconSrv.Data
 {

@@ -513,7 +513,11 @@ namespace RubiconSrv.Data
                 /// <summary>
                 /// Интревал опроса 10 мин.
                 /// </summary>
-                INTERVAL_10MIN = 0x06
+                INTERVAL_10MIN = 0x06,
+                /// <summary>
+                /// Служебное значение, в списке интервалов не показывается (значение не подтверждено)
+                /// </summary>
+                TIMING_P_5 = 0x07
             }
 
             /// <summary>
@@ -600,6 +604,7 @@ namespace RubiconSrv.Data
             /// Не определен
             /// </summary>
             SIS_RIELTA_NONE = 0x00,
+            TYPE_NONE = SIS_RIELTA_NONE,
             /// <summary>
             /// ПД-РК
             /// </summary>

@@ -52,7 +52,7 @@ namespace RubiconSrv.Data
                         {
                             if (Data[length] == 0x00) break;
                         }
-                        value = Encoding.Default.GetString(Data, 0, length);
+                        value = ConfigObject.DeviceEncoding.GetString(Data, 0, length);
                     }
                     catch { }
 
@@ -66,7 +66,7 @@ namespace RubiconSrv.Data
                     }
 
                     byte[] pattern = new byte[16];
-                    byte[] valueAsArray = Encoding.Default.GetBytes(value);
+                    byte[] valueAsArray = ConfigObject.DeviceEncoding.GetBytes(value);
                     Array.Copy(valueAsArray, 0, pattern, 0, valueAsArray.Length);
                     pattern.CopyTo(Data, 0);
                 }

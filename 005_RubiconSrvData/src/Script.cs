@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using RubiconSrv.Links;
-using RubiconSrv.Forms;
 
 namespace RubiconSrv.Data
 {
@@ -213,7 +212,10 @@ namespace RubiconSrv.Data
             {
                 Default,
                 Varndid,
-                Usecase
+                Usecase,
+                CONSTANT = Default,
+                VARIABLE = Varndid,
+                AREA = Usecase
             }
 
             protected override int DataLength

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using RubiconSrv.Links;
-using RkLadoga;
+using static RubiconSrv.Data.RkLadoga;
 
 namespace RubiconSrv.Data
 {
@@ -29,6 +29,12 @@ namespace RubiconSrv.Data
             RIELTA_INPUT,
             RIELTA_OUTPUT,
             AREA_LINK
+        }
+
+        public enum line : byte
+        {
+            I = 1,
+            II = 2
         }
 
         public TCO(UInt16 version,TCOTYPE type)

@@ -179,12 +179,12 @@ namespace RubiconSrv.Data
 
             public byte Power_Mode
             {
-                get { return (byte)((field << 30) >> 30); }
+                get { return (byte)((this.field << 30) >> 30); }
                 set
                 {
                     if (value > 3)
                         throw new ArgumentOutOfRangeException("Power_Mode must 0-3");
-                    field = ((uint)(field & (uint)0xfffffffc)) | value;
+                    this.field = ((uint)(this.field & (uint)0xfffffffc)) | value;
                 }
             }
 
@@ -202,14 +202,14 @@ namespace RubiconSrv.Data
 
             public byte Preset
             {
-                get { return (byte)(field & 15); }
-                set { field = (byte)((field & 0xf0) | value); }
+                get { return (byte)(this.field & 15); }
+                set { this.field = (byte)((this.field & 0xf0) | value); }
             }
 
             public bool LedOff
             {
-                get { return GetBit(field, 4); }
-                set { field = SetBit(field, 4, value); }
+                get { return GetBit(this.field, 4); }
+                set { this.field = SetBit(this.field, 4, value); }
             }
 
 

@@ -74,7 +74,7 @@ namespace RubiconSrv.Data
                     });
                     continue;
                 }
-                if (rElement.Type != WireSettings.ShleifType.BASE &&
+                if (rElement.Type != SIS_ADDR.TYPE_RESERVERD &&
                     rElement.Type != lElement.Type) continue;
                 else
                 {

@@ -96,9 +96,9 @@ namespace RubiconSrv.Links
 			byte[] array = null;
 			if ((sw & STATEWORD.SW_STARTSERIALS) == STATEWORD.SW_STARTSERIALS)
 			{
-				if (r != null)
+				if (FindStateChanged != null)
 				{
-					r(true, ID);
+					FindStateChanged(true, ID);
 				}
 				STATEWORD sTATEWORD = sw;
 				uint num = uint.MaxValue;
@@ -117,9 +117,9 @@ namespace RubiconSrv.Links
 						if (serialsReply.Num > 0)
 						{
 							num = serialsReply.serials[serialsReply.Num - 1].SerialNumber;
-							if (q != null)
+							if (NewSerialsFind != null)
 							{
-								q(serialsReply, ID);
+								NewSerialsFind(serialsReply, ID);
 							}
 						}
 					}
@@ -135,9 +135,9 @@ namespace RubiconSrv.Links
 						}
 					}
 				}
-				if (r != null)
+				if (FindStateChanged != null)
 				{
-					r(false, ID);
+					FindStateChanged(false, ID);
 				}
 			}
 			if ((sw & STATEWORD.SW_EVENT) == STATEWORD.SW_EVENT)
@@ -171,9 +171,9 @@ namespace RubiconSrv.Links
 							i += num3;
 							LogEventRecord logEventRecord = new LogEventRecord(array2, WithoutSnid);
 							m_EventIndex = logEventRecord.EventIndex;
-							if (n != null)
+							if (NewLogEvent != null)
 							{
-								n(new LogEvent[]
+								NewLogEvent(new LogEvent[]
 								{
 									logEventRecord.Event
 								}, ID);
@@ -189,9 +189,9 @@ namespace RubiconSrv.Links
 						}
 						LogEventRecord logEventRecord2 = new LogEventRecord(array.Skip(4).ToArray<byte>(), WithoutSnid);
 						m_EventIndex = logEventRecord2.EventIndex;
-						if (n != null)
+						if (NewLogEvent != null)
 						{
-							n(new LogEvent[]
+							NewLogEvent(new LogEvent[]
 							{
 								logEventRecord2.Event
 							}, ID);
@@ -234,18 +234,18 @@ namespace RubiconSrv.Links
 					{
 						RequestedStatusReplyV4 requestedStatusReplyV = new RequestedStatusReplyV4(array.Skip(4).ToArray<byte>());
 						b = requestedStatusReplyV.Sequence;
-						if (p != null)
+						if (NewStatusesV4 != null)
 						{
-							p(requestedStatusReplyV.Statuses, ID);
+							NewStatusesV4(requestedStatusReplyV.Statuses, ID);
 						}
 					}
 					else
 					{
 						RequestedStatusReply requestedStatusReply = new RequestedStatusReply(array.Skip(4).ToArray<byte>());
 						b = requestedStatusReply.Sequence;
-						if (o != null)
+						if (NewStatuses != null)
 						{
-							o(requestedStatusReply.Statuses, ID);
+							NewStatuses(requestedStatusReply.Statuses, ID);
 						}
 					}
 				}
@@ -326,7 +326,7 @@ namespace RubiconSrv.Links
 				1
 			}, out array);
 			dateTime = DateTime.Now;
-			if (rETCODE == RETCODE.RC_OK && array != null && array.Length >= 8)
+			if (rETCODE == RETCODE.RC_OK && array != null && array.Length >= 10)
 			{
 				dateTime = Clock.UnpackTime(BitConverter.ToUInt32(array, 6));
 			}

@@ -1,8 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using comserv;
 using RubiconSrv.Data;
-using RubiconSrv.Data.TCO;
+using static RubiconSrv.Data.TCO;
 
 namespace RubiconSrv.Links
 {
@@ -552,7 +553,7 @@ namespace RubiconSrv.Links
                         }
                         break;
 
-                    case CONNECTIONKIND.CN_NOT_SPECIFIED:
+                    case CONNECTIONKIND.CN_NO:
                     default:
                         result = "Способ передачи конфигурации не задан";
                         break;

@@ -4,26 +4,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using COMServ;
+using comserv;
 using RubiconSrv.Data;
-using RubiconSrv.Utils;
-using TestCRC;
 
 namespace RubiconSrv.Links
 {
     public partial class RubiconLink
     {
-        public const string FILEEXTENTION = ".rcf";
-
-        public FirmwareVersion Version { get; private set; }
-
-        public UInt64 ID { get; set; }
-
-        public string SDCardPath
-        {
-            get; set;
-        }
-
         private string RemoveConfigurationFromOutSystem(
                                             CONFIGURATIONREQUEST request,
                                             UInt64 param,
@@ -674,8 +661,9 @@ namespace RubiconSrv.Links
         /// <param name="type">Тип файла</param>
         /// <param name="rc">Код ошибки, если возникнет</param>
         /// <param name="fromDisk">Указатель, считывать с компьютера, а не с контроллера</param>
-        private object ReadFile(FILEIDS fileID, Type type, ref RETCODE rc, bool fromDisk)
+        private object ReadFile(FILEIDS fileID, Type type, out RETCODE rc, bool fromDisk)
         {
+            rc = RETCODE.RC_OK;
             byte[] rawData = null;
             if (fromDisk)
             {
@@ -718,6 +706,10 @@ namespace RubiconSrv.Links
                 {
                     var answ = new FileReadReply(buf.Skip(4).ToArray());
                     req.AddrRead = answ.AddrNextRead + answ.Length;
+                    if (answ.Data == null)
+                    {
+                        return null;
+                    }
                     result.AddRange(answ.Data);
                 }
                 else

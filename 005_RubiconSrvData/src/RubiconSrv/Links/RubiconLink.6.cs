@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using RubiconSrv.Data;
 using System.Threading;
+using TimeZone = RubiconSrv.Data.TimeZone;
 
 namespace RubiconSrv.Links
 {
@@ -20,7 +21,6 @@ namespace RubiconSrv.Links
         public delegate void OnProgressChanged(byte percent, string description);
         public delegate void delegate_ConnectStateChanged(bool state, UInt64 id, string err);
         public delegate void delegate_ConnetionSwitched(string msg, UInt64 id);
-        delegate int delegate_WordStateChanged(int word);
         public delegate void delegate_FindNewSerials(SerialsReply serials, UInt64 id);
         public delegate void delegate_FindStateChanged(bool state, UInt64 id);
         public delegate void delegate_NewEvent(LogEvent[] evt, UInt64 id);
@@ -173,7 +173,8 @@ namespace RubiconSrv.Links
                 PPKM = 1,
                 PPKE = 2,
                 PPKE9 = 3,
-                PPKTEBOX = 4
+                PPKTEBOX = 4,
+                UNKNOWN = -2
             };
 
         }
@@ -211,7 +212,7 @@ namespace RubiconSrv.Links
 
 
 
-        private List<RubiconFileInfo> GetFilesList(UInt16 from, UInt16 to, bool fromDisk, UInt16 line)
+        private List<RubiconFileInfo> GetFilesList(UInt16 from, UInt16 to, bool fromDisk, UInt16 line = 0)
         {
             List<RubiconFileInfo> filesList = new List<RubiconFileInfo>();
             if (fromDisk)

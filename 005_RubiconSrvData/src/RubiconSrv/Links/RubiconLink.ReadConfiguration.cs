@@ -727,7 +727,7 @@ namespace RubiconSrv.Links
                         ShowProgress(progress, progressValue, "Чтение календаря...");
                         RETCODE ret2 = RETCODE.RC_OK;
                         RubiconSrv.Data.CalendarFile cs =
-                            (RubiconSrv.Data.CalendarFile)this.ReadFile((FILEIDS)0x6200, typeof(RubiconSrv.Data.CalendarFile), out ret, outSys == OUTSYSTEM.FILESYSTEM);
+                            (RubiconSrv.Data.CalendarFile)this.ReadFile((FILEIDS)0x6200, typeof(RubiconSrv.Data.CalendarFile), out ret2, outSys == OUTSYSTEM.FILESYSTEM);
                         if (ret2 == RETCODE.RC_FILENOTFOUND) break;
                         if (cs != null)
                             rc.Calendar = cs.Calendar;

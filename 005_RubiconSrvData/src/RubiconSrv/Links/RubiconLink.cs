@@ -7,7 +7,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Net.Sockets;
 
-using Common.Classes;
+using comserv;
 
 
 namespace RubiconSrv.Links
@@ -561,7 +561,7 @@ namespace RubiconSrv.Links
             if (rc == RETCODE.RC_OK && data != null && data.Length >= 6)
             {
                 byte[] str = data.Skip(5).ToArray();
-                return Encoding.Default.GetString(str);
+                return ConfigObject.DeviceEncoding.GetString(str);
             }
 
             return "Ошибка запроса";

@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using RubiconSrv.Data;
+using RubiconSrv.Links;
+using Xunit;
+using HW = RubiconSrv.Links.RubiconLink.FirmwareVersion.HW_BASE_VERSION;
+using REQ = RubiconSrv.Links.RubiconLink.CONFIGURATIONREQUEST;
+using TimeZone = RubiconSrv.Data.TimeZone;
+
+namespace RubiconTests
+{
+    public class SrvDataTests : IDisposable
+    {
+        readonly string m_Dir = Path.Combine(Path.GetTempPath(), "srvdata_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
+        }
+
+        RubiconLink Link(HW version)
+        {
+            return new RubiconLink(2, 1234, 1, version) { SDCardPath = m_Dir };
+        }
+
+        [Fact]
+        public void ConfigurationSavesToDiskAndLoadsBack()
+        {
+            var link = Link(HW.PPKM);
+            var rc = new RubiconLink.RubiconContent(HW.PPKM);
+            rc.CommonSettings = new CommonSettings { Time_blocking = 300, Root_pin = 4321 };
+            var skiu = new SKIU02(-1) { SerialNumber = 77 };
+            skiu.SKIURelays[2].High = 42;
+            skiu.SaveRelays();
+            rc.RS485Settings = new RS485Settings(19200, new List<Hardware> { skiu });
+            var area = new Area(3, 0x4001) { NameEditable = "Склад", Disarm_delay = 55 };
+            var tco = new TCO(3, TCO.TCOTYPE.SYS_OUTPUT) { ID = 0x2101, DeviceID = skiu.ID, m_PcName = "Сирена" };
+            rc.ListofAreaFiles = new List<AreaFile> { new AreaFile(area, new List<TCO> { tco }) };
+            var user = new UserDB(5, false) { Name = "Иванов" };
+            rc.ListofUsers_v2 = new List<UserDB> { user };
+            rc.ListofAccLevels = new List<AccessLevel> { new AccessLevel(3) { IsDeny = true } };
+            var tz = new TimeZone(2);
+            tz.TimeIntervals.Add(new TimeZone.TimeInterval { DayType = Calendar.DAYTYPE.HOLIDAY, From = new TimeSpan(8, 30, 0), To = new TimeSpan(17, 0, 0) });
+            rc.ListofTimeZone = new List<TimeZone> { tz };
+            rc.Calendar = new Calendar();
+
+            Assert.Equal("", link.WriteConfigurationToDisk(REQ.ALL_V2, 0, rc));
+
+            var back = new RubiconLink.RubiconContent(HW.PPKM);
+            Assert.Equal("", link.ReadConfigurationFromDisk(REQ.ALL_V2, 0, back));
+            Assert.Equal(rc.CommonSettings.Data, back.CommonSettings.Data);
+            var dev = Assert.IsType<SKIU02>(Assert.Single(back.RS485Settings.Devices));
+            Assert.Equal(skiu.ID.ComplexID, dev.ID.ComplexID);
+            Assert.Equal(42, dev.SKIURelays[2].High);
+            var af = Assert.Single(back.ListofAreaFiles);
+            Assert.Equal(0x4001, af.Area.AreaID);
+            Assert.Equal("Склад", af.Area.NameEditable);
+            Assert.Equal(55, af.Area.Disarm_delay);
+            var tco2 = Assert.Single(af.TCOs);
+            Assert.Equal(tco.Data, tco2.Data);
+            Assert.Equal("Сирена", tco2.PcNameTco);
+            Assert.Equal(skiu.ID.ComplexID, tco2.DeviceID.ComplexID);
+            var user2 = Assert.Single(back.ListofUsers_v2);
+            Assert.Equal(5, user2.Number);
+            Assert.Equal("Иванов", user2.Name);
+            var al = Assert.Single(back.ListofAccLevels);
+            Assert.Equal(3, al.ID);
+            Assert.True(al.IsDeny);
+            Assert.Equal("Уровень доступа 3", al.Name);
+            var tz2 = Assert.Single(back.ListofTimeZone);
+            Assert.Equal(2, tz2.Number);
+            Assert.Equal(tz.Name, tz2.Name);
+            Assert.Equal(tz.Data, tz2.Data);
+            Assert.Equal(rc.Calendar.Data, back.Calendar.Data);
+
+            Assert.Equal("", link.RemoveConfigurationFromDisk(REQ.ALL_V2, 0, rc));
+            Assert.Empty(Directory.GetFiles(m_Dir, "*.rcf"));
+        }
+
+        [Fact]
+        public void LineDeviceFileHasHeaderNameAndCrc()
+        {
+            // устройство линии 1 (версия 4): заголовок 10 байт, имя добавлено в конец данных
+            var link = Link(HW.PPKE9);
+            var ka = new SKIU02(1) { SerialNumber = 9, NameEditable = "Щит 1" };
+            var rc = new RubiconLink.RubiconContent(HW.PPKE9) { NDevices = new List<Hardware> { ka } };
+            Assert.Equal("", link.WriteConfigurationToDisk(REQ.RS485_SETTINGS_1, 0, rc));
+
+            byte[] file = File.ReadAllBytes(Path.Combine(m_Dir, "8001.rcf"));
+            byte[] name = Encoding.GetEncoding(1251).GetBytes("Щит 1");
+            Assert.Equal(10, file[0]);
+            Assert.Equal((byte)FILETYPE.FILE_TYPE_DATA, file[1]);
+            Assert.Equal(file.Length - 10, BitConverter.ToUInt16(file, 2));
+            Assert.Equal(0x8001, BitConverter.ToUInt16(file, 4));
+            Assert.Equal(ka.HandlerID, BitConverter.ToUInt16(file, 6));
+            Assert.Equal((uint)ka.Data.Length, BitConverter.ToUInt32(file, 10 + 4));
+            Assert.Equal(name.Concat(new byte[1]), file.Skip(10 + ka.Data.Length));
+
+            var back = new RubiconLink.RubiconContent(HW.PPKE9);
+            link.ReadConfigurationFromDisk(REQ.RS485_SETTINGS_1, 0, back);
+            var dev = Assert.IsType<SKIU02>(Assert.Single(back.NDevices));
+            Assert.Equal("Щит 1", dev.NameEditable);
+            Assert.Equal(1, dev.Line);
+            Assert.Equal(ka.ID.ComplexID, dev.ID.ComplexID);
+
+            // CRC файла - CRC-16 протокола (проверочное значение для "123456789")
+            Assert.Equal(0x2189, new CalendarFile(new Calendar(Encoding.ASCII.GetBytes("123456789"))).CRC);
+        }
+
+        [Fact]
+        public void IdViewsWriteThroughToOwnerData()
+        {
+            var tco = new TCO(3, TCO.TCOTYPE.SYS_INPUT);
+            tco.ID = 0x2801;
+            tco.DeviceID = new HardwareID(HARDWARETYPE.HT_KA2, 0x0102);
+            Assert.Equal(new byte[] { 0x00, 0x02, 0x01, 0x24, 0x01, 0x28 }, tco.Data.Take(6));
+
+            var tco4 = new TCO(4, TCO.TCOTYPE.SYS_INPUT) { ND = 0x8003 };
+            tco4.ObjNDID.ID = 0x2802;
+            Assert.Equal(new byte[] { 0x03, 0x80, 0x02, 0x28 }, tco4.Data.Take(4));
+
+            var hw = new SKIU02(-1);
+            hw.SerialNumber = 0x0506;
+            Assert.Equal(new byte[] { 0x00, 0x06, 0x05, (byte)HARDWARETYPE.HT_SKIU02 }, hw.Data.Take(4));
+            Assert.Equal((uint)HARDWARETYPE.HT_SKIU02 << 24 | 0x0506u << 8, hw.ID.ComplexID);
+        }
+
+        [Fact]
+        public void AreaCommandReachesPanel()
+        {
+            // как MainWindow: область с SNID прибора, команда через DoAction (BC_OBJ_CONTROL)
+            const ushort serial = 1206;
+            var panel = new PanelStandIn.Panel(serial, 0x10);
+            var cfg = new RubiconConfig { SerialNumber = serial, ConnType = RubiconLink.CONNECTIONKIND.CN_ETHERNET, HostName = "127.0.0.1", HostPort = panel.Listen() };
+            var link = new RubiconLink(2, serial, serial);
+            try
+            {
+                link.ChangeConnectionProperties(cfg);
+                link.Connect();
+                for (int i = 0; i < 100 && !link.Connected; i++)
+                    System.Threading.Thread.Sleep(100);
+                var area = new Area(3, 0x4002) { Rubicon = link };
+                area.ObjSNID.SerialNumber = new HardwareID(HARDWARETYPE.HT_PPK, serial).ComplexID;
+                Assert.Equal(RETCODE.RC_OK, area.DoAction(7, CMDCODE.CMDCODE_ARM));
+                var cmd = Assert.Single(panel.Commands);
+                Assert.Equal((false, panel.ComplexID, (ushort)0x4002, (ushort)CMDCODE.CMDCODE_ARM, (ushort)7), (cmd.Ndid, cmd.Serial, cmd.Id, cmd.Code, cmd.User));
+            }
+            finally
+            {
+                link.DisConnect();
+                panel.Stop();
+            }
+        }
+
+        [Fact]
+        public void MissingFileOnDiskIsReported()
+        {
+            Directory.CreateDirectory(m_Dir);
+            var rc = new RubiconLink.RubiconContent(HW.PPKM);
+            Assert.Equal("Ошибка при чтении основных настроек", Link(HW.PPKM).ReadConfigurationFromDisk(REQ.COM_SETTINGS, 0, rc));
+            Assert.Null(rc.CommonSettings);
+        }
+    }
+}
