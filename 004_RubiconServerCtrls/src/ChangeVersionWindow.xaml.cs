@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using RubiconSrv.Links.RubiconLink;
+using static RubiconSrv.Links.RubiconLink;
 using RubiconSrv.Links;
 using System.Collections.ObjectModel;
 
@@ -53,8 +53,6 @@ namespace RubiconServerCtrls
         /// </summary>
         void m_bwAllConditions_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            buttonOk.IsEnabled = true;
-
             if (e.Cancelled)
             {
                 this.DialogResult = false;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
-using RubiconSrv.Data.Script;
+using static RubiconSrv.Data.Script;
 
 namespace RubiconServerCtrls
 {

@@ -26,6 +26,7 @@ namespace RubiconServerCtrls
             InitializeComponent();
             wireSettingsCtrl.list.SelectionChanged += list_local_SelectionChanged;
             wireSettingsCtrl.BadData += new OnChanged(wireSettingsCtrl_BadData);
+            wireSettingsCtrl.Changed += new OnChanged(Changes);
             this.FindMode = false;
         }
 
@@ -339,8 +340,22 @@ namespace RubiconServerCtrls
             Threaded_Wire_Request(sender, e);
         }
 
+        /// <summary>
+        /// Кнопка состояния адресного шлейфа: запрос состояния шлейфа и его адресных устройств
+        /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            if (ButtonAddressWireStatusClick == null || _temp == null)
+                return;
+            byte line = (byte)(LineNumber == 2 ? 2 : 1);
+            List<RubiconSrv.Links.RubiconLink.RequestStruct> requests = new List<RubiconSrv.Links.RubiconLink.RequestStruct>();
+            requests.Add(new RubiconSrv.Links.RubiconLink.RequestStruct { areaSNID = new ConfigObject.SNID(0, 0), technicSNID = new ConfigObject.SNID(sn, TCO.addrGetAddressAnalogID(0, line, 0)), Name = "Адресный шлейф " + line });
+            foreach (WireSettings.SNElement el in _temp.WireSettingsLocal.SerialNumbers)
+            {
+                ushort id = TCO.addrGetAddressAnalogID(el.Address, line, 0);
+                requests.Add(new RubiconSrv.Links.RubiconLink.RequestStruct { areaSNID = new ConfigObject.SNID(0, 0), technicSNID = new ConfigObject.SNID(sn, id), Name = WireSettings.GetTCOName(el.Type, id) });
+            }
+            ButtonAddressWireStatusClick(requests, EventArgs.Empty);
         }
 
     }
