@@ -16,6 +16,28 @@ namespace RubiconServerCtrls
       InitializeComponent();
       cbWire1.ItemsSource = WireSettings.PresetsWithoutOff;
       cbWire2.ItemsSource = WireSettings.PresetsWithOff;
+      // DataContext - устройство шлейфа (SNElement); настройки - поля структуры, поэтому привязка к свойствам этого элемента
+      DataContextChanged += delegate { panel.DataContext = null; panel.DataContext = this; };
+    }
+
+    /// <summary>
+    /// Настраиваемое устройство шлейфа
+    /// </summary>
+    WireSettings.SNElement Element
+    {
+      get { return DataContext as WireSettings.SNElement; }
+    }
+
+    public byte Preset1
+    {
+      get { return Element.AW2_Device.armini.Preset1; }
+      set { var d = Element.AW2_Device; d.armini.Preset1 = value; Element.AW2_Device = d; }
+    }
+
+    public byte Preset2
+    {
+      get { return Element.AW2_Device.armini.Preset2; }
+      set { var d = Element.AW2_Device; d.armini.Preset2 = value; Element.AW2_Device = d; }
     }
   }
 

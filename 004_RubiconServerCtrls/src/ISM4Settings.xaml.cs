@@ -20,11 +20,88 @@ namespace RubiconServerCtrls
             cbWire2.ItemsSource = WireSettings.PresetsWithUser;
             cbMkz.ItemsSource = WireSettings.PresetsMkz;
             cbVoltage.ItemsSource = WireSettings.Presets220mode;
+            // DataContext - устройство шлейфа (SNElement); настройки - поля структуры, поэтому привязка к свойствам этого элемента
+            DataContextChanged += delegate { panel.DataContext = null; panel.DataContext = this; };
         }
 
         #endregion
 
+        #region Public
+        public byte Preset1
+        {
+            get { return Element.AW2_Device.ism4_t.Preset1; }
+            set { var d = Element.AW2_Device; d.ism4_t.Preset1 = value; Element.AW2_Device = d; }
+        }
+
+        public byte Preset2
+        {
+            get { return Element.AW2_Device.ism4_t.Preset2; }
+            set { var d = Element.AW2_Device; d.ism4_t.Preset2 = value; Element.AW2_Device = d; }
+        }
+
+        public byte MkzMode
+        {
+            get { return Element.AW2_Device.ism4_t.MkzMode; }
+            set { var d = Element.AW2_Device; d.ism4_t.MkzMode = value; Element.AW2_Device = d; }
+        }
+
+        public byte VoltageMode
+        {
+            get { return Element.AW2_Device.ism4_t.VoltageMode; }
+            set { var d = Element.AW2_Device; d.ism4_t.VoltageMode = value; Element.AW2_Device = d; }
+        }
+
+        public bool ReverseMotor
+        {
+            get { return Element.AW2_Device.ism4_t.ReverseMotor; }
+            set { var d = Element.AW2_Device; d.ism4_t.ReverseMotor = value; Element.AW2_Device = d; }
+        }
+
+        public bool IgnoreEnabledP1
+        {
+            get { return Element.AW2_Device.ism4_t.IgnoreEnabledP1; }
+            set { var d = Element.AW2_Device; d.ism4_t.IgnoreEnabledP1 = value; Element.AW2_Device = d; }
+        }
+
+        public bool IgnoreEnabledP2
+        {
+            get { return Element.AW2_Device.ism4_t.IgnoreEnabledP2; }
+            set { var d = Element.AW2_Device; d.ism4_t.IgnoreEnabledP2 = value; Element.AW2_Device = d; }
+        }
+
+        public bool IgnoreP11
+        {
+            get { return Element.AW2_Device.ism4_t.IgnoreP11; }
+            set { var d = Element.AW2_Device; d.ism4_t.IgnoreP11 = value; Element.AW2_Device = d; }
+        }
+
+        public bool IgnoreP12
+        {
+            get { return Element.AW2_Device.ism4_t.IgnoreP12; }
+            set { var d = Element.AW2_Device; d.ism4_t.IgnoreP12 = value; Element.AW2_Device = d; }
+        }
+
+        public bool IgnoreP21
+        {
+            get { return Element.AW2_Device.ism4_t.IgnoreP21; }
+            set { var d = Element.AW2_Device; d.ism4_t.IgnoreP21 = value; Element.AW2_Device = d; }
+        }
+
+        public bool IgnoreP22
+        {
+            get { return Element.AW2_Device.ism4_t.IgnoreP22; }
+            set { var d = Element.AW2_Device; d.ism4_t.IgnoreP22 = value; Element.AW2_Device = d; }
+        }
+        #endregion
+
         #region Private
+        /// <summary>
+        /// Настраиваемое устройство шлейфа.
+        /// </summary>
+        private WireSettings.SNElement Element
+        {
+            get { return DataContext as WireSettings.SNElement; }
+        }
         /// <summary>
         /// Делегат для обработки события "проверка чекбокса реверса мотора".
         /// </summary>

@@ -117,6 +117,12 @@ namespace RubiconServerCtrls
 
         private void UserControl_SourceUpdated(object sender, DataTransferEventArgs e)
         {
+            // PeripheryConf не извещает об изменениях: описание и видимость ТД обновляем сами
+            if (e.TargetObject == cbPeripheryMode)
+            {
+                tbInfo.GetBindingExpression(TextBlock.TextProperty).UpdateTarget();
+                gbAccessPoint.GetBindingExpression(VisibilityProperty).UpdateTarget();
+            }
             if (Changed != null)
                 Changed();
         }

@@ -31,6 +31,11 @@ namespace RubiconServerCtrls
 		private static List<TCOElement> m_TCOList;
 		private RubiconSrv.Data.SMSCommands.Command m_Command;
 
+		public SMSCommandWindow()
+		{
+			InitializeComponent();
+		}
+
 		public bool ShowCommand(RubiconSrv.Data.SMSCommands.Command command)
 		{
 			m_Command = command;
@@ -202,6 +207,33 @@ namespace RubiconServerCtrls
 			}
 
 			comboEvent.ItemsSource = (comboTc.SelectedItem as NameElement).ID == 0 ? AREA_CODES : TCO_CODES;
+		}
+	}
+
+	/// <summary>
+	/// Название действия SMS команды (comboEvent)
+	/// </summary>
+	public class SMSCodeConverter : IValueConverter
+	{
+		public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			if (!(value is CMDCODE))
+				return null;
+			switch ((CMDCODE)value)
+			{
+				case CMDCODE.SETDEVGROUP_ON_AREA: return "Включить область";
+				case CMDCODE.SETDEVGROUP_OFF_AREA: return "Выключить область";
+				case CMDCODE.SETTCOGROUP_ON_AREA_TCO: return "Включить ТС";
+				case CMDCODE.SETTCOGROUP_OFF_AREA_TCO: return "Выключить ТС";
+				case CMDCODE.SETTCOGROUP_ON_AREA_TCO_QUIET: return "Включить ТС (тихо)";
+				case CMDCODE.SETTCOGROUP_OFF_AREA_TCO_QUIET: return "Выключить ТС (тихо)";
+				default: return value.ToString();
+			}
+		}
+
+		public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			throw new System.NotSupportedException();
 		}
 	}
 }

@@ -151,7 +151,31 @@ namespace RubiconServerCtrls
             {
                 _temp.TimeIntervals.Remove(lbIntervals.SelectedItem as RubiconSrv.Data.TimeZone.TimeInterval);
                 lbIntervals.Items.Refresh();
+                UserControl_SourceUpdated(this, null);
             }
+        }
+
+        /// <summary>
+        /// Выбран час или минута начала/конца интервала (FromToConverter только отображает время)
+        /// </summary>
+        private void cbTime_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ComboBox cb = sender as ComboBox;
+            RubiconSrv.Data.TimeZone.TimeInterval interval = cb.DataContext as RubiconSrv.Data.TimeZone.TimeInterval;
+            if (interval == null || cb.SelectedIndex < 0)
+                return;
+
+            string tag = cb.Tag as string;
+            TimeSpan old = tag.StartsWith("From") ? interval.From : interval.To;
+            TimeSpan ts = tag.EndsWith("Hour") ? new TimeSpan(cb.SelectedIndex, old.Minutes, 0) : new TimeSpan(old.Hours, cb.SelectedIndex, 0);
+            if (ts == old)
+                return;
+
+            if (tag.StartsWith("From"))
+                interval.From = ts;
+            else
+                interval.To = ts;
+            UserControl_SourceUpdated(this, null);
         }
 
         private void UserControl_SourceUpdated(object sender, DataTransferEventArgs e)

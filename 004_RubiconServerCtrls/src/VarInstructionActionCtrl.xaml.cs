@@ -138,4 +138,22 @@ namespace RubiconServerCtrls
 
 		#endregion
 	}
+
+	/// <summary>
+	/// Название действия или условия скрипта по его коду (comboAction)
+	/// </summary>
+	public class ScriptCodeConverter : System.Windows.Data.IValueConverter
+	{
+		public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			if (value is ushort)
+				return RubiconSrv.Links.RubiconLink.ConvertEventCodeToString((RubiconSrv.Data.CMDCODE)(ushort)value);
+			return null;
+		}
+
+		public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			throw new System.NotSupportedException();
+		}
+	}
 }

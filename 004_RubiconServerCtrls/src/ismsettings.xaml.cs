@@ -14,6 +14,34 @@ namespace RubiconServerCtrls
             cbWire1.ItemsSource = WireSettings.PresetsWithoutOffWithIButton;
             cbWire2.ItemsSource = WireSettings.PresetsWithUser;
             cbMkz.ItemsSource = WireSettings.PresetsMkz;
+            // DataContext - устройство шлейфа (SNElement); настройки - поля структуры, поэтому привязка к свойствам этого элемента
+            DataContextChanged += delegate { panel.DataContext = null; panel.DataContext = this; };
+        }
+
+        /// <summary>
+        /// Настраиваемое устройство шлейфа (ИСМ1 или ИСМ2: ism1_t и ism2_t одинаковы и лежат в aw2_device_t по одному смещению)
+        /// </summary>
+        WireSettings.SNElement Element
+        {
+            get { return DataContext as WireSettings.SNElement; }
+        }
+
+        public byte Preset1
+        {
+            get { return Element.AW2_Device.ism1_t.Preset1; }
+            set { var d = Element.AW2_Device; d.ism1_t.Preset1 = value; Element.AW2_Device = d; }
+        }
+
+        public byte Preset2
+        {
+            get { return Element.AW2_Device.ism1_t.Preset2; }
+            set { var d = Element.AW2_Device; d.ism1_t.Preset2 = value; Element.AW2_Device = d; }
+        }
+
+        public byte MkzMode
+        {
+            get { return Element.AW2_Device.ism1_t.MkzMode; }
+            set { var d = Element.AW2_Device; d.ism1_t.MkzMode = value; Element.AW2_Device = d; }
         }
 	}
 

@@ -52,6 +52,32 @@ namespace RubiconServerCtrls
                 "Автовыбор",
                 "Только внешнее питание"
             };
+
+            // DataContext - устройство шлейфа (SNElement); настройки - поля структуры, поэтому привязка к свойствам этого элемента
+            DataContextChanged += delegate { panel.DataContext = null; panel.DataContext = this; };
 	 	}
+
+        /// <summary>
+        /// Настраиваемое устройство шлейфа
+        /// </summary>
+        WireSettings.SNElement Element
+        {
+            get { return DataContext as WireSettings.SNElement; }
+        }
+
+        /// <summary>
+        /// Режим выхода index (привязка cb0..cb9 через [index])
+        /// </summary>
+        public byte this[int index]
+        {
+            get { return Element.AW2_Device.mpt_t[index]; }
+            set { var d = Element.AW2_Device; d.mpt_t[index] = value; Element.AW2_Device = d; }
+        }
+
+        public byte Power_Mode
+        {
+            get { return Element.AW2_Device.mpt_t.Power_Mode; }
+            set { var d = Element.AW2_Device; d.mpt_t.Power_Mode = value; Element.AW2_Device = d; }
+        }
 	}
 }
