@@ -1,11 +1,12 @@
 namespace RubiconSrv.Data
 {
     /// <summary>
-    /// Уровень доступа (файлы 0x6000-0x60FF): [номер][флаги: бит 0 - запрет]
+    /// Уровень доступа (файлы 0x6000-0x60FF, версия 4: 0x9000-0x9FFF): [номер][флаги: бит 0 - запрет]
     /// </summary>
     public class AccessLevel : ConfigObject
     {
         public const int DATALENGTH = 2;
+        public const ushort FIRST_ID_V4 = 0x9000;
 
         public AccessLevel()
         {
@@ -22,6 +23,14 @@ namespace RubiconSrv.Data
             Name = "Уровень доступа " + id;
         }
 
+        public AccessLevel(ushort version, byte id)
+            : this(id)
+        {
+            Version = version;
+        }
+
+        public ushort Version { get; set; }
+
         protected override int DataLength
         {
             get { return DATALENGTH; }
@@ -35,7 +44,7 @@ namespace RubiconSrv.Data
 
         public ushort FullId
         {
-            get { return (ushort)((ushort)FILEIDS.ID_FIRST_ACCESSLEVEL | ID); }
+            get { return (ushort)((Version >= 4 ? FIRST_ID_V4 : (ushort)FILEIDS.ID_FIRST_ACCESSLEVEL) | ID); }
         }
 
         public bool IsDeny

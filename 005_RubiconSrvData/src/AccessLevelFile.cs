@@ -11,6 +11,7 @@ namespace RubiconSrv.Data
     {
         private FILETYPE m_FileType;
         private ushort m_FileHID;
+        private ushort m_FileID;
         private ushort m_FileDataSize;
         private ushort m_FileVersion = 1;
 
@@ -35,7 +36,7 @@ namespace RubiconSrv.Data
         public override FILEIDS FileID
         {
             get { return (FILEIDS)AccessLevel.FullId; }
-            set { }
+            set { m_FileID = (ushort)value; }
         }
 
         public override ushort FileHID
@@ -63,7 +64,8 @@ namespace RubiconSrv.Data
             {
                 byte[] data = new byte[AccessLevel.DATALENGTH];
                 Array.Copy(value, data, data.Length);
-                AccessLevel = new AccessLevel(data) { Name = RubiconConfigObject.GetNillTerminatedString(value, AccessLevel.DATALENGTH) };
+                AccessLevel = new AccessLevel(data) { Name = RubiconConfigObject.GetNillTerminatedString(value, AccessLevel.DATALENGTH),
+                    Version = (ushort)(m_FileID >= AccessLevel.FIRST_ID_V4 ? 4 : 0) };
             }
         }
 

@@ -195,7 +195,8 @@ namespace comserv
                 if (!connected)
                 {
                     BaseCommType comm = CommType;
-                    if (comm != null && !comm.isConnected && !(comm is FakeCommType) && !OpenChannel(comm))
+                    // основной канал не открылся: ждать, если нет и входящей сессии
+                    if (comm != null && !comm.isConnected && !(comm is FakeCommType) && !OpenChannel(comm) && sessions.Count < 2)
                     {
                         wake.WaitOne((int)comm.timeout);
                         continue;
@@ -280,8 +281,9 @@ namespace comserv
                         // ведомый (RS-485) передаёт только по опросу прибора
                         int wait = (int)(comm.Slave ? comm.timeout : comm.answerTimeOut);
                         DateTime end = DateTime.Now.AddMilliseconds(wait);
-                        while (q.answer == null && DateTime.Now < end)
-                            Monitor.Wait(answerLock, end - DateTime.Now > TimeSpan.Zero ? end - DateTime.Now : TimeSpan.Zero);
+                        TimeSpan left;
+                        while (q.answer == null && (left = end - DateTime.Now) > TimeSpan.Zero)
+                            Monitor.Wait(answerLock, left);
                         pending = null;
                     }
                     if (q.answer != null)
