@@ -61,9 +61,9 @@ namespace RubiconSrv.Data
             get { return AccessLevel.Data.Concat(RubiconConfigObject.SetName(AccessLevel.Name, false)).Concat(new byte[1]).ToArray(); }
             set
             {
-                byte[] data = new byte[AccessLevel.DATALENGTH];
+                byte[] data = new byte[AccessLevel.GetDataLength(value, 0)];
                 Array.Copy(value, data, data.Length);
-                AccessLevel = new AccessLevel(data) { Name = RubiconConfigObject.GetNillTerminatedString(value, AccessLevel.DATALENGTH) };
+                AccessLevel = new AccessLevel(data) { Name = RubiconConfigObject.GetNillTerminatedString(value, data.Length) };
             }
         }
 

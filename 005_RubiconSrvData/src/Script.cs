@@ -382,11 +382,6 @@ namespace RubiconSrv.Data
                         result += "Тихая тревога";
                         result += ", ";
                     }
-                    if (status.Silent_Alarm)
-                    {
-                        result += "Тихая тревога";
-                        result += ", ";
-                    }
                     if (status.Fault)
                     {
                         result += "Неисправность";

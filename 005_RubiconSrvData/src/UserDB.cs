@@ -5,12 +5,13 @@ using RubiconSrv.Links;
 namespace RubiconSrv.Data
 {
     /// <summary>
-    /// Пользователь базы данных прибора (файл 0x1040): [номер u16][имя 32 байта]
+    /// Пользователь базы данных прибора (файл 0x1040): [номер u16][имя 32 байта][уровень доступа][резерв]
+    /// [ключ Touch Memory u64][ключ Wiegand u64] (0 - ключа нет)
     /// </summary>
     public class UserDB : ConfigObject
     {
         public const int NAMELENGTH = 32;
-        public const int DATALENGTH = 2 + NAMELENGTH;
+        public const int DATALENGTH = 2 + NAMELENGTH + 2 + 8 + 8;
 
         private enum USERCMD : byte
         {
@@ -60,6 +61,27 @@ namespace RubiconSrv.Data
                 Array.Clear(Data, 2, NAMELENGTH);
                 Array.Copy(text, 0, Data, 2, Math.Min(text.Length, NAMELENGTH));
             }
+        }
+
+        /// <summary>
+        /// Номер уровня доступа пользователя
+        /// </summary>
+        public byte AccessLevel
+        {
+            get { return Data[2 + NAMELENGTH]; }
+            set { Data[2 + NAMELENGTH] = value; }
+        }
+
+        public ulong IButton
+        {
+            get { return BitConverter.ToUInt64(Data, 4 + NAMELENGTH); }
+            set { BitConverter.GetBytes(value).CopyTo(Data, 4 + NAMELENGTH); }
+        }
+
+        public ulong Wiegand
+        {
+            get { return BitConverter.ToUInt64(Data, 12 + NAMELENGTH); }
+            set { BitConverter.GetBytes(value).CopyTo(Data, 12 + NAMELENGTH); }
         }
 
         public override string ToString()

@@ -39,9 +39,10 @@ namespace RubiconTests
             var area = new Area(3, 0x4001) { NameEditable = "Склад", Disarm_delay = 55 };
             var tco = new TCO(3, TCO.TCOTYPE.SYS_OUTPUT) { ID = 0x2101, DeviceID = skiu.ID, m_PcName = "Сирена" };
             rc.ListofAreaFiles = new List<AreaFile> { new AreaFile(area, new List<TCO> { tco }) };
-            var user = new UserDB(5, false) { Name = "Иванов" };
+            var user = new UserDB(5, false) { Name = "Иванов", AccessLevel = 3, IButton = 0x0123456789AB };
             rc.ListofUsers_v2 = new List<UserDB> { user };
             rc.ListofAccLevels = new List<AccessLevel> { new AccessLevel(3) { IsDeny = true } };
+            rc.ListofAccLevels[0].Areas.Add(new AccessLevel.AreaAccess { AreaID = 0x4001, TimeZone = 2 });
             var tz = new TimeZone(2);
             tz.TimeIntervals.Add(new TimeZone.TimeInterval { DayType = Calendar.DAYTYPE.HOLIDAY, From = new TimeSpan(8, 30, 0), To = new TimeSpan(17, 0, 0) });
             rc.ListofTimeZone = new List<TimeZone> { tz };
@@ -66,10 +67,13 @@ namespace RubiconTests
             var user2 = Assert.Single(back.ListofUsers_v2);
             Assert.Equal(5, user2.Number);
             Assert.Equal("Иванов", user2.Name);
+            Assert.Equal(user.Data, user2.Data);
             var al = Assert.Single(back.ListofAccLevels);
             Assert.Equal(3, al.ID);
             Assert.True(al.IsDeny);
             Assert.Equal("Уровень доступа 3", al.Name);
+            Assert.Equal(0x4001, Assert.Single(al.Areas).AreaID);
+            Assert.Equal(2, al.Areas[0].TimeZone);
             var tz2 = Assert.Single(back.ListofTimeZone);
             Assert.Equal(2, tz2.Number);
             Assert.Equal(tz.Name, tz2.Name);
