@@ -6,7 +6,7 @@ namespace RubiconSrv.Data
     /// <summary>
     /// Уровень доступа (файлы 0x6000-0x60FF, версия 4: 0x9000-0x9FFF): [номер][флаги: бит 0 - запрет][количество областей][области по 3 байта]
     /// </summary>
-    public class AccessLevel : ConfigObject
+    public class AccessLevel : Object
     {
         public const int DATALENGTH = 3;
         public const ushort FIRST_ID_V4 = 0x9000;

@@ -113,6 +113,18 @@ namespace RubiconSrv.Data
         public bool ProjectViewStatistic { get; set; }
         public bool ProjectViewAreaStatus { get; set; }
         public bool PacketWriteConfig { get; set; }
+        //пакетная загрузка: файл пакета и его версия (0 - V3, 1 - V4), что загружать
+        public string PacketFile { get; set; } = "";
+        public int PacketFileSrcVar { get; set; }
+        public bool PacketWriteConfigArea { get; set; }
+        public int PacketWriteConfigAreaI { get; set; }
+        public bool PacketWriteConfigAreaState { get; set; }
+        public bool PacketWriteConfigClear { get; set; }
+        public bool PacketWriteConfigUser { get; set; }
+        //сравнение конфигурации: куда сохранять XML и JSON ("" - не сохранять), сообщать о сравнении
+        public string ComparePath { get; set; } = "";
+        public string JSONPath { get; set; } = "";
+        public bool ProjectInfLog { get; set; }
         #endregion
 
         public RubiconConfig(RubiconLink.FirmwareVersion.HW_BASE_VERSION version = RubiconLink.FirmwareVersion.HW_BASE_VERSION.NONE)

@@ -7,7 +7,7 @@ namespace RubiconSrv.Data
     /// <summary>
     /// Объект конфигурации, которым можно управлять в приборе (область, ТСО)
     /// </summary>
-    public class RubiconConfigObject : ConfigObject
+    public class RubiconConfigObject : Object
     {
         private SNID m_SNID;
         private NDID m_NDID;

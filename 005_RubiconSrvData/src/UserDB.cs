@@ -8,7 +8,7 @@ namespace RubiconSrv.Data
     /// Пользователь базы данных прибора (файл 0x1040): [номер u16][имя 32 байта][уровень доступа][резерв]
     /// [ключ Touch Memory u64][ключ Wiegand u64] (0 - ключа нет)
     /// </summary>
-    public class UserDB : ConfigObject
+    public class UserDB : Object
     {
         public const int NAMELENGTH = 32;
         public const int DATALENGTH = 2 + NAMELENGTH + 2 + 8 + 8;

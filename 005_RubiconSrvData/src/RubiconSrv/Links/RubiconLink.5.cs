@@ -725,7 +725,7 @@ namespace RubiconSrv.Links
         /// </summary>
         /// <param name="str">Объект</param>
         /// <returns>Данные</returns>
-        internal static byte[] StructToByteArray(Object str)
+        internal static byte[] StructToByteArray(object str)
         {
             if (str == null)
             {
