@@ -38,10 +38,11 @@ namespace RubiconTests
             return port;
         }
 
-        // As RubiconCtrl.bConnect_Click: ChangeConnectionProperties, Connect; ConnectStateChanged reports the result
+        // As Helper.CreateNewConfig (only-config mode: no control licence) and RubiconCtrl.bConnect_Click:
+        // ChangeConnectionProperties, Connect; ConnectStateChanged reports the result
         RubiconLink Link(ushort serial, HW version, RubiconConfig cfg, out BlockingCollection<(bool, string)> states)
         {
-            var link = new RubiconLink(2, serial, serial, version);
+            var link = new RubiconLink(2, serial, serial, version) { IsOnlyConfigMode = true };
             var st = states = new BlockingCollection<(bool, string)>();
             link.ConnectStateChanged += (state, id, err) => st.Add((state, err));
             link.ChangeConnectionProperties(cfg);
@@ -149,7 +150,7 @@ namespace RubiconTests
         [Theory]
         [InlineData(0x10u)]
         [InlineData(0x30u)]
-        public void AreaCommandBringsEventAndStatus(uint hw)
+        public void AreaCommandBringsEventButNoStatusWithoutLicence(uint hw)
         {
             var panel = NewPanel((ushort)(1307 + hw), hw);
             var link = Connected(panel, hw == 0x30 ? HW.PPKE9 : HW.PPKM);
@@ -166,8 +167,9 @@ namespace RubiconTests
             var ev = Next(events);
             Assert.Equal((CMDCODE.CMDCODE_ARM, (ushort)7), (ev.Command, ev.UserNum));
             Assert.Equal(0x4002, link.WithoutSnid ? ev.area.ID : ev.snidDest.ID);
-            var st = Next(statuses);
-            Assert.Equal(((ushort)0x4002, true), (st.Item1, st.Item2.AlarmEnabled));
+            // the panel's new statuses are not pulled and control is refused in only-config mode
+            Assert.False(statuses.TryTake(out _, 1000));
+            Assert.Equal(RETCODE.RC_ONLYCONFIG, link.DoResetSystem(0));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace RubiconTests
         RubiconLink Connect(PanelStandIn.Panel panel, ulong id, RubiconLink.FirmwareVersion.HW_BASE_VERSION version = RubiconLink.FirmwareVersion.HW_BASE_VERSION.NONE)
         {
             var cfg = new RubiconConfig { SerialNumber = panel.Serial, ConnType = RubiconLink.CONNECTIONKIND.CN_ETHERNET, HostName = "127.0.0.1", HostPort = panel.Listen() };
-            var link = new RubiconLink(2, panel.Serial, id, version);
+            var link = new RubiconLink(2, panel.Serial, id, version) { IsOnlyConfigMode = true }; // as Helper.CreateNewConfig
             m_Cleanup.Add(panel.Stop);
             m_Cleanup.Insert(0, link.DisConnect);
             link.ChangeConnectionProperties(cfg);

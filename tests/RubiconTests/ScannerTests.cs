@@ -53,7 +53,7 @@ namespace RubiconTests
             panel.AddDevice(1, A2DPI, 1003, 3, new Dictionary<byte, uint> { { 7, 25 } });
             panel.AddDevice(1, A2DPI, 1005, 5, new Dictionary<byte, uint> { { 7, 0x12345678 } });
             var rc = new RubiconConfig { SerialNumber = serial, ConnType = RubiconLink.CONNECTIONKIND.CN_ETHERNET, HostName = "127.0.0.1", HostPort = panel.Listen() };
-            var link = new RubiconLink(2, serial, serial);
+            var link = new RubiconLink(2, serial, serial) { IsOnlyConfigMode = true }; // as Helper.CreateNewConfig
             try
             {
                 link.ChangeConnectionProperties(rc);

@@ -139,7 +139,7 @@ namespace RubiconTests
             const ushort serial = 1206;
             var panel = new PanelStandIn.Panel(serial, 0x10);
             var cfg = new RubiconConfig { SerialNumber = serial, ConnType = RubiconLink.CONNECTIONKIND.CN_ETHERNET, HostName = "127.0.0.1", HostPort = panel.Listen() };
-            var link = new RubiconLink(2, serial, serial);
+            var link = new RubiconLink(2, serial, serial) { IsOnlyConfigMode = true }; // as Helper.CreateNewConfig
             try
             {
                 link.ChangeConnectionProperties(cfg);
