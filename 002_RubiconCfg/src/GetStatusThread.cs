@@ -26,7 +26,7 @@ namespace RubiconCfg
             get
             {
                 String str = "";
-                if ( status.ErrorCode != ERRORCODE.ERR_NONE )
+                if ( status.ErrorCode != ERRORCODE.CODE_NOT_USED )
                     str = RubiconLink.ConvertErrorCodeToString( status.ErrorCode );
 
                 return str;

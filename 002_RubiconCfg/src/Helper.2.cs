@@ -7,7 +7,7 @@ using RubiconSrv.Links;
 
 namespace RubiconCfg
 {
-    static class Helper
+    static partial class Helper
     {
         public static void ShowConfigurationDifferences(RubiconVisualObject rvo, List<IFilepackable> realFiles)
         {
@@ -50,32 +50,32 @@ namespace RubiconCfg
             {
                 return "Ошибка конфигурации (попробуйте записать область)";
             }
-            if(Status.ExtinguichingState!=ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_DISABLED)
+            if(Status.ExtinguichingState!=ExtendedStatus.EXTINGUISHINGSTATE.FS_AUTO_OFF)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_FINISHED)
+                if(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_END_OF_EXTINGUICHING)
                 {
                     result+="Пожаротушение закончено";
                 }
-                else if(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_EVAC)
+                else if(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_EVACUATION)
                 {
                     result+="Идет эвакуация";
                 }
-                else if(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_FLOWING)
+                else if(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_EXTINGUICHING)
                 {
                     result+="Идет пожаротушение";
                 }
             }
-            if(Status.FireState!=ExtendedStatus.FIRESTATE.FIRE_DISABLE)
+            if(Status.FireState!=ExtendedStatus.FIRESTATE.FS_NORME)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ATTENTION)
+                if(Status.FireState==ExtendedStatus.FIRESTATE.FS_ATTENTION)
                 {
                     result+="Пожар 1 (Внимание)";
                 }
@@ -84,26 +84,26 @@ namespace RubiconCfg
                     result+="Пожар 2 (Пожар)";
                 }
             }
-            if(Status.AlarmState!=ExtendedStatus.ALARMSTATE.ALARM_DISABLED)
+            if(Status.AlarmState!=ExtendedStatus.ALARMSTATE.AS_NORME)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SECURITY)
+                if(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_BURGLARY)
                 {
                     result+="Проникновение";
                 }
-                else if(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_TREWOGA)
+                else if(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_ALARM)
                 {
                     result+="Тревога";
                 }
-                else if(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SILENT)
+                else if(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_SILENTALARM)
                 {
                     result+="Тихая тревога";
                 }
             }
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
                 if(result!="")
                 {
@@ -151,7 +151,7 @@ namespace RubiconCfg
                 }
                 result+="Сброс (попытка восстановления)";
             }
-            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.BYPASS_DISABLED)
+            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.NOT)
             {
                 if(result!="")
                 {
@@ -171,27 +171,27 @@ namespace RubiconCfg
             {
                 return RubiconEventObject.COLORTYPE.COLOR_FAULT;
             }
-            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.BYPASS_DISABLED)
+            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.NOT)
             {
                 return RubiconEventObject.COLORTYPE.COLOR_BYPASS;
             }
-            if(Status.FireState!=ExtendedStatus.FIRESTATE.FIRE_DISABLE)
+            if(Status.FireState!=ExtendedStatus.FIRESTATE.FS_NORME)
             {
-                if(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ATTENTION)
+                if(Status.FireState==ExtendedStatus.FIRESTATE.FS_ATTENTION)
                 {
                     return RubiconEventObject.COLORTYPE.COLOR_FIRE;
                 }
                 return RubiconEventObject.COLORTYPE.COLOR_FIRE;
             }
-            if(Status.AlarmState!=ExtendedStatus.ALARMSTATE.ALARM_DISABLED)
+            if(Status.AlarmState!=ExtendedStatus.ALARMSTATE.AS_NORME)
             {
                 return RubiconEventObject.COLORTYPE.COLOR_ALARM;
             }
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
                 return RubiconEventObject.COLORTYPE.COLOR_FAULT;
             }
-            if(Status.APState!=ExtendedStatus.ACCPOINTSTATE.ACCPOINT_DISABLE)
+            if(Status.APState!=ExtendedStatus.ACCPOINTSTATE.NORM)
             {
                 return RubiconEventObject.COLORTYPE.COLOR_TECH;
             }
@@ -215,23 +215,23 @@ namespace RubiconCfg
             {
                 return RubiconEventObject.COLORTYPE.COLOR_FAULT;
             }
-            if(Status.ExtinguichingState!=ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_DISABLED)
+            if(Status.ExtinguichingState!=ExtendedStatus.EXTINGUISHINGSTATE.FS_AUTO_OFF)
             {
                 return RubiconEventObject.COLORTYPE.COLOR_FIRE;
             }
-            if(Status.FireState!=ExtendedStatus.FIRESTATE.FIRE_DISABLE)
+            if(Status.FireState!=ExtendedStatus.FIRESTATE.FS_NORME)
             {
-                if(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ATTENTION)
+                if(Status.FireState==ExtendedStatus.FIRESTATE.FS_ATTENTION)
                 {
                     return RubiconEventObject.COLORTYPE.COLOR_FIRE;
                 }
                 return RubiconEventObject.COLORTYPE.COLOR_FIRE;
             }
-            if(Status.AlarmState!=ExtendedStatus.ALARMSTATE.ALARM_DISABLED)
+            if(Status.AlarmState!=ExtendedStatus.ALARMSTATE.AS_NORME)
             {
                 return RubiconEventObject.COLORTYPE.COLOR_ALARM;
             }
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
                 return RubiconEventObject.COLORTYPE.COLOR_FAULT;
             }
@@ -255,7 +255,7 @@ namespace RubiconCfg
             {
                 return RubiconEventObject.COLORTYPE.COLOR_NOT_READY;
             }
-            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.BYPASS_DISABLED)
+            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.NOT)
             {
                 return RubiconEventObject.COLORTYPE.COLOR_BYPASS;
             }
@@ -268,13 +268,13 @@ namespace RubiconCfg
             {
                 return "Ошибка конфигурации (попробуйте записать область)";
             }
-            if(Status.FireState!=ExtendedStatus.FIRESTATE.FIRE_DISABLE)
+            if(Status.FireState!=ExtendedStatus.FIRESTATE.FS_NORME)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ATTENTION)
+                if(Status.FireState==ExtendedStatus.FIRESTATE.FS_ATTENTION)
                 {
                     result+="Пожар";
                 }
@@ -283,74 +283,74 @@ namespace RubiconCfg
                     result+="Пожар 2";
                 }
             }
-            if(Status.AlarmState!=ExtendedStatus.ALARMSTATE.ALARM_DISABLED)
+            if(Status.AlarmState!=ExtendedStatus.ALARMSTATE.AS_NORME)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SECURITY)
+                if(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_BURGLARY)
                 {
                     result+="Проникновение";
                 }
-                else if(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_TREWOGA)
+                else if(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_ALARM)
                 {
                     result+="Тревога";
                 }
-                else if(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SILENT)
+                else if(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_SILENTALARM)
                 {
                     result+="Тихая тревога";
                 }
             }
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TROUBLE_WARNING)
+                if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TS_WARNING)
                 {
                     result+="Предупреждение";
                 }
-                else if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TROUBLE_FAULT)
+                else if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TS_TROUBLE)
                 {
                     result+="Неисправность";
                 }
-                else if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TROUBLE_DEVICE)
+                else if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TS_LOSTCONNECTION)
                 {
                     result+="Нет связи";
                 }
             }
-            if(Status.APState!=ExtendedStatus.ACCPOINTSTATE.ACCPOINT_DISABLE)
+            if(Status.APState!=ExtendedStatus.ACCPOINTSTATE.NORM)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.APState==ExtendedStatus.ACCPOINTSTATE.ACCPOINT_ACCESSED)
+                if(Status.APState==ExtendedStatus.ACCPOINTSTATE.BLOCKED)
                 {
                     result+="Заблокирована";
                 }
-                else if(Status.APState==ExtendedStatus.ACCPOINTSTATE.ACCPOINT_NOACCESS)
+                else if(Status.APState==ExtendedStatus.ACCPOINTSTATE.DEBLOCKED)
                 {
                     result+="Разблокирована";
                 }
             }
-            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.BYPASS_DISABLED)
+            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.NOT)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.Bypass==ExtendedStatus.BYPASSSTATE.BYPASS_SERVICED)
+                if(Status.Bypass==ExtendedStatus.BYPASSSTATE.DISABLE)
                 {
                     result+="В ремонте";
                 }
-                else if(Status.Bypass==ExtendedStatus.BYPASSSTATE.BYPASS_TILLOFF)
+                else if(Status.Bypass==ExtendedStatus.BYPASSSTATE.DISABLE_BY_ARM)
                 {
                     result+="Обойден до снятия";
                 }
-                else if(Status.Bypass==ExtendedStatus.BYPASSSTATE.BYPASS_TILLON)
+                else if(Status.Bypass==ExtendedStatus.BYPASSSTATE.DISABLE_BY_RESTORE)
                 {
                     result+="Обойден до восстановления";
                 }
@@ -395,7 +395,7 @@ namespace RubiconCfg
         }
         private static string GetWireHintString(ERRORCODE ErrorCode)
         {
-            if(ErrorCode==ERRORCODE.NORMA)
+            if(ErrorCode==ERRORCODE.CODE_NOT_USED)
             {
                 return "Норма";
             }
@@ -408,21 +408,21 @@ namespace RubiconCfg
             {
                 return "Ошибка конфигурации (попробуйте записать сетевое устройство)";
             }
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
                 if(result!="")
                 {
                     result+=", ";
                 }
-                if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TROUBLE_WARNING)
+                if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TS_WARNING)
                 {
                     result+="Предупреждение";
                 }
-                else if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TROUBLE_FAULT)
+                else if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TS_TROUBLE)
                 {
                     result+="Неисправность";
                 }
-                else if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TROUBLE_DEVICE)
+                else if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TS_LOSTCONNECTION)
                 {
                     result+="Нет связи";
                 }
@@ -439,7 +439,7 @@ namespace RubiconCfg
         }
         private static string GetTCOStatusString(ERRORCODE ErrorCode)
         {
-            if(ErrorCode==ERRORCODE.NORMA)
+            if(ErrorCode==ERRORCODE.CODE_NOT_USED)
             {
                 return "";
             }
@@ -447,19 +447,19 @@ namespace RubiconCfg
         }
         private static string GetAreaImageStatus(ExtendedStatus Status)
         {
-            if((Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_FINISHED)||(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_EVAC)||(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_FLOWING)||(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ON))
+            if((Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_END_OF_EXTINGUICHING)||(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_EVACUATION)||(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_EXTINGUICHING)||(Status.FireState==ExtendedStatus.FIRESTATE.FS_FIRE))
             {
                 return "Images\\AreaFire.png";
             }
-            if(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ATTENTION)
+            if(Status.FireState==ExtendedStatus.FIRESTATE.FS_ATTENTION)
             {
                 return "Images\\AreaAttention.png";
             }
-            if((Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_TREWOGA)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SILENT)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SECURITY))
+            if((Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_ALARM)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_SILENTALARM)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_BURGLARY))
             {
                 return "Images\\AreaAlarm.png";
             }
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
                 return "Images\\AreaFault.png";
             }
@@ -471,7 +471,7 @@ namespace RubiconCfg
             {
                 return "Images\\AreaNotReady.png";
             }
-            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.BYPASS_DISABLED)
+            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.NOT)
             {
                 return "Images\\AreaBypass.png";
             }
@@ -479,19 +479,19 @@ namespace RubiconCfg
         }
         private static string GetAreaLinkImageStatus(ExtendedStatus Status)
         {
-            if((Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_FINISHED)||(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_EVAC)||(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.EXTINGUISHING_FLOWING)||(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ON))
+            if((Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_END_OF_EXTINGUICHING)||(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_EVACUATION)||(Status.ExtinguichingState==ExtendedStatus.EXTINGUISHINGSTATE.FS_EXTINGUICHING)||(Status.FireState==ExtendedStatus.FIRESTATE.FS_FIRE))
             {
                 return "Images\\AreaFireLink.png";
             }
-            if(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ATTENTION)
+            if(Status.FireState==ExtendedStatus.FIRESTATE.FS_ATTENTION)
             {
                 return "Images\\AreaAttentionLink.png";
             }
-            if((Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_TREWOGA)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SILENT)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SECURITY))
+            if((Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_ALARM)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_SILENTALARM)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_BURGLARY))
             {
                 return "Images\\AreaAlarmLink.png";
             }
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
                 return "Images\\AreaFaultLink.png";
             }
@@ -503,7 +503,7 @@ namespace RubiconCfg
             {
                 return "Images\\AreaNotReadyLink.png";
             }
-            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.BYPASS_DISABLED)
+            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.NOT)
             {
                 return "Images\\AreaBypassLink.png";
             }
@@ -511,25 +511,25 @@ namespace RubiconCfg
         }
         private static string GetTCOImageStatus(ExtendedStatus Status)
         {
-            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.BYPASS_DISABLED)
+            if(Status.Bypass!=ExtendedStatus.BYPASSSTATE.NOT)
             {
                 return "Images\\TcoBypass.png";
             }
-            if(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ON)
+            if(Status.FireState==ExtendedStatus.FIRESTATE.FS_FIRE)
             {
                 return "Images\\TcoFire.png";
             }
-            if(Status.FireState==ExtendedStatus.FIRESTATE.FIRE_ATTENTION)
+            if(Status.FireState==ExtendedStatus.FIRESTATE.FS_ATTENTION)
             {
                 return "Images\\TcoAttention.png";
             }
-            if((Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_TREWOGA)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SILENT)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.ALARM_SECURITY))
+            if((Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_ALARM)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_SILENTALARM)||(Status.AlarmState==ExtendedStatus.ALARMSTATE.AS_BURGLARY))
             {
                 return "Images\\TcoAlarm.png";
             }
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
-                if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TROUBLE_DEVICE)
+                if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TS_LOSTCONNECTION)
                 {
                     return "Images\\TcoDisconnected.png";
                 }
@@ -543,9 +543,9 @@ namespace RubiconCfg
             {
                 return "Images\\TcoOn.png";
             }
-            if(Status.APState!=ExtendedStatus.ACCPOINTSTATE.ACCPOINT_DISABLE)
+            if(Status.APState!=ExtendedStatus.ACCPOINTSTATE.NORM)
             {
-                if(Status.APState==ExtendedStatus.ACCPOINTSTATE.ACCPOINT_ACCESSED)
+                if(Status.APState==ExtendedStatus.ACCPOINTSTATE.BLOCKED)
                 {
                     return "Images\\TcoBlocked.png";
                 }
@@ -563,9 +563,9 @@ namespace RubiconCfg
         }
         private static string GetNDImageStatus(ExtendedStatus Status)
         {
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
-                if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TROUBLE_DEVICE)
+                if(Status.TroubleState==ExtendedStatus.TROUBLESTATE.TS_LOSTCONNECTION)
                 {
                     return "Images\\Rs485DeviceDisconnected.png";
                 }
@@ -575,7 +575,7 @@ namespace RubiconCfg
         }
         private static string GetWireImageStatus(ExtendedStatus Status)
         {
-            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TROUBLE_DISABLE)
+            if(Status.TroubleState!=ExtendedStatus.TROUBLESTATE.TS_NORME)
             {
                 return "Images\\AddressWireFault.png";
             }
@@ -677,7 +677,7 @@ namespace RubiconCfg
                     rvo.StatusString=Helper.GetTCOStatusString(requestedStatus.ErrorCode);
                 }
             }
-            if(hardware.HWType==HARDWARETYPE.RUBICON_WR)
+            if(hardware.HWType==HARDWARETYPE.HT_KA2)
             {
                 foreach(RubiconVisualObject rvo1 in rvo.Children)
                 {
@@ -701,7 +701,7 @@ namespace RubiconCfg
             {
                 if(rvo.Content.GetType() == typeof(VIRTOBJECTTYPE))
                 {
-                    if(((VIRTOBJECTTYPE) rvo.Content) == VIRTOBJECTTYPE.VOT_AREA)
+                    if(((VIRTOBJECTTYPE) rvo.Content) == VIRTOBJECTTYPE.VOT_AREAS)
                     {
                         foreach(RubiconVisualObject rvo2 in rvo.Children)
                         {
@@ -729,7 +729,7 @@ namespace RubiconCfg
                     {
                         try
                         {
-                            uint normaId=(new HardwareID(HARDWARETYPE.RUBICON_AI,
+                            uint normaId=(new HardwareID(HARDWARETYPE.HT_PPK,
                                                          (ushort)((RubiconConfig)parent.Content).SerialNumber)).ComplexID;
                             Helper.ShowWireStatuses(rvo2, statuses, normaId);
                         }
@@ -839,7 +839,7 @@ namespace RubiconCfg
                     rvo.StatusString=Helper.GetTCOStatusString(requestedStatus.ErrorCode);
                 }
             }
-            if(hardware.HWType==HARDWARETYPE.RUBICON_WR)
+            if(hardware.HWType==HARDWARETYPE.HT_KA2)
             {
                 foreach(RubiconVisualObject rvo1 in rvo.Children)
                 {
@@ -853,7 +853,7 @@ namespace RubiconCfg
             {
                 if(rvo.Content.GetType() == typeof(VIRTOBJECTTYPE))
                 {
-                    if(((VIRTOBJECTTYPE) rvo.Content) == VIRTOBJECTTYPE.VOT_AREA)
+                    if(((VIRTOBJECTTYPE) rvo.Content) == VIRTOBJECTTYPE.VOT_AREAS)
                     {
                         foreach(RubiconVisualObject rvo2 in rvo.Children)
                         {

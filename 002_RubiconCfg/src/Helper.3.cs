@@ -70,7 +70,7 @@ namespace RubiconCfg {
 
 						if (rvoIntIntrfc == null || rvoModem == null || rvoEth == null || rvoScripts == null || rvoService == null || rvoPeripheries == null || rvoPUDP == null) return;
 						switch (version) {
-            case RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER:
+            case RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPK:
                 rvoIntIntrfc.Visible = Visibility.Visible;
                 rvoModem.Visible = Visibility.Collapsed;
                 rvoEth.Visible = Visibility.Collapsed;
@@ -84,7 +84,7 @@ namespace RubiconCfg {
                 }
 								break;
 
-            case RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_KA:
+            case RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKM:
                 rvoIntIntrfc.Visible = Visibility.Visible;
                 rvoModem.Visible = Visibility.Collapsed;
                 rvoEth.Visible = Visibility.Collapsed;
@@ -98,7 +98,7 @@ namespace RubiconCfg {
                 }
 								break;
 
-						case RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_KA2:
+						case RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE:
                 rvoIntIntrfc.Visible = Visibility.Visible;
                 rvoModem.Visible = Visibility.Visible;
                 rvoEth.Visible = Visibility.Visible;
@@ -112,7 +112,7 @@ namespace RubiconCfg {
                 }
 								break;
 
-            case RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_ETHERNET:
+            case RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKTEBOX:
                 rvoIntIntrfc.Visible = Visibility.Collapsed;
                 rvoModem.Visible = Visibility.Visible;
                 rvoEth.Visible = Visibility.Visible;
@@ -126,7 +126,7 @@ namespace RubiconCfg {
                 }
 								break;
 
-            case RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE:
+            case RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9:
                 rvoIntIntrfc.Visible = Visibility.Collapsed;
                 rvoModem.Visible = Visibility.Visible;
                 rvoEth.Visible = Visibility.Visible;
@@ -143,11 +143,11 @@ namespace RubiconCfg {
 						link = null; prm = 0;
 						if (rvo.Content is RubiconConfig) {
 								link = ((ConfigObject) (rvo.Content as RubiconConfig)).Rubicon;
-								if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE) {
-										req = RubiconLink.CONFIGURATIONREQUEST.F_PP_XML;
+								if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9) {
+										req = RubiconLink.CONFIGURATIONREQUEST.ALL_V4;
 								}
 								else {
-										req = RubiconLink.CONFIGURATIONREQUEST.F_CONFIG_XML;
+										req = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;
 								}
 						}
             else if (rvo.Content is AISettings || rvo.Content is RS485Settings || rvo.Content is RS485Line || rvo.Content is CommonSettings ||
@@ -156,53 +156,53 @@ namespace RubiconCfg {
 								link = ((ConfigObject) (rvo.Parent.Content as RubiconConfig)).Rubicon;
                 if (rvo.Content is PeripheryConf)
                 {
-                  req = RubiconLink.CONFIGURATIONREQUEST.F_PERIPHERY;
+                  req = RubiconLink.CONFIGURATIONREQUEST.PERIPHERYCONF;
                 }
                 if (rvo.Content is AISettings )
                 {
-                  req = RubiconLink.CONFIGURATIONREQUEST.F_AII_CONFIG_XML;
+                  req = RubiconLink.CONFIGURATIONREQUEST.AISETTINGS;
 				}
 				else if (rvo.Content is RS485Settings) {
-						req = RubiconLink.CONFIGURATIONREQUEST.F_LINE_CONFIG_XML;
+						req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS;
 				}
 				else if (rvo.Content is RS485Line) {
 						RS485Line l = rvo.Content as RS485Line;
 						switch (l.Line) {
 						case 1:
-								req = RubiconLink.CONFIGURATIONREQUEST.F_LINE1_CONFIG_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_1;
 								break;
 						case 2:
-								req = RubiconLink.CONFIGURATIONREQUEST.F_LINE2_CONFIG_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_2;
 								break;
 						case 3:
-								req = RubiconLink.CONFIGURATIONREQUEST.F_LINE3_CONFIG_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_3;
 								break;
 						}
 				}
 				else if (rvo.Content is CommonSettings) {
-						req = RubiconLink.CONFIGURATIONREQUEST.F_COMMON_CONFIG_XML;
+						req = RubiconLink.CONFIGURATIONREQUEST.COM_SETTINGS;
 				}
 				else if (rvo.Content is Calendar) {
-						req = RubiconLink.CONFIGURATIONREQUEST.F_CALENDAR_XML;
+						req = RubiconLink.CONFIGURATIONREQUEST.CALENDAR;
 				}
 				else if (rvo.Content is IPDeviceSettings) {
 				    if(param=="all")
 				    {
-				        req = RubiconLink.CONFIGURATIONREQUEST.F_CANIPDEV2_CONFIG_XML;
+				        req = RubiconLink.CONFIGURATIONREQUEST.IP_DEVICES;
 				    }
 				    else
 				    {
-				      req = RubiconLink.CONFIGURATIONREQUEST.F_CANIPDEV_CONFIG_XML;
+				      req = RubiconLink.CONFIGURATIONREQUEST.IPSETTINGS;
 				    }
 				}
 				else if (rvo.Content is RS232Settings) {
-						req = RubiconLink.CONFIGURATIONREQUEST.F_MODEM_CONFIG_XML;
+						req = RubiconLink.CONFIGURATIONREQUEST.RS232_SETTINGS;
 				}
 				else if (rvo.Content is SMSCommands) {
-						req = RubiconLink.CONFIGURATIONREQUEST.F_SERVICE_CONFIG_XML;
+						req = RubiconLink.CONFIGURATIONREQUEST.SMS;
 				}
 				else if (rvo.Content is UDPServerSettings) {
-						req = RubiconLink.CONFIGURATIONREQUEST.F_PUDP_CONFIG_XML;
+						req = RubiconLink.CONFIGURATIONREQUEST.UDPSETTINGS;
 				}
 				}
 				else if (rvo.Content is VIRTOBJECTTYPE) {
@@ -216,31 +216,31 @@ namespace RubiconCfg {
 
 								switch (vot) {
 								case VIRTOBJECTTYPE.VOT_AREAS:
-										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE) {
-												req = RubiconLink.CONFIGURATIONREQUEST.F_AREAS_PP_XML;
+										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9) {
+												req = RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V4;
 										}
 										else {
-												req = RubiconLink.CONFIGURATIONREQUEST.F_AREAS_XML;
+												req = RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V2;
 										}
 										break;
 								case VIRTOBJECTTYPE.VOT_AL:
-										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE) {
-												req = RubiconLink.CONFIGURATIONREQUEST.F_AL_PP_XML;
+										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9) {
+												req = RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS_V4;
 										}
 										else {
-												req = RubiconLink.CONFIGURATIONREQUEST.F_AL_XML;
+												req = RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS;
 										}
 										break;
 								case VIRTOBJECTTYPE.VOT_USERS:
-										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE) {
-												req = RubiconLink.CONFIGURATIONREQUEST.F_USERS_PP_XML;
+										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9) {
+												req = RubiconLink.CONFIGURATIONREQUEST.USERS_V4;
 										}
 										else {
-												req = RubiconLink.CONFIGURATIONREQUEST.F_USERS_XML;
+												req = RubiconLink.CONFIGURATIONREQUEST.USERS_V2;
 										}
 										break;
 								case VIRTOBJECTTYPE.VOT_SCRIPTS:
-										req = RubiconLink.CONFIGURATIONREQUEST.F_SCRIPTS_XML;
+										req = RubiconLink.CONFIGURATIONREQUEST.SCRIPTS;
 										break;
 								}
 								break;
@@ -249,37 +249,37 @@ namespace RubiconCfg {
 				else if (rvo.Content is Area || rvo.Content is AccessLevel || rvo.Content is Script || rvo.Content is UserDB || rvo.Content is TimeZone || (rvo.Content is WireSettingsMerge && rvo.Parent.Content is AISettings)) {
 						link = ((ConfigObject) (rvo.Parent.Parent.Content as RubiconConfig)).Rubicon;
 						if (rvo.Content is Area) {
-								req = RubiconLink.CONFIGURATIONREQUEST.F_AREA_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.ONE_AREA;
 								prm = (rvo.Content as Area).AreaID;
 						}
 						else if (rvo.Content is AccessLevel) {
-								if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE) {
-										req = RubiconLink.CONFIGURATIONREQUEST.F_AL_PP_XML;
+								if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9) {
+										req = RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS_V4;
 								}
 								else {
-										req = RubiconLink.CONFIGURATIONREQUEST.F_AL_XML;
+										req = RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS;
 								}
-								prm = (ulong) (0x6000 | (rvo.Content as AccessLevel).ID);
+								prm = (ulong) (rvo.Content as AccessLevel).FullId;
 						}
 						else if (rvo.Content is Script) {
-								req = RubiconLink.CONFIGURATIONREQUEST.F_SCRIPTS_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.SCRIPTS;
 								prm = (rvo.Content as Script).FileID;
 						}
 						else if (rvo.Content is UserDB) {
-								if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE) {
-										req = RubiconLink.CONFIGURATIONREQUEST.F_USERS_PP_XML;
+								if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9) {
+										req = RubiconLink.CONFIGURATIONREQUEST.USERS_V4;
 								}
 								else {
-										req = RubiconLink.CONFIGURATIONREQUEST.F_USERS_XML;
+										req = RubiconLink.CONFIGURATIONREQUEST.USERS_V2;
 								}
 								prm = 0;
 						}
 						else if (rvo.Content is TimeZone) {
-								req = RubiconLink.CONFIGURATIONREQUEST.F_TIMEZONE_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.TIMEZONE;
 								prm = (ulong) (0x6200 | (rvo.Content as TimeZone).Number);
 						}
 						else if (rvo.Content is WireSettingsMerge) {
-								req = RubiconLink.CONFIGURATIONREQUEST.F_WIRE_CONFIG_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.WIRESETTINGS_V2;
 								prm = (rvo.Name.IndexOf(Resources.Wire1) >= 0) ? 1UL : 2UL;
 						}
 				}
@@ -290,16 +290,16 @@ namespace RubiconCfg {
 						link = ((ConfigObject) (rvo.Parent.Parent.Content as RubiconConfig)).Rubicon;
 						prm = (rvo.Content as Hardware).FileID;
 						if (rvo.Parent.Content is RS485Line) {
-								req = RubiconLink.CONFIGURATIONREQUEST.F_HARDWARE2_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.RS485_NDEVICE;
 						}
 						else {
-								req = RubiconLink.CONFIGURATIONREQUEST.F_LINE_CONFIG_XML;
+								req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS;
 						}
 				}
                 else if (rvo.Content is IpHardware)
                 {
                     link = ((ConfigObject)(rvo.Parent.Parent.Content as RubiconConfig)).Rubicon;
-                    req = RubiconLink.CONFIGURATIONREQUEST.F_CANIPDEV2_CONFIG_XML;
+                    req = RubiconLink.CONFIGURATIONREQUEST.IP_DEVICES;
                     prm = (rvo.Content as IpHardware).FileId;
                 }
                 else if (rvo.Content is WireSettingsMerge && rvo.Parent.Content is KA2) {
@@ -310,7 +310,7 @@ namespace RubiconCfg {
 				internal static string ReadObjectFromDisk(RubiconVisualObject rvo, out RubiconLink.RubiconContent rc) {
 						string ret = null;
 						RubiconLink link = null;
-						RubiconLink.CONFIGURATIONREQUEST req = RubiconLink.CONFIGURATIONREQUEST.F_CONFIG_XML;
+						RubiconLink.CONFIGURATIONREQUEST req = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;
 						ulong prm = 0;
 
 						Helper.GetObjectToRead(rvo, out link, ref req, ref prm);
@@ -328,14 +328,14 @@ namespace RubiconCfg {
 						rc = null;
 						try {
 								RubiconLink link = null;
-								RubiconLink.CONFIGURATIONREQUEST req = RubiconLink.CONFIGURATIONREQUEST.F_CONFIG_XML;
+								RubiconLink.CONFIGURATIONREQUEST req = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;
 								ulong prm = 0;
 
 								Helper.GetObjectToRead(rvo, out link, ref req, ref prm, param: param);
 								rc = null;
 								if (link != null) {
 										if (rvo != null && rvo.Content is UserDB &&
-												(req == RubiconLink.CONFIGURATIONREQUEST.F_USERS_XML || req == RubiconLink.CONFIGURATIONREQUEST.F_USERS_PP_XML)) {
+												(req == RubiconLink.CONFIGURATIONREQUEST.USERS_V2 || req == RubiconLink.CONFIGURATIONREQUEST.USERS_V4)) {
 												RETCODE code = (rvo.Content as UserDB).DoRead(link);
 												ret = RubiconLink.ConvertRetCodeToString(code);
 												rc = new RubiconLink.RubiconContent(link.InitVersion);
@@ -382,7 +382,7 @@ namespace RubiconCfg {
 												}
 										}
 								}
-								else if (tco.DeviceID.HardwareType == HARDWARETYPE.HT_DIGITIZER) {
+								else if (tco.DeviceID.HardwareType == HARDWARETYPE.HT_PPK) {
 										foreach (RubiconVisualObject rvoI in rvoArea.Parent.Parent.Children) {
 												if (rvoI.Content is AISettings ) {
 													WireSettingsMerge ms = rvoI.Children[lineNum-1].Content as WireSettingsMerge;
@@ -392,7 +392,7 @@ namespace RubiconCfg {
 												}
 										}
 								}
-								else if (tco.DeviceID.HardwareType == HARDWARETYPE.HT_DIGITIZER_KA) {
+								else if (tco.DeviceID.HardwareType == HARDWARETYPE.HT_KA2) {
 										foreach (RubiconVisualObject rvoL in rvoArea.Parent.Parent.Children) {
 												if (rvoL.Content is RS485Settings) {
 														foreach (RubiconVisualObject rvoK in rvoL.Children) {
@@ -445,19 +445,19 @@ namespace RubiconCfg {
 				internal static string SaveObjectToDisk(RubiconVisualObject rvo, RubiconVisualObject parent, object content, ref RubiconLink.RubiconContent rc, string prm) {
 						RubiconLink link = null;
 						string ret = null;
-						RubiconLink.CONFIGURATIONREQUEST req = RubiconLink.CONFIGURATIONREQUEST.F_CONFIG_XML;
+						RubiconLink.CONFIGURATIONREQUEST req = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;
 
 						if (rvo != null) {
 								if (rvo.Content is RubiconConfig) {
 										link = ((ConfigObject) (rvo.Content as RubiconConfig)).Rubicon;
-										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE) {
-												req = RubiconLink.CONFIGURATIONREQUEST.F_PP_XML;
+										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9) {
+												req = RubiconLink.CONFIGURATIONREQUEST.ALL_V4;
 										}
 								}
 						}
 						else {
 								if (prm == "PPKE9") {
-										req = RubiconLink.CONFIGURATIONREQUEST.F_PP_XML;
+										req = RubiconLink.CONFIGURATIONREQUEST.ALL_V4;
 								}
 						}
 
@@ -469,19 +469,19 @@ namespace RubiconCfg {
 								rc.Version = link.InitVersion;
 								ret = link.WriteConfigurationToDisk(req, e, rc);
 								if (ret == "") {
-										if (req == RubiconLink.CONFIGURATIONREQUEST.F_LINE_CONFIG_XML) {
+										if (req == RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS) {
 												if (rvo != null && ret == "") {
 														rvo.State = RubiconVisualObject.OBJECTSTATE.OS_SAVED;
 												}
 										}
-										if (req == RubiconLink.CONFIGURATIONREQUEST.F_AREAS_XML || req == RubiconLink.CONFIGURATIONREQUEST.F_AREAS_PP_XML) {
+										if (req == RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V2 || req == RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V4) {
 												if (rvo != null && ret == "") {
 														foreach (RubiconVisualObject rvoObj in rvo.Children) {
 																rvoObj.State = RubiconVisualObject.OBJECTSTATE.OS_WRITED;
 														}
 												}
 										}
-										if (req == RubiconLink.CONFIGURATIONREQUEST.F_USERS_XML || req == RubiconLink.CONFIGURATIONREQUEST.F_USERS_PP_XML) {
+										if (req == RubiconLink.CONFIGURATIONREQUEST.USERS_V2 || req == RubiconLink.CONFIGURATIONREQUEST.USERS_V4) {
 												if (rvo != null && ret == "") {
 														rvo.Parent.State = RubiconVisualObject.OBJECTSTATE.OS_WRITED;
 														foreach (RubiconVisualObject rvoObj in rvo.Parent.Children) {
@@ -503,13 +503,13 @@ namespace RubiconCfg {
 				internal static string SaveObjectToDevice(RubiconVisualObject rvo, RubiconVisualObject parent, object content, ref RubiconLink.RubiconContent rc, string prm, RubiconLink.OnProgressChanged progress) {
 						RubiconLink link = null;
 						string ret = null;
-						RubiconLink.CONFIGURATIONREQUEST req = RubiconLink.CONFIGURATIONREQUEST.F_CONFIG_XML;
+						RubiconLink.CONFIGURATIONREQUEST req = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;
 
 						if (rvo != null) {
 								if (rvo.Content is RubiconConfig) {
 										link = ((ConfigObject) (rvo.Content as RubiconConfig)).Rubicon;
-										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.H_DIGITIZER_PPKE) {
-												req = RubiconLink.CONFIGURATIONREQUEST.F_PP_XML;
+										if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9) {
+												req = RubiconLink.CONFIGURATIONREQUEST.ALL_V4;
 										}
 								}
 						}
@@ -520,7 +520,7 @@ namespace RubiconCfg {
 								GetObjectToSave(ref rvo, parent, content, ref rc, prm, ref link, ref ret, ref req, ref e);
 								if (link != null) {
 										if (rvo != null && rvo.Content is UserDB &&
-												(req == RubiconLink.CONFIGURATIONREQUEST.F_USERS_XML || req == RubiconLink.CONFIGURATIONREQUEST.F_USERS_PP_XML)) {
+												(req == RubiconLink.CONFIGURATIONREQUEST.USERS_V2 || req == RubiconLink.CONFIGURATIONREQUEST.USERS_V4)) {
 												RETCODE code = (rvo.Content as UserDB).DoWrite(link);
 												ret = RubiconLink.ConvertRetCodeToString(code);
 										}

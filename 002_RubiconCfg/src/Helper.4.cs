@@ -71,7 +71,7 @@ namespace RubiconCfg
                     if (item.Content is IPDeviceSettings)
                     {
                         var rvo_tmp = item;
-                        var req_tmp = RubiconLink.CONFIGURATIONREQUEST.CRQ_SETTINGS_IP_DEVICE;
+                        var req_tmp = RubiconLink.CONFIGURATIONREQUEST.IPSETTINGS;
                         GetObjectToSave(ref rvo_tmp, rvo_tmp.Parent, rvo_tmp.Content, ref rc,
                                         prm, ref link, ref res, ref req_tmp, ref parametr);
                     }
@@ -89,29 +89,29 @@ namespace RubiconCfg
 
                         if (rc.WireSettings2.SerialNumbers.Count == 0) rc.WireSettings2 = null;
                     }
-                    if (req == RubiconLink.CONFIGURATIONREQUEST.CRQ_ALL_CONFIGURATION && item.Content is RS485Settings)
+                    if (req == RubiconLink.CONFIGURATIONREQUEST.ALL_V2 && item.Content is RS485Settings)
                     {
                         var devset = item.Content as RS485Settings;
                         devset.SetDataByDevices();
                         rc.RS485Settings = devset;
                     }
-                    if (req == RubiconLink.CONFIGURATIONREQUEST.CRQ_ALL_CONFIGURATION_V2 && item.Content is RS485Line)
+                    if (req == RubiconLink.CONFIGURATIONREQUEST.ALL_V4 && item.Content is RS485Line)
                     {
                         var rvo_tmp = item;
                         RubiconLink.CONFIGURATIONREQUEST req_tmp;
                         switch ((item.Content as RS485Line).Line)
                         {
                             case 1:
-                                req_tmp = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE1;
+                                req_tmp = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_1;
                                 break;
                             case 2:
-                                req_tmp = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE2;
+                                req_tmp = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_2;
                                 break;
                             case 3:
-                                req_tmp = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE3;
+                                req_tmp = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_3;
                                 break;
                             default:
-                                req_tmp = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE1;
+                                req_tmp = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_1;
                                 break;
                         }
                         GetObjectToSave(ref rvo_tmp, rvo_tmp.Parent, rvo_tmp.Content, ref rc,
@@ -169,7 +169,7 @@ namespace RubiconCfg
                             }                            
                             link = (parent.Parent.Content as RubiconConfig).Rubicon;
                             /* Определяем АТД - области в зависимости от версии прибора */
-                            ushort atd = (ushort)(link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.HW_3_0
+                            ushort atd = (ushort)(link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9
                                 ? 4
                                 : 3);
                             Area ar = content == null
@@ -177,48 +177,48 @@ namespace RubiconCfg
                                     : content as Area;
                             if (!ar.WithoutSnid)
                             {
-                                id = new HardwareID(HARDWARETYPE.HT_RUBICON2, (ushort)(parent.Parent.Content as RubiconConfig).SerialNumber).ComplexID;
+                                id = new HardwareID(HARDWARETYPE.HT_PPK, (ushort)(parent.Parent.Content as RubiconConfig).SerialNumber).ComplexID;
                                 ar.ObjSNID.SerialNumber = id;
                             }
                             else ar.ObjNDID.ND = 0;
 
                             rc.ListofAreaFiles = new List<AreaFile> { new AreaFile(ar, rvo != null ? GetTCOs(rvo) : new List<TCO>()) };
-                            if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.HW_3_0)
+                            if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
                             {
-                                req = RubiconLink.CONFIGURATIONREQUEST.CRQ_AREA_V2_DEFINITION;
+                                req = RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V4;
                             }
                             else
                             {
-                                req = RubiconLink.CONFIGURATIONREQUEST.CRQ_AREA_DEFINITION;
+                                req = RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V2;
                             }
                             parametr = ar.AreaID;
                             break;
 
                         case VIRTOBJECTTYPE.VOT_AL:
                             AccessLevel al = content == null
-                                    ? new AccessLevel(FindEmptyALID(parent))
+                                    ? new AccessLevel((ushort)((parent.Parent.Content as RubiconConfig).Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9 ? 4 : 0), FindEmptyALID(parent))
                                     : content as AccessLevel;
                             link = (parent.Parent.Content as RubiconConfig).Rubicon;
                             rc.ListofAccLevels = new List<AccessLevel> { al };
                             
-                            req = RubiconLink.CONFIGURATIONREQUEST.CRQ_AL;
+                            req = RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS;
                             break;
 
                         case VIRTOBJECTTYPE.VOT_USERS:
 
                             link = (parent.Parent.Content as RubiconConfig).Rubicon;
                             UserDB us = content == null
-                                    ? new UserDB(FindEmptyUsID(parent), link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.HW_3_0)
+                                    ? new UserDB(FindEmptyUsID(parent), link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
                                     : content as UserDB;
                             rc.ListofUsers_v2 = GetUserList(parent);
                             if (rvo == null)
                             {
                                 rc.ListofUsers_v2.Add(us);
                             }
-                            if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.HW_3_0)
-                                req = RubiconLink.CONFIGURATIONREQUEST.CRQ_USER;
+                            if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
+                                req = RubiconLink.CONFIGURATIONREQUEST.USERS_V4;
                             else
-                                req = RubiconLink.CONFIGURATIONREQUEST.CRQ_USER_V2;
+                                req = RubiconLink.CONFIGURATIONREQUEST.USERS_V2;
                             break;
 
                         case VIRTOBJECTTYPE.VOT_SCRIPTS:
@@ -228,7 +228,7 @@ namespace RubiconCfg
                                     : content as Script;
                             link = (parent.Parent.Content as RubiconConfig).Rubicon;
                             rc.ListofScripts = new List<Script> { sc };
-                            req = RubiconLink.CONFIGURATIONREQUEST.CRQ_SCRIPTS;
+                            req = RubiconLink.CONFIGURATIONREQUEST.SCRIPTS;
                             break;
 
                     }
@@ -240,7 +240,7 @@ namespace RubiconCfg
                         link = (parent.Content as RubiconConfig).Rubicon;
                         PeripheryConf pr = rvo.Content as PeripheryConf;
                         rc.PeripheryConf = pr;
-                        req = RubiconLink.CONFIGURATIONREQUEST.CRQ_PERIPHERAL;
+                        req = RubiconLink.CONFIGURATIONREQUEST.PERIPHERYCONF;
                     }
                     else
                     {
@@ -258,7 +258,8 @@ namespace RubiconCfg
                                         : content as TimeZone;
                                 link = (parent.Parent.Content as RubiconConfig).Rubicon;
                                 rc.ListofTimeZone = new List<TimeZone> { tm };
-                                req = RubiconLink.CONFIGURATIONREQUEST.CRQ_CALENDAR;
+                                req = RubiconLink.CONFIGURATIONREQUEST.TIMEZONE;
+                                parametr = (ulong)(0x6200 | tm.Number);
                             }
                             else
                             {
@@ -281,7 +282,7 @@ namespace RubiconCfg
                                         {
                                             ha = new BISR(line)
                                             {
-                                                ID = new HardwareID(HARDWARETYPE.HT_BIS, FindEmptyHardID(parent, HARDWARETYPE.HT_BIS))
+                                                ID = new HardwareID(HARDWARETYPE.HT_BISR, FindEmptyHardID(parent, HARDWARETYPE.HT_BISR))
                                             };
                                         }
 
@@ -289,7 +290,7 @@ namespace RubiconCfg
                                         {
                                             ha = new BIS01(line)
                                             {
-                                                ID = new HardwareID(HARDWARETYPE.HT_INDIKATORMK, FindEmptyHardID(parent, HARDWARETYPE.HT_INDIKATORMK))
+                                                ID = new HardwareID(HARDWARETYPE.HT_BIS01, FindEmptyHardID(parent, HARDWARETYPE.HT_BIS01))
                                             };
                                         }
                                         else if (prm == Resources.Device_KA2)
@@ -306,7 +307,7 @@ namespace RubiconCfg
                                         }
                                         else if (prm == Resources.Device_NCED)
                                         {
-                                            ha = new SKIU01(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_NC) };
+                                            ha = new SKIU01(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKIU01) };
                                         }
                                         else if (prm == Resources.Device_NCED02)
                                         {
@@ -318,51 +319,51 @@ namespace RubiconCfg
                                         }
                                         else if (prm == Resources.Device_PPD)
                                         {
-                                            ha = new PPD(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_PPD) };
+                                            ha = new PPD(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_PPD01_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_PUO03)
                                         {
-                                            ha = new PU03(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_PU03) };
+                                            ha = new PU03(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_PUO3_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_PUO03R)
                                         {
-                                            ha = new PUO03r(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_PUO03r) };
+                                            ha = new PUO03r(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_PUO3R_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_SKSHS01)
                                         {
-                                            ha = new SKSHS01(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_0201) };
+                                            ha = new SKSHS01(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKSHS01_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_SKSHS02)
                                         {
-                                            ha = new SKSHS02(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKSHS02) };
+                                            ha = new SKSHS02(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKSHS02_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_SKSHS04)
                                         {
-                                            ha = new SKSHS04(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKSHS04) };
+                                            ha = new SKSHS04(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKSHS04_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_SKSHS16)
                                         {
-                                            ha = new SKSHS16(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKSHS16) };
+                                            ha = new SKSHS16(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKSHS16_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_TI)
                                         {
-                                            ha = new TI(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_TI) };
+                                            ha = new TI(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_TI_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_Rk)
                                         {
-                                            ha = new RkLadoga(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_9200B) };
+                                            ha = new RkLadoga(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_RK_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_IBP)
                                         {
-                                            ha = new IBP(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_IBP) };
+                                            ha = new IBP(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_IBP_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_SKUP)
                                         {
-                                            ha = new SKUP(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKUP) };
+                                            ha = new SKUP(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_SKUP01_DEVICE) };
                                         }
                                         else if (prm == Resources.Device_PPO)
                                         {
-                                            ha = new PPO(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_PPO) };
+                                            ha = new PPO(line) { SerialNumber = FindEmptyHardID(parent, HARDWARETYPE.HT_PPO01_DEVICE) };
                                         }
 
                                         if (rs != null && ha != null)
@@ -413,14 +414,14 @@ namespace RubiconCfg
                                     {
                                         switch (line)
                                         {
-                                            case 1: req = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE1; break;
-                                            case 2: req = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE2; break;
-                                            case 3: req = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE3; break;
+                                            case 1: req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_1; break;
+                                            case 2: req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_2; break;
+                                            case 3: req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_3; break;
                                         }
                                     }
                                     else
                                     {
-                                        req = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485SETTINGS;
+                                        req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS;
                                     }
                                 }
                                 else if (rvo != null && rvo.Content is CommonSettings)
@@ -428,27 +429,27 @@ namespace RubiconCfg
                                     link = (parent.Content as RubiconConfig).Rubicon;
                                     var cs = rvo.Content as CommonSettings;
                                     rc.CommonSettings = cs;
-                                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_COMMON_DEVICE;
+                                    req = RubiconLink.CONFIGURATIONREQUEST.COM_SETTINGS;
                                 }
                                 else if (rvo != null && rvo.Content is RS232Settings)
                                 {
                                     link = (parent.Content as RubiconConfig).Rubicon;
                                     var rss = rvo.Content as RS232Settings;
                                     rc.RS232Settings = rss;
-                                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_SETTINGS_RS232;
+                                    req = RubiconLink.CONFIGURATIONREQUEST.RS232_SETTINGS;
                                 }
                                 else if (rvo != null && rvo.Content is SMSCommands)
                                 {
                                     link = (parent.Content as RubiconConfig).Rubicon;
                                     var sms = rvo.Content as SMSCommands;
                                     rc.SMSCommands = sms;
-                                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_SMS_COMMANDS;
+                                    req = RubiconLink.CONFIGURATIONREQUEST.SMS;
                                 }
                                 else if (rvo != null && rvo.Content is IPDeviceSettings)
                                 {
                                     var ipS = rvo.Content as IPDeviceSettings;
                                     rc.IPDeviceSettings = ipS;
-                                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_SETTINGS_IP_DEVICE;
+                                    req = RubiconLink.CONFIGURATIONREQUEST.IPSETTINGS;
                                     var ipHardware = new List<IpHardware>();
                                     foreach (var item in rvo.Children) 
                                     {
@@ -464,7 +465,7 @@ namespace RubiconCfg
                                     link = (parent.Content as RubiconConfig).Rubicon;
                                     var udpS = rvo.Content as UDPServerSettings;
                                     rc.UdpSettings = udpS;
-                                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_TRANSPARENT_TUNNEL_UDP;
+                                    req = RubiconLink.CONFIGURATIONREQUEST.UDPSETTINGS;
                                 }
                                 else if (parent.Content is IPDeviceSettings)
                                 {
@@ -477,7 +478,7 @@ namespace RubiconCfg
                                         if (prm == Resources.Device_PPK)
                                         {
                                             var newHa = new IpPpk();
-                                            newHa.Serial = FindEmptyIpSerial(parent, HARDWARETYPE.HT_RUBICON2);
+                                            newHa.Serial = FindEmptyIpSerial(parent, HARDWARETYPE.HT_PPK);
                                             ha = newHa;
                                         }
 
@@ -496,7 +497,7 @@ namespace RubiconCfg
                                         }
 
                                     link = (parent.Parent.Content as RubiconConfig).Rubicon;
-                                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_SETTINGS_IP_DEVICE_V2;
+                                    req = RubiconLink.CONFIGURATIONREQUEST.IP_DEVICES;
                                 }
                                 else
                                     if (rvo != null && rvo.Content is Hardware)
@@ -511,7 +512,7 @@ namespace RubiconCfg
                                         {
                                             link = (rvo.Parent.Content as RubiconConfig).Rubicon;
                                             rc.RS485Settings = rvo.Content as RS485Settings;
-                                            req = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485SETTINGS;
+                                            req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS;
                                         }
                                         else
                                             if (rvo != null && rvo.Content is RS485Line)
@@ -537,9 +538,9 @@ namespace RubiconCfg
 
                                                 switch ((int)id)
                                                 {
-                                                    case 1: req = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE1; break;
-                                                    case 2: req = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE2; break;
-                                                    case 3: req = RubiconLink.CONFIGURATIONREQUEST.CRQ_RS485LINE3; break;
+                                                    case 1: req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_1; break;
+                                                    case 2: req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_2; break;
+                                                    case 3: req = RubiconLink.CONFIGURATIONREQUEST.RS485_SETTINGS_3; break;
                                                 }
                                             }
                                             else
@@ -548,7 +549,7 @@ namespace RubiconCfg
                                                     link = (parent.Content as RubiconConfig).Rubicon;
                                                     var dt = rvo.Content as AISettings;
                                                     rc.AISettings = dt;
-                                                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_AI_DEVICE;
+                                                    req = RubiconLink.CONFIGURATIONREQUEST.AISETTINGS;
                                                 }
                                                 else
                                                     if (rvo != null && rvo.Content is WireSettingsMerge && rvo.Name.IndexOf(Resources.Wire1) >= 0 &&
@@ -557,7 +558,7 @@ namespace RubiconCfg
                                                         link = (parent.Parent.Content as RubiconConfig).Rubicon;
                                                         var ws = (rvo.Content as WireSettingsMerge).WireSettingsLocal;
                                                         rc.WireSettings1 = ws;
-                                                        req = RubiconLink.CONFIGURATIONREQUEST.CRQ_WIRE_CONTROL;
+                                                        req = RubiconLink.CONFIGURATIONREQUEST.WIRESETTINGS_V2;
                                                         parametr = 1;
                                                     }
                                                     else
@@ -567,7 +568,7 @@ namespace RubiconCfg
                                                             link = (parent.Parent.Content as RubiconConfig).Rubicon;
                                                             var ws = (rvo.Content as WireSettingsMerge).WireSettingsLocal;
                                                             rc.WireSettings2 = ws;
-                                                            req = RubiconLink.CONFIGURATIONREQUEST.CRQ_WIRE_CONTROL;
+                                                            req = RubiconLink.CONFIGURATIONREQUEST.WIRESETTINGS_V2;
                                                             parametr = 2;
                                                         }
                                                         else
@@ -590,7 +591,7 @@ namespace RubiconCfg
                     //запись списка областей и контроллера
                     link = (parent.Content as RubiconConfig).Rubicon;
                     rc.ListofAreaFiles = GetAreaFiles(rvo);
-                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_AREA_DEFINITION;
+                    req = RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V2;
                 }
 
                 if (rvo != null && rvo.Content is Calendar)
@@ -598,33 +599,33 @@ namespace RubiconCfg
                     link = (parent.Content as RubiconConfig).Rubicon;
                     rc.Calendar = rvo.Content as Calendar;
                     rc.ListofTimeZone = GetTimeZones(rvo);
-                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_CALENDAR;
+                    req = RubiconLink.CONFIGURATIONREQUEST.TIMEZONE;
                 }
 
                 if (rvo != null && rvo.Content is VIRTOBJECTTYPE && ((VIRTOBJECTTYPE)rvo.Content) == VIRTOBJECTTYPE.VOT_USERS)
                 {
                     link = (parent.Content as RubiconConfig).Rubicon;
                     rc.ListofUsers_v2 = GetUserList(rvo);
-                    if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.HW_3_0)
+                    if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
                     {
-                        req = RubiconLink.CONFIGURATIONREQUEST.CRQ_USER;
+                        req = RubiconLink.CONFIGURATIONREQUEST.USERS_V4;
                     }
                     else
                     {
-                        req = RubiconLink.CONFIGURATIONREQUEST.CRQ_USER_V2;
+                        req = RubiconLink.CONFIGURATIONREQUEST.USERS_V2;
                     }
                 }
                 if (rvo != null && rvo.Content is VIRTOBJECTTYPE && ((VIRTOBJECTTYPE)rvo.Content) == VIRTOBJECTTYPE.VOT_AL)
                 {
                     link = (parent.Content as RubiconConfig).Rubicon;
                     rc.ListofAccLevels = GetAccessLevels(rvo);
-                    if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.HW_3_0)
+                    if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
                     {
-                        req = RubiconLink.CONFIGURATIONREQUEST.CRQ_AL_V2;
+                        req = RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS_V4;
                     }
                     else
                     {
-                        req = RubiconLink.CONFIGURATIONREQUEST.CRQ_AL;
+                        req = RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS;
                     }
                 }
 
@@ -632,7 +633,7 @@ namespace RubiconCfg
                 {
                     link = (parent.Content as RubiconConfig).Rubicon;
                     rc.ListofScripts = GetScripts(rvo);
-                    req = RubiconLink.CONFIGURATIONREQUEST.CRQ_SCRIPTS;
+                    req = RubiconLink.CONFIGURATIONREQUEST.SCRIPTS;
                 }
             }
         }

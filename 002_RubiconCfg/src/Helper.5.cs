@@ -298,7 +298,7 @@ namespace RubiconCfg
 		public static ushort FindEmptyHardFileID(RubiconVisualObject parent)
 		{
 			ushort n = (ushort)0x5001;
-			if ((parent.Content as RubiconConfig).Version == RCF.HW_BASE_VERSION_3)
+			if ((parent.Content as RubiconConfig).Version == RCF.HW_BASE_VERSION.PPKE9)
 				n = (ushort)0x8001;
 
 			bool isfind;
@@ -500,6 +500,7 @@ namespace RubiconCfg
 				bool isPacketWriteConfig = false;
 				bool isProjectViewStatistic = false;
 				bool isProjectViewAreaStatus = false;
+				bool isFlag = false;
 
 				XmlNode nodeSetting = xd.DocumentElement.FirstChild;
 
@@ -515,6 +516,7 @@ namespace RubiconCfg
 						case NODE_CONTYPE: if (int.TryParse(nodeSetting.Attributes[0].Value, out val)) rubCfg.ConnType = (RubiconLink.CONNECTIONKIND)val; break;
 						case NODE_HOSTNAME: rubCfg.HostName = nodeSetting.Attributes[0].Value; break;
 						case NODE_HOSTPORT: if (int.TryParse(nodeSetting.Attributes[0].Value, out val)) rubCfg.HostPort = val; break;
+						case NODE_INCOMINGTYPE: if (int.TryParse(nodeSetting.Attributes[0].Value, out val)) rubCfg.IncomingType = (RubiconLink.INTERNETCONNECTIONKIND)val; break;
 						case NODE_PROJECTAREAENABLENUMBERS: if (!bool.TryParse(nodeSetting.Attributes[0].Value, out isProjectAreaEnableNumbers)) break;
 							rubCfg.ProjectAreaEnableNumbers = isProjectAreaEnableNumbers; break;
 						case NODE_PROJECTCOMPARECONFIG:
@@ -541,6 +543,16 @@ namespace RubiconCfg
 							else
 								rubCfg.ProjectViewAreaStatus = false;
 							break;
+						case "PacketFile": rubCfg.PacketFile = nodeSetting.Attributes[0].Value; break;
+						case "PacketFileSrcVar": if (int.TryParse(nodeSetting.Attributes[0].Value, out val)) rubCfg.PacketFileSrcVar = val; break;
+						case "PacketWriteConfigArea": if (bool.TryParse(nodeSetting.Attributes[0].Value, out isFlag)) rubCfg.PacketWriteConfigArea = isFlag; break;
+						case "PacketWriteConfigAreaI": if (int.TryParse(nodeSetting.Attributes[0].Value, out val)) rubCfg.PacketWriteConfigAreaI = val; break;
+						case "PacketWriteConfigAreaState": if (bool.TryParse(nodeSetting.Attributes[0].Value, out isFlag)) rubCfg.PacketWriteConfigAreaState = isFlag; break;
+						case "PacketWriteConfigClear": if (bool.TryParse(nodeSetting.Attributes[0].Value, out isFlag)) rubCfg.PacketWriteConfigClear = isFlag; break;
+						case "PacketWriteConfigUser": if (bool.TryParse(nodeSetting.Attributes[0].Value, out isFlag)) rubCfg.PacketWriteConfigUser = isFlag; break;
+						case "ComparePath": rubCfg.ComparePath = nodeSetting.Attributes[0].Value; break;
+						case "JSONPath": rubCfg.JSONPath = nodeSetting.Attributes[0].Value; break;
+						case "ProjectInfLog": if (bool.TryParse(nodeSetting.Attributes[0].Value, out isFlag)) rubCfg.ProjectInfLog = isFlag; break;
 					}
 					nodeSetting = nodeSetting.NextSibling;
 				}
@@ -614,6 +626,10 @@ namespace RubiconCfg
 			xmlWriter.WriteStartElement(NODE_HOSTPORT);
 			xmlWriter.WriteAttributeString("value", rubCfg.HostPort.ToString());
 			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement(NODE_INCOMINGTYPE);
+			xmlWriter.WriteAttributeString("value", ((int)rubCfg.IncomingType).ToString());
+			xmlWriter.WriteEndElement();
 		
 			xmlWriter.WriteStartElement(NODE_PROJECTAREAENABLENUMBERS);
 			xmlWriter.WriteAttributeString("value", rubCfg.ProjectAreaEnableNumbers.ToString());
@@ -633,6 +649,46 @@ namespace RubiconCfg
 
 			xmlWriter.WriteStartElement(NODE_PROJECTVIEWAREASTATUS);
 			xmlWriter.WriteAttributeString("value", rubCfg.ProjectViewAreaStatus.ToString());
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("PacketFile");
+			xmlWriter.WriteAttributeString("value", rubCfg.PacketFile);
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("PacketFileSrcVar");
+			xmlWriter.WriteAttributeString("value", rubCfg.PacketFileSrcVar.ToString());
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("PacketWriteConfigArea");
+			xmlWriter.WriteAttributeString("value", rubCfg.PacketWriteConfigArea.ToString());
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("PacketWriteConfigAreaI");
+			xmlWriter.WriteAttributeString("value", rubCfg.PacketWriteConfigAreaI.ToString());
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("PacketWriteConfigAreaState");
+			xmlWriter.WriteAttributeString("value", rubCfg.PacketWriteConfigAreaState.ToString());
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("PacketWriteConfigClear");
+			xmlWriter.WriteAttributeString("value", rubCfg.PacketWriteConfigClear.ToString());
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("PacketWriteConfigUser");
+			xmlWriter.WriteAttributeString("value", rubCfg.PacketWriteConfigUser.ToString());
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("ComparePath");
+			xmlWriter.WriteAttributeString("value", rubCfg.ComparePath);
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("JSONPath");
+			xmlWriter.WriteAttributeString("value", rubCfg.JSONPath);
+			xmlWriter.WriteEndElement();
+
+			xmlWriter.WriteStartElement("ProjectInfLog");
+			xmlWriter.WriteAttributeString("value", rubCfg.ProjectInfLog.ToString());
 			xmlWriter.WriteEndElement();
 
 			xmlWriter.WriteEndElement();

@@ -221,7 +221,7 @@ namespace RubiconCfg
 										if (cfg.Rubicon.WithoutSnid)
 											FillRequestAreaStructV4(requestV4, item, 0);
 										else
-											FillRequestAreaStruct(request, item, new HardwareID(HARDWARETYPE.PPK, (ushort)cfg.SerialNumber).ComplexID);
+											FillRequestAreaStruct(request, item, new HardwareID(HARDWARETYPE.HT_PPK, (ushort)cfg.SerialNumber).ComplexID);
 									}
 
 									new System.Threading.Thread(delegate()
@@ -253,9 +253,9 @@ namespace RubiconCfg
 													RubiconVisualObject tcos;
 													RubiconVisualObject accessLevels;
 													RubiconVisualObject access;
-													areas = item.Children[cfg.PacketFileSrcVar == 0 ? (int)VIRTOBJECTTYPE.VOT_AREAS : (int)VIRTOBJECTTYPE.VOT_AREAS_V4];
+													areas = item.Children.First(x => x.Content is VIRTOBJECTTYPE && (VIRTOBJECTTYPE)x.Content == VIRTOBJECTTYPE.VOT_AREAS);
 													tcos = areas.Children[(int)cfg.PacketWriteConfigAreaI];
-													accessLevels = item.Children[cfg.PacketFileSrcVar == 0 ? (int)VIRTOBJECTTYPE.VOT_AL : (int)VIRTOBJECTTYPE.VOT_AL_V4];
+													accessLevels = item.Children.First(x => x.Content is VIRTOBJECTTYPE && (VIRTOBJECTTYPE)x.Content == VIRTOBJECTTYPE.VOT_AL);
 													access = accessLevels.Children[(int)cfg.PacketWriteConfigAreaI];
 
 													if (cfg.PacketFileSrcVar == 0)
@@ -263,7 +263,7 @@ namespace RubiconCfg
 														if (myvis.Areas.Count > 0)
 														{
 															Area area = new Area(0, 0);
-															area.Name = myvis.Areas[0].Name;
+															area.NameEditable = myvis.Areas[0].Name;
 
 															tcos.ChangeContent(area);
 															tcos.Parent.ChangeContent(area);
@@ -282,7 +282,7 @@ namespace RubiconCfg
 														if (myvis.Areas.Count > 0)
 														{
 															Area area = new Area((ushort)2, (ushort)cfg.PacketWriteConfigAreaI);
-															area.Name = myvis.Areas[0].Name;
+															area.NameEditable = myvis.Areas[0].Name;
 
 															tcos.ChangeContent(area);
 															tcos.Parent.ChangeContent(area);
@@ -342,7 +342,7 @@ namespace RubiconCfg
 													ConfigurationXMLLoader loader = new ConfigurationXMLLoader(myvis);
 													loader.Load(fs);
 
-													RubiconVisualObject users = item.Children[cfg.PacketFileSrcVar == 0 ? (int)VIRTOBJECTTYPE.VOT_USERS : (int)VIRTOBJECTTYPE.VOT_USERS_V4];
+													RubiconVisualObject users = item.Children.First(x => x.Content is VIRTOBJECTTYPE && (VIRTOBJECTTYPE)x.Content == VIRTOBJECTTYPE.VOT_USERS);
 													RubiconVisualObject user = users.Children[0];
 
 													user.ChangeContent(cfg.PacketFileSrcVar == 0 ? (RubiconSrv.Data.Object)new UserDB() : (RubiconSrv.Data.Object)new UserDBV4());
@@ -481,7 +481,7 @@ namespace RubiconCfg
 											if (requestV4.Count == 0 && request.Count != 0)
 										{
 											String error;
-											request.Insert(0, new RubiconLink.RequestStruct { areaSNID = new ConfigObject.SNID(0, 0), technicSNID = new ConfigObject.SNID((ushort)HARDWARETYPE.PPK, (ushort)cfg.SerialNumber), Name = "" });
+											request.Insert(0, new RubiconLink.RequestStruct { areaSNID = new ConfigObject.SNID(0, 0), technicSNID = new ConfigObject.SNID((ushort)HARDWARETYPE.HT_PPK, (ushort)cfg.SerialNumber), Name = "" });
 											if (cfg.Rubicon.RequestStatuses(cfg.SerialNumber, request, out error))
 											{
 												MainWindow._Window.ChangeStatus(100, (cfg as RubiconConfig).Name + ": Запрос статусов произведен");
@@ -678,7 +678,7 @@ namespace RubiconCfg
 					List<TCO> idsElements = GetTCOs(rvo);							//TCO
 					foreach (TCO tco in idsElements)
 					{
-						if (tco.TCOType == TCO.TCOTYPE.TYPE_READER || tco.TCOType == TCO.TCOTYPE.TYPE_READER_PASS)
+						if (tco.TCOType == TCO.TCOTYPE.READER || tco.TCOType == TCO.TCOTYPE.SYS_AP)
 						{		//Элементы для управления доступом
 							items.Add(new RubiconServerCtrls.ReaderElement { Name = tco.ToString(), Snid = tco.ObjSNID });
 						}
@@ -755,7 +755,7 @@ namespace RubiconCfg
 				{
 					foreach (RubiconVisualObject rvo1 in rvo.Children)
 					{
-						if ((rvo1.Content as Hardware).ID.HardwareType != HARDWARETYPE.VIRT_HARD)
+						if ((int)(rvo1.Content as Hardware).ID.HardwareType != AnyHardwareType)
 							res.Add(rvo1.Content as Hardware);
 					}
 				}
@@ -763,13 +763,13 @@ namespace RubiconCfg
 				{
 					foreach (RubiconVisualObject rvo1 in rvo.Children)
 					{
-						if ((rvo1.Content as Hardware).ID.HardwareType != HARDWARETYPE.VIRT_HARD)
+						if ((int)(rvo1.Content as Hardware).ID.HardwareType != AnyHardwareType)
 							res.Add(rvo1.Content as Hardware);
 					}
 				}
 				if (rvo.Content is RS232Settings)
 				{
-					if ((rvo.Content as RS232Settings).Type == RS232Settings.RS232_TYPE.RS232_ARCHRROP)
+					if ((rvo.Content as RS232Settings).Type == RS232Settings.RS232_TYPE.RS232_TYPE_ARCHER)
 					{
 						res.Add(new ArcherRrop((rvo.Content as RS232Settings).Archer, ppk.SerialNumber) as Hardware);
 					}

@@ -110,7 +110,7 @@ namespace RubiconCfg
                     if (cne.IsChecked)
                     {
                         ScriptLink sl = new ScriptLink((rvoArea.Content as Area).Version, (ushort)(cne.ID),
-                            new HardwareID(HARDWARETYPE.IPBLOCK,
+                            new HardwareID(HARDWARETYPE.HT_PPK,
                                 (ushort)(rvoArea.Parent.Parent.Content as RubiconConfig).SerialNumber).ComplexID /*hardware ipblock*/, cne.Name);
                         rvoArea.Children.Add(new RubiconVisualObject(sl.ToString(), sl, rvoArea) { State = RubiconVisualObject.OBJECTSTATE.OS_NOTSAVED });
                         rvoArea.State = RubiconVisualObject.OBJECTSTATE.OS_NOTSAVED;
@@ -211,13 +211,13 @@ namespace RubiconCfg
                             {
                                 if (kvp.Key.ID == 0)
                                 {
-                                    al = new AreaLink(cne.Addition as Area);
+                                    al = new AreaLink(cne.Addition as Area, null);
                                     (al as TCO).ND = (ushort)kvp.Key.ID;
                                 }
                                 else
                                 {
                                     Area ar = new Area(area.Version, (cne.Addition as Area).AreaID);
-                                    al = new AreaLink(ar);
+                                    al = new AreaLink(ar, null);
                                     (al as TCO).ND = 0;
                                     foreach (var item in rvoArea.Parent.Parent.Children)
                                     {
@@ -240,9 +240,9 @@ namespace RubiconCfg
                             }
                             else
                             {
-                                al = new AreaLink(cne.Addition as Area);
+                                al = new AreaLink(cne.Addition as Area, null);
                                 if (kvp.Key.ID == 0)
-                                    al.Area.ObjSNID.SerialNumber = new HardwareID(HARDWARETYPE.IPBLOCK,
+                                    al.Area.ObjSNID.SerialNumber = new HardwareID(HARDWARETYPE.HT_PPK,
                                         (ushort)(rvoArea.Parent.Parent.Content as RubiconConfig).SerialNumber).ComplexID;
                                 else
                                     al.Area.ObjSNID.SerialNumber = (uint)kvp.Key.ID;

@@ -24,6 +24,7 @@ namespace RubiconCfg
         internal const string NODE_CONTYPE = "ConType";
         internal const string NODE_HOSTNAME = "HostName";
         internal const string NODE_HOSTPORT = "HostPort";
+        internal const string NODE_INCOMINGTYPE = "IncomingType";
 
         //Недоступен для чтения
         internal const string NODE_PROJECTAREAENABLENUMBERS = "ProjectAreaEnableNumbers";

@@ -14,7 +14,6 @@ using RubiconSrv.Links;
 using RubiconServerCtrls;
 using RubiconCfg.Properties;
 using System.IO.Ports;
-using RubiconSrv.WinUsb_class;
 using System.Collections.ObjectModel;
 using System.Threading;
 
@@ -62,6 +61,7 @@ namespace RubiconCfg
                 Properties.Settings.Default.NeedUpdate = false;
                 Properties.Settings.Default.Save();
             }
+            RubiconLink.ListenTcpPort = (ushort)Properties.Settings.Default.ListenTcpPort;
 
             RubiconVisualObject.m_ParentWindow = this;
             _Window = this;
@@ -95,14 +95,14 @@ namespace RubiconCfg
         // внести все поправки связанные с конкретный версией
         void RefreshNdidNames(RubiconVisualObject ppk)
         {
-            if (ppk != null && ppk.Content != null && ppk.Content is RubiconConfig && (ppk.Content as RubiconConfig).Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.RUBICON_2_1)
+            if (ppk != null && ppk.Content != null && ppk.Content is RubiconConfig && (ppk.Content as RubiconConfig).Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
             {
                 List<Hardware> hardList = Helper.GetHardware(ppk);
 
                 RubiconVisualObject refVo = null;
                 foreach (RubiconVisualObject area_root in ppk.Children)
                 {
-                    if (area_root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(area_root.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+                    if (area_root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(area_root.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
                     {
                         refVo = area_root;
                         break;
@@ -119,7 +119,7 @@ namespace RubiconCfg
 
             foreach (RubiconVisualObject area_root in ppk.Children)
             {
-                if (area_root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(area_root.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+                if (area_root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(area_root.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
                 {
                     Helper.RefreshAreaLinkNames(area_root, (ppk.Content as RubiconConfig), 0);
 
@@ -166,8 +166,14 @@ namespace RubiconCfg
 
             if (m_Watcher != null)
             {
+                m_Watcher.Dispose();
                 m_Watcher = null;
             }      
+            m_Watcher = new FileSystemWatcher(Properties.Settings.Default.Path) { IncludeSubdirectories = true };
+            m_Watcher.Changed += m_Watcher_Changed;
+            m_Watcher.Created += m_Watcher_Changed;
+            m_Watcher.Deleted += m_Watcher_Deleted;
+            m_Watcher.EnableRaisingEvents = true;
             Thread thr = new Thread(new ThreadStart(CreateNewConf));
             ChangeStatus(5, "numbers end---- ", "", BAD_STATE_TIME);
             thr.IsBackground = true;
@@ -219,7 +225,7 @@ namespace RubiconCfg
 
         #region статус
 
-        internal void ChangeStatus(double pers, string txt, string add, int duration ,bool isImportant=false)
+        internal void ChangeStatus(double pers, string txt, string add = "", int duration = OK_STATE_TIME, bool isImportant=false)
         {
             Dispatcher.BeginInvoke(
                                     new Action<double, string, int,bool>((p, t, dur,isImp) =>
@@ -298,7 +304,7 @@ namespace RubiconCfg
                     return;
                 param = ver.ToString();
             }
-            else if (rvoTRee.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(rvoTRee.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+            else if (rvoTRee.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(rvoTRee.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
             {
                 ushort areaID = AreaSelectWindow.ShowDialog(this, Helper.GetAreasName(rvoTRee.Parent));
                 if (areaID == 0)
@@ -390,7 +396,7 @@ namespace RubiconCfg
                 root = rvo.Parent;
                 link = ((ConfigObject)(rvo.Parent.Parent.Content as RubiconConfig)).Rubicon;
             }            
-            else if (rvo.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)rvo.Content == (int)VIRTOBJECTTYPE.VOT_AREA)
+            else if (rvo.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)rvo.Content == (int)VIRTOBJECTTYPE.VOT_AREAS)
             {
                 hList = Helper.GetHardware(rvo.Parent);
                 areaList = Helper.GetAreas(rvo);
@@ -452,11 +458,18 @@ namespace RubiconCfg
             }
         }
 
+        private void AddTCOCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            RubiconVisualObject rvo = tv_Objects == null ? null : tv_Objects.SelectedItem as RubiconVisualObject;
+            e.CanExecute = Properties.Settings.Default.Path != "" && !m_WasChanged && rvo != null &&
+                (rvo.Content is Area || (rvo.Content is VIRTOBJECTTYPE && (VIRTOBJECTTYPE)rvo.Content == VIRTOBJECTTYPE.VOT_AREAS));
+        }
+
         private void AddLinkCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             RubiconVisualObject rvo = tv_Objects.SelectedItem as RubiconVisualObject;
 
-            if (rvo.Content is Area)
+            if (rvo != null && rvo.Content is Area)
             {
                 List<CheckNameElement> locList = Helper.GetLinksSelected(rvo);
                 Dictionary<NameElement, List<CheckNameElement>> remList = Helper.GetLinksSelectedRemote((rvo as RubiconVisualObject).Parent.Parent, (rvo as RubiconVisualObject));
@@ -577,7 +590,7 @@ namespace RubiconCfg
                     RubiconLink link = ((ConfigObject)(rvo.Parent.Parent.Content as RubiconConfig)).Rubicon;
 
                     RubiconLink.RubiconContent conf = new RubiconLink.RubiconContent((RubiconLink.FirmwareVersion.HW_BASE_VERSION)(-1));
-                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.DB_AREAS, (rvo.Content as Area).AreaID, conf);
+                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V2, (rvo.Content as Area).AreaID, conf);
                 }
                 else if (rvo.Content is UserDB)
                 {
@@ -595,7 +608,7 @@ namespace RubiconCfg
                     RubiconLink.RubiconContent conf = new RubiconLink.RubiconContent((RubiconLink.FirmwareVersion.HW_BASE_VERSION)(-1));
                     conf.ListofAccLevels = new List<AccessLevel>();
                     conf.ListofAccLevels.Add(rvo.Content as AccessLevel);
-                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.DB_ACCLEVELS, 0, conf);
+                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS, 0, conf);
                 }
                 else if (rvo.Content is Script)
                 {
@@ -603,7 +616,7 @@ namespace RubiconCfg
                     RubiconLink.RubiconContent conf = new RubiconLink.RubiconContent((RubiconLink.FirmwareVersion.HW_BASE_VERSION)(-1));
                     conf.ListofScripts = new List<Script>();
                     conf.ListofScripts.Add(rvo.Content as Script);
-                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.DB_SCRIPTS, 0, conf);
+                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.SCRIPTS, 0, conf);
                 }
                 else if(rvo.Content is RubiconSrv.Data.TimeZone)
                 {
@@ -611,7 +624,7 @@ namespace RubiconCfg
                     RubiconLink.RubiconContent conf = new RubiconLink.RubiconContent((RubiconLink.FirmwareVersion.HW_BASE_VERSION)(-1));
                     conf.ListofTimeZone = new List<RubiconSrv.Data.TimeZone>();
                     conf.ListofTimeZone.Add(rvo.Content as RubiconSrv.Data.TimeZone);
-                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.DB_TIMEZONE, 0, conf);
+                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.TIMEZONE, (ulong)(0x6200 | (rvo.Content as RubiconSrv.Data.TimeZone).Number), conf);
                 }
                 else if (rvo.Content is Hardware)
                 {
@@ -632,7 +645,7 @@ namespace RubiconCfg
                         conf.NDevices = new List<Hardware>();
                         conf.NDevices.Add(rvo.Content as Hardware);
                         rvo.Parent.Children.Remove(rvo);
-                        err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.DB_NDEVICES, 0, conf);
+                        err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.RS485_NDEVICE, 0, conf);
                     }
                 }
                 else if (rvo.Content is TCO ||
@@ -650,7 +663,7 @@ namespace RubiconCfg
                     RubiconLink.RubiconContent conf = new RubiconLink.RubiconContent((RubiconLink.FirmwareVersion.HW_BASE_VERSION)(-1));
                     conf.IpDevices = new List<IpHardware>();
                     conf.IpDevices.Add(rvo.Content as IpHardware);
-                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.DB_IPDEVICES, (rvo.Content as IpHardware).FileId, conf);
+                    err = link.RemoveConfigurationFromDisk(RubiconLink.CONFIGURATIONREQUEST.IP_DEVICES, (rvo.Content as IpHardware).FileId, conf);
                 }
 
                 if (!String.IsNullOrEmpty(err))
@@ -747,7 +760,7 @@ namespace RubiconCfg
                
                     foreach (RubiconVisualObject root in rvo.Parent.Parent.Children)
                     {
-                        if (root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(root.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+                        if (root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(root.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
                         {
                             rvoPPK = root;
                             break;
@@ -761,7 +774,7 @@ namespace RubiconCfg
                     oldHid = new Hardware() {ID = new HardwareID((HARDWARETYPE)34, (ushort)(rvo.Content as RubiconConfig).SerialNumber) };
                     foreach (RubiconVisualObject root in rvo.Children)
                     {
-                        if (root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(root.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+                        if (root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(root.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
                         {
                             rvoPPK = root;
                             break;
@@ -815,7 +828,7 @@ namespace RubiconCfg
                     RubiconVisualObject rvoScriptFolder = null;
                     foreach (RubiconVisualObject ppk in rvo.Parent.Parent.Children)
                     {
-                        if (ppk.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(ppk.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+                        if (ppk.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(ppk.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
                         {
                             rvoScriptFolder = ppk;
                             break;
@@ -860,7 +873,7 @@ namespace RubiconCfg
             TCO newTCO;
             foreach (RubiconVisualObject area_root in rvoPPK.Children)
             {
-                if (area_root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(area_root.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+                if (area_root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(area_root.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
                 {
                     foreach (RubiconVisualObject area in area_root.Children)
                     {
@@ -1233,6 +1246,7 @@ namespace RubiconCfg
             System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
             startInfo.UseShellExecute = false;
             startInfo.RedirectStandardOutput = true;
+            startInfo.StandardOutputEncoding = System.Text.Encoding.UTF8; // dldr пишет вывод в UTF-8
             startInfo.CreateNoWindow = true;//не создавать окна
             startInfo.FileName = dldrPath;
 
@@ -1291,7 +1305,7 @@ namespace RubiconCfg
         {
             RubiconLink link = null;
             ulong ID = 0;
-            RubiconLink.CONFIGURATIONREQUEST request = RubiconLink.CONFIGURATIONREQUEST.DB_PPKPARAMS;          
+            RubiconLink.CONFIGURATIONREQUEST request = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;          
             RubiconLink.RubiconContent desiredObjects = new RubiconLink.RubiconContent((RubiconLink.FirmwareVersion.HW_BASE_VERSION)(-1));
             string errMess = "";
             Helper.GetObjectToSave(ref rvo, rvo.Parent, rvo.Content, ref desiredObjects, "", ref link, ref errMess, ref request, ref ID);
@@ -1312,19 +1326,19 @@ namespace RubiconCfg
         {
             RubiconLink link = null;
             ulong ID = 0;
-            RubiconLink.CONFIGURATIONREQUEST request = RubiconLink.CONFIGURATIONREQUEST.DB_PPKPARAMS;
+            RubiconLink.CONFIGURATIONREQUEST request = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;
             if (rvo != null && rvo.Content is RubiconConfig)
             {
                 link = (rvo.Content as RubiconConfig).Rubicon;
-                if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.RUBICON_2_1)
+                if (link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
                 {
-                    request = RubiconLink.CONFIGURATIONREQUEST.DB_PPKPARAMS_V2;
+                    request = RubiconLink.CONFIGURATIONREQUEST.ALL_V4;
                 }
             }
             RubiconLink.RubiconContent desiredObjects = new RubiconLink.RubiconContent((RubiconLink.FirmwareVersion.HW_BASE_VERSION)(-1));
             string errMess="";
             Helper.GetObjectToSave(ref rvo, rvo.Parent, rvo.Content, ref desiredObjects, "", ref link, ref errMess, ref request, ref ID);
-            if (rvo != null && rvo.Content is UserDB && request == RubiconLink.CONFIGURATIONREQUEST.DB_USER_v3)
+            if (rvo != null && rvo.Content is UserDB && request == RubiconLink.CONFIGURATIONREQUEST.USERS_V4)
             {
                 RETCODE ret = (rvo.Content as UserDB).DoDelete(link);
                 errMess = RubiconLink.ConvertRetCodeToString(ret);
@@ -1427,7 +1441,7 @@ namespace RubiconCfg
 
             #region
             ulong ID = 0;
-            RubiconLink.CONFIGURATIONREQUEST request = RubiconLink.CONFIGURATIONREQUEST.DB_PPKPARAMS;
+            RubiconLink.CONFIGURATIONREQUEST request = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;
             Helper.GetObjectToRead(rvo, out link1, ref request, ref ID, "");
             if (!link1.Connected)
             {
@@ -1627,40 +1641,40 @@ namespace RubiconCfg
                     {
                         RubiconConfig cfg = rvo.Parent.Parent.Parent.Content as RubiconConfig;
                         string param = e.Parameter as string;
-                        CMDCODE cmd = CMDCODE.CC_0;
+                        CMDCODE cmd = CMDCODE.CMDCODE_STATUS_CHANGED;
                         if (param != null)
                         {
                             switch (param)
                             {
                                 case "Reset":
-                                    cmd = CMDCODE.CC_COLDSTARTEP;
+                                    cmd = CMDCODE.CMDCODE_RESET;
                                     break;
                                 case "On":
-                                    cmd = CMDCODE.CC_ON;
+                                    cmd = CMDCODE.CMDCODE_TURN_ON;
                                     break;
                                 case "Off":
-                                    cmd = CMDCODE.CC_OFF;
+                                    cmd = CMDCODE.CMDCODE_TURN_OFF;
                                     break;
                                 case "Disable":
-                                    cmd = CMDCODE.CC_DISABLE;
+                                    cmd = CMDCODE.CMDCODE_DISABLE;
                                     break;
                                 case "Enable":
-                                    cmd = CMDCODE.CC_ENABLE;
+                                    cmd = CMDCODE.CMDCODE_ENABLE;
                                     break;
                                 case "Open":
-                                    cmd = CMDCODE.CC_OPEN;
+                                    cmd = CMDCODE.ACCODE_OPEN_DOOR;
                                     break;
                                 case "Block":
-                                    cmd = CMDCODE.CC_BLOCK;
+                                    cmd = CMDCODE.ACCODE_BLOCK;
                                     break;
                                 case "Release":
-                                    cmd = CMDCODE.CC_RELEASE;
+                                    cmd = CMDCODE.ACCODE_RELEASE;
                                     break;
                             }
                         }
-                        if (cfg != null && cmd != CMDCODE.CC_0)
+                        if (cfg != null && cmd != CMDCODE.CMDCODE_STATUS_CHANGED)
                         {
-                            if (tco.Usecase == Usecase.USE_CASE_ASPT && cmd == CMDCODE.CC_ON)
+                            if (tco.Usecase == Usecase.ID_USECASE_OUT_EXTINGUISHING && cmd == CMDCODE.CMDCODE_TURN_ON)
                             {
                                 _Window.Dispatcher.BeginInvoke(new System.Action(() =>
                                     {
@@ -1698,29 +1712,29 @@ namespace RubiconCfg
                     Area area = rvo.Content as Area;
                     RubiconConfig cfg = rvo.Parent.Parent.Content as RubiconConfig;
                     string param = e.Parameter as string;
-                    CMDCODE cmd = CMDCODE.CC_0;
+                    CMDCODE cmd = CMDCODE.CMDCODE_STATUS_CHANGED;
                     if (param != null)
                     {
                         switch (param)
                         {
                             case "Reset":
-                                cmd = CMDCODE.CC_COLDSTARTEP;
+                                cmd = CMDCODE.CMDCODE_RESET;
                                 break;
                             case "Arm":
-                                cmd = CMDCODE.CC_ACA_VZET;
+                                cmd = CMDCODE.CMDCODE_ARM;
                                 break;
                             case "Disarm":
-                                cmd = CMDCODE.CC_ACA_SNYT;
+                                cmd = CMDCODE.CMDCODE_DISARM;
                                 break;
                             case "Bypass":
-                                cmd = CMDCODE.CC_BYPASS;
+                                cmd = CMDCODE.CMDCODE_DISABLE_ALL_NONNORM;
                                 break;
                             case "Onduty":
-                                cmd = CMDCODE.CC_ONDUTY;
+                                cmd = CMDCODE.CMDCODE_ENABLE_ALL_DISABLED;
                                 break;
                         }
                     }
-                    if (cfg != null && cmd != CMDCODE.CC_0)
+                    if (cfg != null && cmd != CMDCODE.CMDCODE_STATUS_CHANGED)
                     {
                         area.Rubicon = cfg.Rubicon;
                        
@@ -1991,6 +2005,8 @@ namespace RubiconCfg
 
         private void Window_Activated(object sender, EventArgs e)
         {
+            if (m_WasChanged)
+                SetActionButton(ACTION.REFRESH);
         }
 
         #region ACTION BUTTON
@@ -2041,14 +2057,14 @@ namespace RubiconCfg
             {
                 RubiconConfig tmp = Helper.CreateNewConfig(n);
                 RubiconLink.RubiconContent context = new RubiconLink.RubiconContent(tmp.Version);
-                RubiconLink.CONFIGURATIONREQUEST request = RubiconLink.CONFIGURATIONREQUEST.DB_PPKPARAMS;
-                if (tmp.Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.RUBICON_2_1)
-                    request = RubiconLink.CONFIGURATIONREQUEST.DB_PPKPARAMS_V2;
+                RubiconLink.CONFIGURATIONREQUEST request = RubiconLink.CONFIGURATIONREQUEST.ALL_V2;
+                if (tmp.Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
+                    request = RubiconLink.CONFIGURATIONREQUEST.ALL_V4;
 
                 string error = tmp.Rubicon.ReadConfigurationFromDisk(request, 0, context);
 
                 if (error != "")
-                    MessageBox.Show(this, error, Properties.Resources.ProgramName, MessageBoxButton.OK, MessageBoxImage.Stop);
+                    Dispatcher.Invoke(new Action(() => MessageBox.Show(this, error, Properties.Resources.ProgramName, MessageBoxButton.OK, MessageBoxImage.Stop)));
                 else
                 {                       
                     RubiconVisualObject vo = new RubiconVisualObject(tmp.Name, tmp, null,tmp.PacketWriteConfig);
@@ -2117,7 +2133,7 @@ namespace RubiconCfg
                     (m_IServerCtrl as WireSettingsMergeCtrl).ButtonFindClick -= new EventHandler(MainWindow_ButtonFindClick);
                     (m_IServerCtrl as WireSettingsMergeCtrl).ButtonAddressWireStatusClick -= new EventHandler(MainWindow_ButtonAddressWireStatusClick);
                 }
-                if (m_IServerCtrl is RubiconConfigCtrl)
+                if (m_IServerCtrl is RubiconCtrl)
                 {
                     (m_IServerCtrl as RubiconCtrl).NeedApplyObject -= new OnChanged(RubiconCtrl_NeedApplyObject);
                 }
@@ -2178,9 +2194,9 @@ namespace RubiconCfg
             if (rvo.Content is CommonSettings)
             {
                 m_IServerCtrl = new CommonSettingsCtrl();
-                (m_IServerCtrl as CommonSettingsCtrl).ShowDisplay = ((rvo.Parent.Content as RubiconConfig).Version != RubiconLink.FirmwareVersion.HW_BASE_VERSION.RUBICON_2_3 &&
-                                                                    (rvo.Parent.Content as RubiconConfig).Version != RubiconLink.FirmwareVersion.HW_BASE_VERSION.RUBICON_3 &&
-                                                                    !((rvo.Parent.Content as RubiconConfig).Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.RUBICON_2_1));
+                (m_IServerCtrl as CommonSettingsCtrl).ShowDisplay = ((rvo.Parent.Content as RubiconConfig).Version != RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE &&
+                                                                    (rvo.Parent.Content as RubiconConfig).Version != RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKTEBOX &&
+                                                                    !((rvo.Parent.Content as RubiconConfig).Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9));
                 (m_IServerCtrl as CommonSettingsCtrl).TMList = Helper.GetTMList(rvo.Parent);
                 (m_IServerCtrl as CommonSettingsCtrl).WiegandList = Helper.GetWiegandList(rvo.Parent);
                 conf = rvo.Content as CommonSettings;
@@ -2212,7 +2228,7 @@ namespace RubiconCfg
                 RubiconVisualObject areaRoot = null;
                 foreach (RubiconVisualObject area_root in rvo.Parent.Children)
                 {
-                    if (area_root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(area_root.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+                    if (area_root.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(area_root.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
                     {
                         areaRoot = area_root;
                         break;
@@ -2252,7 +2268,7 @@ namespace RubiconCfg
                 }
                 align = HorizontalAlignment.Stretch;
                 verAlign = VerticalAlignment.Stretch;
-                if (ais == null || ais.Topology == AISettings.TOPOLOGY.TOPOLOGY_ARCH || ais.Topology == AISettings.TOPOLOGY.TOPOLOGY_ARCH_NEW)
+                if (ais == null || ais.Topology == AISettings.TOPOLOGY.AI_TOPOLOGY_2RAYS || ais.Topology == AISettings.TOPOLOGY.AI_TOPOLOGY_2RAYS_CURRENT)
                 {
                     m_IServerCtrl = new WireSettingsMergeCtrl();
                     (m_IServerCtrl as WireSettingsMergeCtrl).LineNumber = 2;
@@ -2291,7 +2307,7 @@ namespace RubiconCfg
                 m_IServerCtrl = new CalendarCtrl();
                 conf = rvo.Content as RubiconSrv.Data.Calendar;
             }
-            if (rvo.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(rvo.Content) == (int)VIRTOBJECTTYPE.VOT_AREA)
+            if (rvo.Content is VIRTOBJECTTYPE && (int)(VIRTOBJECTTYPE)(rvo.Content) == (int)VIRTOBJECTTYPE.VOT_AREAS)
             {
                 m_IServerCtrl = new AreasCtrl();
                 conf = new VirtualConfig();
@@ -2888,7 +2904,7 @@ namespace RubiconCfg
                 return;
             }
 
-            System.Diagnostics.Process.Start(fileList[0]);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fileList[0]) { UseShellExecute = true });
         }
 
         #region link events
@@ -2924,7 +2940,7 @@ namespace RubiconCfg
                         LogEvent le = evt[i];
                         ulong snidSrc = 0;
                         string error=string.Empty;
-                        RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE ifc=RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE.RI_IBUTTON;
+                        RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE ifc=RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE.TOUCHMEMORY;
                         if (le.snidSrc.ID == ctrl.CurrentReader.ID && le.snidSrc.SerialNumber == ctrl.CurrentReader.SerialNumber)
                         {
                             byte[] wiegadData = new byte[8];
@@ -2932,20 +2948,20 @@ namespace RubiconCfg
                             string uwl;
                             switch(le.Command)
                             {
-                                case RubiconSrv.Data.CMDCODE.CC_KEY_OK:
-                                    ifc = RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE.RI_IBUTTON;
+                                case RubiconSrv.Data.CMDCODE.ACCODE_IBUTTON_READ:
+                                    ifc = RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE.TOUCHMEMORY;
                                     snidSrc = le.GetIButtonFromAdditional(out uwl);
                                     break;
-                                case RubiconSrv.Data.CMDCODE.CC_KEY_NO:
-                                    ifc = RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE.RI_WIEGAND26;
+                                case RubiconSrv.Data.CMDCODE.ACCODE_WIEGAND26_READ:
+                                    ifc = RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE.WIEGAND26;
                                     snidSrc = le.GetWiegandFromAdditional(out uwl);
                                     break;
-                                case RubiconSrv.Data.CMDCODE.CC_KEY_NO1:
-                                    ifc = RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE.RI_WIEGAND34;
+                                case RubiconSrv.Data.CMDCODE.ACCODE_WIEGAND44_READ:
+                                    ifc = RubiconSrv.Data.KD2.KD2_AP.READERINTERFACE.WIEGAND34;
                                     snidSrc = le.GetWiegandFromAdditional(out uwl);
                                     break;
                                 default:
-                                    if (le.Command == RubiconSrv.Data.CMDCODE.CC_0 || le.UserNum <= 0x00 || le.UserNum >= 0xFFFF)
+                                    if (le.Command == RubiconSrv.Data.CMDCODE.CMDCODE_STATUS_CHANGED || le.UserNum <= 0x00 || le.UserNum >= 0xFFFF)
                                         continue;
                                     else 
                                     {

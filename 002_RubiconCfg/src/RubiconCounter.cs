@@ -21,15 +21,15 @@ namespace RubiconCfg
         {
             switch (condition)
             {
-                case Condition.CONDITION_AREACOUNT: return CalcAreaCount();
-                case Condition.CONDITION_CFGSIZE: return CalcCfgSize();
-                case Condition.CONDITION_FILECOUNT: return CalcFileCount();
-                case Condition.CONDITION_KA2COUNT: return CalcKa2Count();
-                case Condition.CONDITION_NETDEVICECOUNT: return CalcNetDeviceCount();
-                case Condition.CONDITION_NODECOUNT: return CalcNodeCount();
-                case Condition.CONDITION_USERCOUNT: return CalcUserCount();
-                case Condition.CONDITION_AUCOUNT: return CalcAUCount();
-                case Condition.CONDITION_INSTRUCTIONCOUNT: return CalcInstructionCount();
+                case Condition.AREA: return CalcAreaCount();
+                case Condition.CFG: return CalcCfgSize();
+                case Condition.FILE: return CalcFileCount();
+                case Condition.KA: return CalcKa2Count();
+                case Condition.NET: return CalcNetDeviceCount();
+                case Condition.NODE: return CalcNodeCount();
+                case Condition.USER: return CalcUserCount();
+                case Condition.AU: return CalcAUCount();
+                case Condition.INSTRUCTION: return CalcInstructionCount();
                 default: return int.MaxValue;
             }
         }
@@ -94,7 +94,7 @@ namespace RubiconCfg
                 RubiconContent rCont = new RubiconContent((m_Rvo.Content as RubiconConfig).Version);
                 RubiconLink rl = null;
                 string pw = null;
-                CONFIGURATIONREQUEST requestType = CONFIGURATIONREQUEST.CR_SELLER;
+                CONFIGURATIONREQUEST requestType = rCont.Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9 ? CONFIGURATIONREQUEST.ALL_V4 : CONFIGURATIONREQUEST.ALL_V2;
                 ulong sn = 0;
                 Helper.GetObjectToSave(ref m_Rvo, null, m_Rvo.Content, ref rCont, null, ref rl, ref pw, ref requestType, ref sn);
                 if (rl != null)
@@ -110,7 +110,7 @@ namespace RubiconCfg
             int res = 0;
             if (m_Rvo == null) return res;
             foreach (RubiconVisualObject collectionObject in m_Rvo.Children)
-                if (collectionObject.Content is VIRTOBJECTTYPE && ((VIRTOBJECTTYPE)(collectionObject.Content)) == VIRTOBJECTTYPE.VOT_SECTORS)
+                if (collectionObject.Content is VIRTOBJECTTYPE && ((VIRTOBJECTTYPE)(collectionObject.Content)) == VIRTOBJECTTYPE.VOT_AREAS)
                 {
                     foreach (RubiconVisualObject collectionAreaObject in collectionObject.Children)
                     {
@@ -176,7 +176,7 @@ namespace RubiconCfg
             if (m_Rvo != null)
             {
                 foreach (RubiconVisualObject childRvo in m_Rvo.Children)
-                    if (childRvo.Content is VIRTOBJECTTYPE && ((VIRTOBJECTTYPE)(childRvo.Content)) == VIRTOBJECTTYPE.VOT_SECTORS)
+                    if (childRvo.Content is VIRTOBJECTTYPE && ((VIRTOBJECTTYPE)(childRvo.Content)) == VIRTOBJECTTYPE.VOT_AREAS)
                         return Helper.GetAreas(childRvo).Count;
             }
             return 0;

@@ -21,22 +21,10 @@ namespace RubiconCfg
     /// <summary>
     /// Логика взаимодействия для RubiconCtrl.xaml
     /// </summary>
-    public class RubiconCtrl : UserControl, IServerCtrl, IComponentConnector
+    public partial class RubiconCtrl : UserControl, IServerCtrl
     {
         private RubiconSrv.Data.RubiconConfig _cfg = null;
         private bool _initMode = false;
-        internal RubiconServerCtrls.RubiconConfigCtrl rubCtrl;
-        internal CheckBox cbConnect;
-        internal Image iConn;
-        internal TextBlock tConn;
-        internal Image iDisc;
-        internal TextBlock tDisc;
-        internal TextBlock tbVers;
-        internal TextBlock tbTime;
-        internal Button bSyncTime;
-        internal Button bReset;
-        internal Label lError;
-        private bool _contentLoaded;
         public RubiconVisualObject VisualObject { get; set; }
 
         public RubiconCtrl()
@@ -75,7 +63,7 @@ namespace RubiconCfg
             }
             else
             {
-                Helper.ApplyPPKSettings(this._cfg, new RubiconSrv.Data.HardwareID(RubiconSrv.Data.HARDWARETYPE.PPK_RUBICON, (ushort)serialNumber));
+                Helper.ApplyPPKSettings(this._cfg, new RubiconSrv.Data.HardwareID(RubiconSrv.Data.HARDWARETYPE.HT_PPK, (ushort)serialNumber));
                 this.rubCtrl.Init(this._cfg, false);
                 this.lError.Content = this._cfg.LastError;
                 this._cfg.Rubicon.ChangeConnectionProperties(this._cfg);
@@ -257,72 +245,6 @@ namespace RubiconCfg
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (this._contentLoaded)
-                return;
-            this._contentLoaded = true;
-            Application.LoadComponent(this, new Uri("/RubiconCfg;component/rubiconctrl.xaml", UriKind.Relative));
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ((FrameworkElement)target).Loaded += new RoutedEventHandler(this.UserControl_Loaded);
-                    break;
-                case 2:
-                    this.rubCtrl = (RubiconServerCtrls.RubiconConfigCtrl)target;
-                    this.rubCtrl.VersionChanged += new OnChanged(this.rubCtrl_VersionChanged);
-                    this.rubCtrl.Changed += new OnChanged(this.rubCtrl_Changed);
-                    this.rubCtrl.BadData += new OnChanged(this.rubCtrl_BadData);
-                    break;
-                case 3:
-                    this.cbConnect = (CheckBox)target;
-                    this.cbConnect.Checked += new RoutedEventHandler(this.bConnect_Click);
-                    this.cbConnect.Unchecked += new RoutedEventHandler(this.bDisconnect_Click);
-                    break;
-                case 4:
-                    this.iConn = (Image)target;
-                    break;
-                case 5:
-                    this.tConn = (TextBlock)target;
-                    break;
-                case 6:
-                    this.iDisc = (Image)target;
-                    break;
-                case 7:
-                    this.tDisc = (TextBlock)target;
-                    break;
-                case 8:
-                    this.tbVers = (TextBlock)target;
-                    break;
-                case 9:
-                    this.tbTime = (TextBlock)target;
-                    break;
-                case 10:
-                    this.bSyncTime = (Button)target;
-                    this.bSyncTime.Click += new RoutedEventHandler(this.bSyncTime_Click);
-                    break;
-                case 11:
-                    this.bReset = (Button)target;
-                    this.bReset.Click += new RoutedEventHandler(this.bReset_Click);
-                    break;
-                case 12:
-                    this.lError = (Label)target;
-                    break;
-                default:
-                    this._contentLoaded = true;
-                    break;
-            }
         }
     }
 }

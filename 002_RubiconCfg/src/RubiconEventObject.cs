@@ -27,9 +27,9 @@ namespace RubiconCfg {
                 return res;
             switch (le.Command)
             {
-                case CMDCODE.ACCESS_LEVEL:
-                case CMDCODE.ACCESS_DENIED:
-                case CMDCODE.ACCESS_GRANTED:
+                case CMDCODE.ACCODE_ACCESS_PASSED:
+                case CMDCODE.ACCODE_ACCESS_DENY:
+                case CMDCODE.ACCODE_ACCESS_ALLOWED:
                     ushort userNum = System.BitConverter.ToUInt16(le.AdditionParams, 2);
                     if (!AllUsersNames.TryGetValue(((ulong)userNum << 32) | sn, out res))
                     {
@@ -80,7 +80,7 @@ namespace RubiconCfg {
                     m_tco = tco;
                 }
             }
-            if (logEvent.Command != CMDCODE.CREATE_LOG)
+            if (logEvent.Command != CMDCODE.CMDCODE_STATUS_CHANGED)
             {
                 if (logEvent.UserNum == 0)
                 {
@@ -157,7 +157,7 @@ namespace RubiconCfg {
                     m_tco = tco;
                 }
             }
-            if (logEvent.Command != CMDCODE.CREATE_LOG)
+            if (logEvent.Command != CMDCODE.CMDCODE_STATUS_CHANGED)
             {
                 if (logEvent.UserNum == 0)
                 {

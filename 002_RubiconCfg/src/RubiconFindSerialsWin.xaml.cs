@@ -62,7 +62,7 @@ namespace RubiconCfg
             m_Serials = serials;
             m_RubCfg = rubCfg;
             // версия в списке
-            if (rubCfg.Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.HW_BASE_VERSION_2)
+            if (rubCfg.Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9)
                 AreaVersion = 4;
 
             // Подписка на события
@@ -254,7 +254,7 @@ namespace RubiconCfg
                 else
                     r = m_RubCfg.Rubicon.DoFindSerials(true, 0, (UInt16)((m_FE.Wire + 9) << 12), m_FE.HID.ComplexID); 
 
-                if (r != RETCODE.RTCD_OK)
+                if (r != RETCODE.RC_OK)
                 {
                     Exception = RubiconLink.ConvertRetCodeToString(r);
                     DialogResult = false;

@@ -16,7 +16,9 @@ namespace RubiconSrv.Links
             KA,
             NET,
             NODE,
-            USER
+            USER,
+            AU,
+            INSTRUCTION
         }
 
         public static int GetMax(HW_BASE_VERSION version, Condition condition)
@@ -31,6 +33,9 @@ namespace RubiconSrv.Links
                 case Condition.NET: return 0x0FFF;
                 case Condition.NODE:
                 case Condition.USER: return ushort.MaxValue;
+                // адресные шлейфы ППК (адреса 1..255 на каждом из двух) и скрипты пишутся не для всех версий (RubiconLink.GetConfigurationFiles)
+                case Condition.AU: return (version == HW_BASE_VERSION.PPKE9 || version == HW_BASE_VERSION.PPKTEBOX) ? 0 : 2 * 255;
+                case Condition.INSTRUCTION: return version == HW_BASE_VERSION.PPK ? 0 : int.MaxValue;
                 default: return 0;
             }
         }
@@ -54,6 +59,8 @@ namespace RubiconSrv.Links
                 case Condition.NET: return "Количество сетевых устройств";
                 case Condition.NODE: return "Количество ТСО";
                 case Condition.USER: return "Количество пользователей";
+                case Condition.AU: return "Количество адресных устройств";
+                case Condition.INSTRUCTION: return "Количество инструкций скриптов";
                 default: return condition.ToString();
             }
         }
