@@ -447,6 +447,7 @@ namespace RubiconCfg
                                 }
                                 else if (rvo != null && rvo.Content is IPDeviceSettings)
                                 {
+                                    link = (parent.Content as RubiconConfig).Rubicon;
                                     var ipS = rvo.Content as IPDeviceSettings;
                                     rc.IPDeviceSettings = ipS;
                                     req = RubiconLink.CONFIGURATIONREQUEST.IPSETTINGS;

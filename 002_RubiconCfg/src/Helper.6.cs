@@ -238,7 +238,7 @@ namespace RubiconCfg
 											{
 												if (cfg.PacketWriteConfigClear)
 												{
-													Helper.ClearConfigurationRecurcive(item.Children);
+													MainWindow._Window.Dispatcher.Invoke((Action)delegate() { Helper.ClearConfigurationRecurcive(item.Children); }); // дерево меняется в потоке окна
 												}
 												if (cfg.PacketWriteConfigArea)
 												{
@@ -347,7 +347,7 @@ namespace RubiconCfg
 
 													user.ChangeContent(cfg.PacketFileSrcVar == 0 ? (RubiconSrv.Data.Object)new UserDB() : (RubiconSrv.Data.Object)new UserDBV4());
 													user.Parent.ChangeContent(myvis.User);
-													user.Children.Clear();
+													MainWindow._Window.Dispatcher.Invoke((Action)delegate() { user.Children.Clear(); });
 
 													if (cfg.PacketFileSrcVar == 1)
 													{

@@ -61,7 +61,14 @@ namespace RubiconCfg
                 Properties.Settings.Default.NeedUpdate = false;
                 Properties.Settings.Default.Save();
             }
-            RubiconLink.ListenTcpPort = (ushort)Properties.Settings.Default.ListenTcpPort;
+            try
+            {
+                RubiconLink.ListenTcpPort = (ushort)Properties.Settings.Default.ListenTcpPort;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
 
             RubiconVisualObject.m_ParentWindow = this;
             _Window = this;
@@ -2911,7 +2918,8 @@ namespace RubiconCfg
 
         internal void RefreshCommands()
         {
-            CommandManager.InvalidateRequerySuggested();
+            // вызывается из потока связи: обновление команд в потоке окна
+            Dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
         }
 
         internal void NewEvents(ulong id, LogEvent[] evt)

@@ -37,7 +37,7 @@ namespace RubiconServerCtrls
         {
             if (value is bool)
             {
-                return ((bool)value ? 0 : 14);
+                return (byte)((bool)value ? 0 : 14);
             }
             return 0;
         }

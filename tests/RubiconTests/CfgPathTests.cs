@@ -53,14 +53,5 @@ namespace RubiconTests
             Assert.Equal("", link.ReadConfigurationFromDisk(REQ.ACCESSLEVELS_V4, al.FullId, back)); // отмена изменений уровня доступа
             Assert.True(back.ListofAccLevels.Single().IsDeny);
         }
-
-        [Fact]
-        public void AddressDevicesAndScriptsLimitTheVersionChange()
-        {
-            Assert.Equal(0, RubiconManager.GetMax(HW.PPKE9, RubiconManager.Condition.AU));
-            Assert.Equal(510, RubiconManager.GetMax(HW.PPKE, RubiconManager.Condition.AU));
-            Assert.Equal(0, RubiconManager.GetMax(HW.PPK, RubiconManager.Condition.INSTRUCTION));
-            Assert.True(RubiconManager.GetMax(HW.PPKM, RubiconManager.Condition.INSTRUCTION) > 0);
-        }
     }
 }

@@ -34,6 +34,7 @@ namespace comserv
         private readonly AutoResetEvent wake = new AutoResetEvent(false);
         private volatile bool active;
         private volatile bool connected;
+        private CC_REASON? lastReason;          // о повторной неудаче с той же причиной не сообщается
         private uint seqNumber;
         private DateTime lastExchange = DateTime.MinValue;
 
@@ -88,6 +89,7 @@ namespace comserv
         public bool Connect()
         {
             active = true;
+            lastReason = null;
             if (workThread == null || !workThread.IsAlive)
             {
                 workThread = new Thread(WorkLoop);
@@ -360,6 +362,8 @@ namespace comserv
             if (connected == value)
                 return;
             connected = value;
+            if (value)
+                lastReason = null;
             ConnectDelegate handler = ConnectState;
             if (handler != null)
                 handler(value);
@@ -367,6 +371,9 @@ namespace comserv
 
         private void RaiseCannotConnect(CC_REASON reason)
         {
+            if (lastReason == reason)
+                return;
+            lastReason = reason;
             CannotConnectDelegate handler = CannotConnect;
             if (handler != null)
                 handler(reason);
