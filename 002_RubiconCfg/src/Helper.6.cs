@@ -470,7 +470,7 @@ namespace RubiconCfg
 												if (cfg.PacketWriteConfig)
 												{
 													String errstr;
-													RubiconVisualObject.CompareConfiguration(cfg.Rubicon.OtherObjs[(int)MODIFICATIONREQUEST.MR_ALLCONFIG + cfg.PacketFileSrcVar] as RubiconVisualObject, fs == null ? null : System.IO.Path.GetFileName(fs.Name), out errstr);
+													RubiconVisualObject.CompareConfiguration(cfg.Rubicon.OtherObjs[(int)MODIFICATIONREQUEST.MR_ALLCONFIG + cfg.PacketFileSrcVar] as T38Visitors, fs == null ? null : System.IO.Path.GetFileName(fs.Name), out errstr);
 													MainWindow._Window.ChangeStatus(100, (cfg as RubiconConfig).Name + ": Пакетная загрузка  конфигурации, загрузка конфигурации" + (errstr == null ? " произведена" : " прервана: " + errstr), "", 10000);
 												}
 												else

@@ -294,34 +294,48 @@ namespace RubiconCfg
         #endregion
 
         /// <summary>
-        /// Сравнение конфигурации, полученной из прибора (root), с конфигурацией прибора в конфигураторе:
-        /// состояние узлов выставляется по файлам конфигурации прибора
+        /// Сравнение конфигурации, прочитанной из прибора (RubiconLink.SDKReloadFullConfig), с узлами прибора в конфигураторе:
+        /// область, уровень доступа или пользователь с теми же данными в приборе - записан, с другими или отсутствующий - не записан
         /// </summary>
-        public static void CompareConfiguration(RubiconVisualObject root, string packetFileName, out string error)
+        public static void CompareConfiguration(T38Visitors config, string packetFileName, out string error)
         {
             error = null;
-            RubiconConfig cfg = root != null ? root.Content as RubiconConfig : null;
-            if (cfg == null)
+            if (config == null)
             {
                 error = "нет конфигурации прибора" + (packetFileName != null ? " (" + packetFileName + ")" : "");
                 return;
             }
-            List<IFilepackable> files = new List<IFilepackable>();
-            root.GetFiles(files);
             foreach (RubiconVisualObject ppk in MainWindow._objects)
             {
-                if (ppk != root && ppk.Content is RubiconConfig && (ppk.Content as RubiconConfig).SerialNumber == cfg.SerialNumber)
-                    Helper.ShowConfigurationDifferences(ppk, files);
+                if (ppk.Content is RubiconConfig && (ppk.Content as RubiconConfig).SerialNumber.ToString() == config.Name)
+                    ppk.CompareObjects(config.Content);
             }
         }
 
-        void GetFiles(List<IFilepackable> files)
+        void CompareObjects(List<RubiconSrv.Data.Object> objects)
         {
-            IFilepackable f = file;
-            if (f != null)
-                files.Add(f);
+            string key = ObjectKey(Content);
+            if (key != null)
+            {
+                RubiconSrv.Data.Object obj = objects.Find(o => ObjectKey(o) == key);
+                if (obj != null && System.Linq.Enumerable.SequenceEqual(obj.Data, (Content as ConfigObject).Data))
+                    State = OBJECTSTATE.OS_WRITED;
+                else if (State == OBJECTSTATE.OS_WRITED)
+                    State = OBJECTSTATE.OS_SAVED;
+            }
             foreach (RubiconVisualObject child in Children)
-                child.GetFiles(files);
+                child.CompareObjects(objects);
+        }
+
+        static string ObjectKey(object obj)
+        {
+            if (obj is Area)
+                return "area " + (obj as Area).AreaID;
+            if (obj is AccessLevel)
+                return "level " + (obj as AccessLevel).ID;
+            if (obj is UserDB)
+                return "user " + (obj as UserDB).Number;
+            return null;
         }
     }
 }
