@@ -1,5 +1,3 @@
-using System.Windows.Controls;
-using System.Windows.Data;
 using RubiconSrv.Data;
 
 namespace RubiconServerCtrls
@@ -7,65 +5,17 @@ namespace RubiconServerCtrls
     /// <summary>
     /// ППД-01: общие параметры устройства, яркость и запуск пожаротушения
     /// </summary>
-    public partial class PPD01Ctrl : UserControl, IServerCtrl
+    public partial class PPD01Ctrl : HardwareEditorCtrl
     {
-        private PPD _old;
-        private PPD _temp;
-
         public PPD01Ctrl()
         {
             InitializeComponent();
-            hardwareCtrl.Changed += Ctrl_Changed;
-            hardwareCtrl.BadData += Ctrl_BadData;
+            InitHardwareCtrl(hardwareCtrl);
         }
 
-        private void Ctrl_BadData()
+        protected override Hardware NewHardware(int line)
         {
-            if (BadData != null) BadData();
-        }
-
-        private void Ctrl_Changed()
-        {
-            if (Changed != null) Changed();
-        }
-
-        public void Init(ConfigObject obj, bool isCreateNew)
-        {
-            _old = obj as PPD;
-            hardwareCtrl.Init(_old, isCreateNew);
-            Reset();
-        }
-
-        private void Reset()
-        {
-            _temp = new PPD(_old.Line);
-            ConfigObject.CopyArray(_old.Data, _temp.Data);
-            DataContext = _temp;
-        }
-
-        public void Back()
-        {
-            Reset();
-            hardwareCtrl.Back();
-        }
-
-        public void Apply()
-        {
-            ConfigObject.CopyArray(_temp.Data, _old.Data);
-            hardwareCtrl.Apply();
-        }
-
-        public void UnInit()
-        {
-            hardwareCtrl.UnInit();
-        }
-
-        public event OnChanged Changed;
-        public event OnChanged BadData;
-
-        private void UserControl_SourceUpdated(object sender, DataTransferEventArgs e)
-        {
-            if (Changed != null) Changed();
+            return new PPD(line);
         }
     }
 }

@@ -1,101 +1,49 @@
-using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Data;
-using RubiconSrv.Data;
 using System.Collections.Generic;
+using System.Linq;
+using RubiconSrv.Data;
 
 namespace RubiconServerCtrls
 {
-  /// <summary>
-  /// Логика взаимодействия для PUO03Ctrl.xaml
-  /// </summary>
-  public partial class PUO03Ctrl : UserControl, IServerCtrl
-  {
-    private PU03 _old;
-    private PU03 _temp;
-
-    public PUO03Ctrl()
+    /// <summary>
+    /// ПУО-03: общие параметры устройства, уровень доступа и пользователь
+    /// </summary>
+    public partial class PUO03Ctrl : HardwareEditorCtrl
     {
-      InitializeComponent();
-      hardwareCtrl.Changed += Ctrl_Changed;
-      hardwareCtrl.BadData += Ctrl_BadData;
-    }
+        public PUO03Ctrl()
+        {
+            InitializeComponent();
+            InitHardwareCtrl(hardwareCtrl);
+        }
 
-    public List<NameElement> AccessLevels
-    {
-      internal get { return (Resources["nameElementConverter"] as NameElementConverter).List; }
-      set
-      {
-        var list = value.OrderBy(x => x.Name).ToList();
-        if(list.Where(x => x.ID == 0).Count() == 0)
-          list.Insert(0, new NameElement() { ID = 0, Name = "Не применять" });
-        (Resources["nameElementConverter"] as NameElementConverter).List = list;
-        cbAccessLevels.ItemsSource = list;
-      }
-    }
+        public List<NameElement> AccessLevels
+        {
+            internal get { return (Resources["nameElementConverter"] as NameElementConverter).List; }
+            set
+            {
+                var list = value.OrderBy(x => x.Name).ToList();
+                if(list.Where(x => x.ID == 0).Count() == 0)
+                    list.Insert(0, new NameElement() { ID = 0, Name = "Не применять" });
+                (Resources["nameElementConverter"] as NameElementConverter).List = list;
+                cbAccessLevels.ItemsSource = list;
+            }
+        }
 
-    public List<NameElement> Users
-    {
-      internal get { return (Resources["nameElementConverter2"] as NameElementConverter).List; }
-      set
-      {
-        var list = value.OrderBy(x => x.Name).ToList();
-        if(list.Where(x => x.ID == 0).Count() == 0)
-          list.Insert(0, new NameElement() { ID = 0, Name = "Не применять" });
-        (Resources["nameElementConverter2"] as NameElementConverter).List = list;
-        cbAutoUser.ItemsSource = list;
-      }
-    }
+        public List<NameElement> Users
+        {
+            internal get { return (Resources["nameElementConverter2"] as NameElementConverter).List; }
+            set
+            {
+                var list = value.OrderBy(x => x.Name).ToList();
+                if(list.Where(x => x.ID == 0).Count() == 0)
+                    list.Insert(0, new NameElement() { ID = 0, Name = "Не применять" });
+                (Resources["nameElementConverter2"] as NameElementConverter).List = list;
+                cbAutoUser.ItemsSource = list;
+            }
+        }
 
-    private void Ctrl_BadData()
-    {
-      if (BadData != null) BadData();
+        protected override Hardware NewHardware(int line)
+        {
+            return new PU03(line);
+        }
     }
-
-    private void Ctrl_Changed()
-    {
-      if (Changed != null) Changed();
-    }
-
-    public void Init(ConfigObject obj, bool isCreateNew)
-    {
-      _old = obj as PU03;
-      hardwareCtrl.Init(_old, isCreateNew);
-      Reset();
-    }
-
-    private void Reset()
-    {
-      _temp = new PU03(_old.Line);
-      ConfigObject.CopyArray(_old.Data, _temp.Data);
-      DataContext = _temp;
-    }
-
-    public void Back()
-    {
-      Reset();
-      hardwareCtrl.Back();
-    }
-
-    public void Apply()
-    {
-      ConfigObject.CopyArray(_temp.Data, _old.Data);
-      hardwareCtrl.Apply();
-    }
-
-    public void UnInit()
-    {
-      hardwareCtrl.UnInit();
-    }
-
-    public event OnChanged Changed;
-    public event OnChanged BadData;
-
-    private void UserControl_SourceUpdated(object sender, DataTransferEventArgs e)
-    {
-      if (Changed != null) Changed();
-    }
-    
-  }
 }

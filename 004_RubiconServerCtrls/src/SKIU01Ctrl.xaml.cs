@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Windows.Controls;
-using System.Windows.Data;
 using RubiconSrv.Data;
 
 namespace RubiconServerCtrls
@@ -8,69 +7,31 @@ namespace RubiconServerCtrls
     /// <summary>
     /// СКИУ-01: общие параметры устройства и реле
     /// </summary>
-    public partial class SKIU01Ctrl : UserControl, IServerCtrl
+    public partial class SKIU01Ctrl : HardwareEditorCtrl
     {
-        private SKIU01 _old;
-        private SKIU01 _temp;
-
         public SKIU01Ctrl()
         {
             InitializeComponent();
-            hardwareCtrl.Changed += Ctrl_Changed;
-            hardwareCtrl.BadData += Ctrl_BadData;
+            InitHardwareCtrl(hardwareCtrl);
         }
 
-        private void Ctrl_BadData()
+        protected override Hardware NewHardware(int line)
         {
-            if (BadData != null) BadData();
+            return new SKIU01(line);
         }
 
-        private void Ctrl_Changed()
+        protected override void Reset()
         {
-            if (Changed != null) Changed();
+            base.Reset();
+            (_temp as SKIU01).LoadRelays();
+            dgRelays.ItemsSource = (_temp as SKIU01).SKIURelays.ToList();
         }
 
-        public void Init(ConfigObject obj, bool isCreateNew)
+        public override void Apply()
         {
-            _old = obj as SKIU01;
-            hardwareCtrl.Init(_old, isCreateNew);
-            Reset();
-        }
-
-        private void Reset()
-        {
-            _temp = new SKIU01(_old.Line);
-            ConfigObject.CopyArray(_old.Data, _temp.Data);
-            _temp.LoadRelays();
-            DataContext = _temp;
-            dgRelays.ItemsSource = _temp.SKIURelays.ToList();
-        }
-
-        public void Back()
-        {
-            Reset();
-            hardwareCtrl.Back();
-        }
-
-        public void Apply()
-        {
-            _temp.SaveRelays();
-            ConfigObject.CopyArray(_temp.Data, _old.Data);
-            _old.LoadRelays();
-            hardwareCtrl.Apply();
-        }
-
-        public void UnInit()
-        {
-            hardwareCtrl.UnInit();
-        }
-
-        public event OnChanged Changed;
-        public event OnChanged BadData;
-
-        private void UserControl_SourceUpdated(object sender, DataTransferEventArgs e)
-        {
-            if (Changed != null) Changed();
+            (_temp as SKIU01).SaveRelays();
+            base.Apply();
+            (_old as SKIU01).LoadRelays();
         }
 
         // номер реле в заголовке строки

@@ -1,73 +1,21 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Data;
 using RubiconSrv.Data;
 
 namespace RubiconServerCtrls
 {
-  /// <summary>
-  /// Логика взаимодействия для SKSHS16Ctrl.xaml
-  /// </summary>
-  public partial class SKSHS16Ctrl : UserControl, IServerCtrl
-  {
-    private SKSHS16 _old;
-    private SKSHS16 _temp;
-
-    public SKSHS16Ctrl()
+    /// <summary>
+    /// СКШС-16: общие параметры устройства и типы шлейфов 1-16
+    /// </summary>
+    public partial class SKSHS16Ctrl : HardwareEditorCtrl
     {
-      InitializeComponent();
-      hardwareCtrl.Changed += Ctrl_Changed;
-      hardwareCtrl.BadData += Ctrl_BadData;
-    }
+        public SKSHS16Ctrl()
+        {
+            InitializeComponent();
+            InitHardwareCtrl(hardwareCtrl);
+        }
 
-    private void Ctrl_BadData()
-    {
-      if(BadData!=null) BadData();
+        protected override Hardware NewHardware(int line)
+        {
+            return new SKSHS16(line);
+        }
     }
-
-    private void Ctrl_Changed()
-    {
-      if(Changed!=null) Changed();
-    }
-
-    public void Init(ConfigObject obj, bool isCreateNew)
-    {
-      _old = obj as SKSHS16;
-      hardwareCtrl.Init(_old, isCreateNew);
-      Reset();
-    }
-
-    private void Reset()
-    {
-      _temp = new SKSHS16(_old.Line);
-      ConfigObject.CopyArray(_old.Data, _temp.Data);
-      DataContext = _temp;
-    }
-
-    public void Back()
-    {
-      Reset();
-      hardwareCtrl.Back();
-    }
-
-    public void Apply()
-    {
-      ConfigObject.CopyArray(_temp.Data, _old.Data);
-      hardwareCtrl.Apply();
-    }
-
-    public void UnInit()
-    {
-      hardwareCtrl.UnInit();
-    }
-
-    public event OnChanged Changed;
-    public event OnChanged BadData;
-
-    private void UserControl_SourceUpdated(object sender, DataTransferEventArgs e)
-    {
-      if(Changed!=null) Changed();
-    }
-    
-  }
 }
