@@ -483,8 +483,9 @@ namespace RubiconCfg {
 										}
 										if (req == RubiconLink.CONFIGURATIONREQUEST.USERS_V2 || req == RubiconLink.CONFIGURATIONREQUEST.USERS_V4) {
 												if (rvo != null && ret == "") {
-														rvo.Parent.State = RubiconVisualObject.OBJECTSTATE.OS_WRITED;
-														foreach (RubiconVisualObject rvoObj in rvo.Parent.Children) {
+														var users = rvo.Content is UserDB ? rvo.Parent : rvo;
+														users.State = RubiconVisualObject.OBJECTSTATE.OS_WRITED;
+														foreach (RubiconVisualObject rvoObj in users.Children) {
 																rvoObj.State = RubiconVisualObject.OBJECTSTATE.OS_WRITED;
 														}
 												}

@@ -76,6 +76,11 @@ namespace RubiconCfg
                                         prm, ref link, ref res, ref req_tmp, ref parametr);
                     }
 
+                    if (item.Content is UDPServerSettings)
+                    {
+                        rc.UdpSettings = item.Content as UDPServerSettings;
+                    }
+
                     if (item.Content is SMSCommands)
                     {
                         rc.SMSCommands = item.Content as SMSCommands;

@@ -579,7 +579,7 @@ namespace RubiconCfg
 
                 if (!exist)
                 {
-                    var lvl = new AccessLevel(0);
+                    var lvl = new AccessLevel((ushort)((rvo.Parent.Content as RubiconConfig).Version == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9 ? 4 : 0), 0);
                     rvo.Children.Insert(0, new RubiconVisualObject(lvl.Name, lvl, rvo, false));
                 }
             }

@@ -977,7 +977,7 @@ namespace RubiconCfg
                 string err = Helper.ReadObjectFromDisk(rvo,out content);
                 if (err == "")
                 {
-                    Helper.AddVisObjects(content, rvo, false, RubiconVisualObject.OBJECTSTATE.OS_WRITED);
+                    Helper.AddVisObjects(content, rvo, rvo.Content is RS485Line, RubiconVisualObject.OBJECTSTATE.OS_WRITED);
                     if (m_IServerCtrl != null)
                     {
                         m_IServerCtrl.Back();

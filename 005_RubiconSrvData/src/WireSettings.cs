@@ -1252,8 +1252,7 @@ namespace RubiconSrv.Data
                 arrAW2Device.CopyTo(arrFull, arrSerial.Count);
             }
 
-            Data = new byte[arrFull.Length];
-            arrFull.CopyTo(Data, 0);
+            Data = arrFull;
             return true;
         }
 

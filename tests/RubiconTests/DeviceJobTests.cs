@@ -242,8 +242,10 @@ namespace RubiconTests
             try
             {
                 var panel = NewPanel((ushort)(1340 + kind), 0x10);
-                var link = Link(panel.Serial, HW.PPKM, new RubiconConfig { SerialNumber = panel.Serial, ConnType = RubiconLink.CONNECTIONKIND.CN_ETHERNET,
-                    HostName = "127.0.0.1", HostPort = FreePort(), IncomingType = kind }, out var states);
+                var cfg = new RubiconConfig { SerialNumber = panel.Serial, ConnType = RubiconLink.CONNECTIONKIND.CN_ETHERNET,
+                    HostName = "127.0.0.1", HostPort = FreePort(), IncomingType = kind };
+                Link(panel.Serial, HW.PPKM, cfg, out _).DisConnect(); // the link of the project before File → Open stays first, inactive
+                var link = Link(panel.Serial, HW.PPKM, cfg, out var states);
                 NewPanel(1345, 0x10).ConnectTo("127.0.0.1", port); // another panel's session is not this link's
                 panel.ConnectTo("127.0.0.1", port);
                 (bool, string) st;

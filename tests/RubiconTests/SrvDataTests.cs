@@ -26,11 +26,13 @@ namespace RubiconTests
             return new RubiconLink(2, 1234, 1, version) { SDCardPath = m_Dir };
         }
 
-        [Fact]
-        public void ConfigurationSavesToDiskAndLoadsBack()
+        [Theory]
+        [InlineData(HW.PPK)]
+        [InlineData(HW.PPKE)]
+        public void ConfigurationSavesToDiskAndLoadsBack(HW version)
         {
-            var link = Link(HW.PPKM);
-            var rc = new RubiconLink.RubiconContent(HW.PPKM);
+            var link = Link(version);
+            var rc = new RubiconLink.RubiconContent(version);
             rc.CommonSettings = new CommonSettings { Time_blocking = 300, Root_pin = 4321 };
             var skiu = new SKIU02(-1) { SerialNumber = 77 };
             skiu.SKIURelays[2].High = 42;
@@ -47,10 +49,16 @@ namespace RubiconTests
             tz.TimeIntervals.Add(new TimeZone.TimeInterval { DayType = Calendar.DAYTYPE.HOLIDAY, From = new TimeSpan(8, 30, 0), To = new TimeSpan(17, 0, 0) });
             rc.ListofTimeZone = new List<TimeZone> { tz };
             rc.Calendar = new Calendar();
+            // шлейф после WireSettingsCtrl.Apply (Save), затем запись всего ППК
+            rc.AISettings = new AISettings();
+            rc.WireSettings1 = new WireSettings(new[] { 1, 2 }.Select(a => new WireSettings.SNElement { Address = (byte)a, Type = SIS_ADDR.SIS_ADDR_A2DPI, SerialNumber = (uint)(100 + a) }).ToList());
+            Assert.True(rc.WireSettings1.Save());
+            if (rc.WireSettings1.SerialNumbers.Count == 0) rc.WireSettings1 = null; // как Helper.4
+            rc.UdpSettings = new UDPServerSettings { Port = 2005 };
 
             Assert.Equal("", link.WriteConfigurationToDisk(REQ.ALL_V2, 0, rc));
 
-            var back = new RubiconLink.RubiconContent(HW.PPKM);
+            var back = new RubiconLink.RubiconContent(version);
             Assert.Equal("", link.ReadConfigurationFromDisk(REQ.ALL_V2, 0, back));
             Assert.Equal(rc.CommonSettings.Data, back.CommonSettings.Data);
             var dev = Assert.IsType<SKIU02>(Assert.Single(back.RS485Settings.Devices));
@@ -79,6 +87,8 @@ namespace RubiconTests
             Assert.Equal(tz.Name, tz2.Name);
             Assert.Equal(tz.Data, tz2.Data);
             Assert.Equal(rc.Calendar.Data, back.Calendar.Data);
+            Assert.Equal(new uint[] { 101, 102 }, back.WireSettings1.SerialNumbers.Select(e => e.SerialNumber));
+            Assert.Equal(version == HW.PPKE ? (ushort)2005 : null, back.UdpSettings?.Port); // UDP сервер есть у ППК-Е
 
             Assert.Equal("", link.RemoveConfigurationFromDisk(REQ.ALL_V2, 0, rc));
             Assert.Empty(Directory.GetFiles(m_Dir, "*.rcf"));

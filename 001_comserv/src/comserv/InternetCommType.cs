@@ -36,7 +36,7 @@ namespace comserv
             catch (Exception e)
             {
                 System.Diagnostics.Debug.WriteLine(hostName + ":" + hostPort + ": InternetCommType, Connect, " + e.ToString() + " " + DateTime.Now);
-                client.Close();
+                client?.Close();
                 return false;
             }
             isConnected = true;

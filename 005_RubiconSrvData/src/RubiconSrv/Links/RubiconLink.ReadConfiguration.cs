@@ -61,6 +61,7 @@ namespace RubiconSrv.Links
 
                         if( rc.Version == FirmwareVersion.HW_BASE_VERSION.NONE
                             || rc.Version == FirmwareVersion.HW_BASE_VERSION.UNKNOWN
+                            || rc.Version == FirmwareVersion.HW_BASE_VERSION.PPK
                             || rc.Version == FirmwareVersion.HW_BASE_VERSION.PPKM
                             || rc.Version == FirmwareVersion.HW_BASE_VERSION.PPKE)
                         {
@@ -73,6 +74,7 @@ namespace RubiconSrv.Links
                         {
                             if (rc.Version == FirmwareVersion.HW_BASE_VERSION.NONE
                                 || rc.Version == FirmwareVersion.HW_BASE_VERSION.UNKNOWN
+                                || rc.Version == FirmwareVersion.HW_BASE_VERSION.PPK
                                 || rc.Version == FirmwareVersion.HW_BASE_VERSION.PPKM
                                 || rc.Version == FirmwareVersion.HW_BASE_VERSION.PPKE)
                             {

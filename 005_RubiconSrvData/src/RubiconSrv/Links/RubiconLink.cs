@@ -106,7 +106,7 @@ namespace RubiconSrv.Links
             {
                 lock (LinksCollection)
                 {
-                    RubiconLink rl = LinksCollection.Where(x => x.m_CRProxy != null && x.m_CRProxy.RubegID == client.RubegID && x.m_CRProxy.TypeID == client.TypeID).FirstOrDefault();
+                    RubiconLink rl = LinksCollection.Where(x => x.m_CRProxy != null && x.m_CRProxy.Active && x.m_IncomingConnectionType != INTERNETCONNECTIONKIND.OFF && x.m_CRProxy.RubegID == client.RubegID && x.m_CRProxy.TypeID == client.TypeID).FirstOrDefault();
                     if (rl != null && rl.m_CRProxy.Active && rl.m_IncomingConnectionType != INTERNETCONNECTIONKIND.OFF)
                     {
                         rl.m_CRProxy.AddClientSession(client);
@@ -402,6 +402,7 @@ namespace RubiconSrv.Links
 			SerialNumber = cfg.SerialNumber;
 			ConnectionKind = cfg.ConnType;
 			SDCardPath = cfg.SDCardPath;
+			IsViewStatistic = cfg.ProjectViewStatistic;
 
 			BaseCommType commType = null;
 			m_IncomingConnectionType = cfg.IncomingType;
