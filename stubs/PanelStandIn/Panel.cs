@@ -20,12 +20,12 @@ namespace PanelStandIn
         public const byte TypeID = 0x22;
         public const byte SW_EVENTS = 0x08, SW_SEARCH = 0x40, SW_STATUSES = 0x80;
         // RETCODE (005 ConfigDataStructures.cs)
-        const byte RC_OK = 0x00, RC_ERROR = 0x01, RC_COMMAND_IN_PROGRESS = 0x0A, RC_ERROROBJECTTYPE = 0x1A, RC_UNKNOWCOMMAND = 0x1B,
+        const byte RC_OK = 0x00, RC_ERROR = 0x01, RC_COMMAND_IN_PROGRESS = 0x0A, RC_USERNOTFOUND = 0x0B, RC_ERROROBJECTTYPE = 0x1A, RC_UNKNOWCOMMAND = 0x1B,
             RC_ENDOFOBJECTLIST = 0x1E, RC_NONEWPROTOCOLRECORDS = 0x1F, RC_WIRELESS_BUSY = 0x3E, RC_WIRELESS_PARAMETER_ERROR = 0x3F,
             RC_WIRELESS_UNSUPPORTED_COMMAND = 0x40, RC_WIRELESS_BIND_ERROR = 0x41, RC_WIRELESS_DEVICE_NOT_FOUND = 0x45,
             RC_FILENOTFOUND = 0x5A, RC_EOF = 0x5B, RC_FILEWRITEERROR = 0x5C;
         const ushort CMD_FIND_ON = 30, CMD_FIND_OFF = 33, HART_READ = 0x50, HART_WRITE = 0x51;
-        const int FILELIST_PAGE = 30, SERIALS_PAGE = 32, SNID_STATUS_PAGE = 15, NDID_STATUS_PAGE = 20, NDID_EVENTS_PAGE = 10;
+        const int FILELIST_PAGE = 30, SERIALS_PAGE = 32, SNID_STATUS_PAGE = 15, NDID_STATUS_PAGE = 20, NDID_EVENTS_PAGE = 10, OSC_PAGE = 100;
         static readonly DateTime Epoch = new DateTime(2000, 1, 1);
 
         readonly object gate = new object();
@@ -37,9 +37,9 @@ namespace PanelStandIn
         readonly List<RadioBinding> bound = new List<RadioBinding>();
         readonly List<ObjectCommand> commands = new List<ObjectCommand>();
         readonly List<LogRecord> log = new List<LogRecord>();
-        readonly List<byte> received = new List<byte>();
         readonly Dictionary<(uint, ushort), byte[]> statuses = new Dictionary<(uint, ushort), byte[]>();
         readonly List<(uint, ushort)> changed = new List<(uint, ushort)>();
+        readonly Dictionary<(byte, byte), DateTime> recording = new Dictionary<(byte, byte), DateTime>(); // oscilloscope: (wire, address) -> first sample not read
         List<(uint, ushort)> statusPage; // last page of changed statuses, dropped when the PC echoes its sequence
         byte statusSeq;
         byte stateWord;
@@ -81,12 +81,7 @@ namespace PanelStandIn
 
         public IReadOnlyDictionary<ushort, byte[]> Files { get { lock (gate) return files.ToDictionary(f => f.Key, f => (byte[])f.Value.Clone()); } }
         public IReadOnlyList<ObjectCommand> Commands { get { lock (gate) return commands.ToList(); } }
-        public IReadOnlyList<LogRecord> Log { get { lock (gate) return log.ToList(); } }
         public IReadOnlyList<RadioBinding> Bound { get { lock (gate) return bound.ToList(); } }
-        /// <summary>Base command bytes of every request answered, in order.</summary>
-        public IReadOnlyList<byte> Received { get { lock (gate) return received.ToList(); } }
-        /// <summary>ExtendedStatus bytes of an object (SNID serial or NDID ND, ID).</summary>
-        public byte[] GetStatus(uint serial, ushort id) { lock (gate) return statuses.TryGetValue((serial, id), out var s) ? (byte[])s.Clone() : new byte[2]; }
         public uint GetVariable(byte wire, byte address, byte number)
         {
             lock (gate) return devices.First(d => d.Wire == wire && d.Address == address).Variables.GetValueOrDefault(number);
@@ -106,7 +101,6 @@ namespace PanelStandIn
             byte[] data;
             lock (gate)
             {
-                received.Add(bc);
                 (rc, data) = Execute(bc, p);
                 sw = stateWord;
             }
@@ -130,12 +124,14 @@ namespace PanelStandIn
                 case 0x91 when !v4:
                 case 0xD3 when v4: return ListStatuses(p, v4);
                 case 0x93: return FindSerials(p);
+                case 0x94: return Users(p);
                 case 0x95: return Wireless(p);
                 case 0xA9: return FileList(p, true);
                 case 0xAA: return FileList(p, false);
                 case 0xAB: return FileWrite(p);
                 case 0xAC: return FileRead(p);
                 case 0xAD: return FileDelete(p);
+                case 0xB1: case 0xB2: case 0xB3: return Oscilloscope(bc, p);
                 default: return (RC_UNKNOWCOMMAND, null);
             }
         }
@@ -309,7 +305,7 @@ namespace PanelStandIn
         }
         #endregion
 
-        #region address wires: serial search and HART variables
+        #region address wires: serial search, HART variables, oscilloscope
         // BC_GET_FIND_SERIALS 0x93: [u32 last serial, 0xFFFFFFFF at start] -> [u8 n] n x SNID(full serial = SIS type << 24 | serial,
         // ID = (wire + 9) << 12 | address << 4), ascending. RC_OK while devices follow; when none is left the search ends:
         // bit 0x40 cleared and RC_ENDOFOBJECTLIST.
@@ -348,6 +344,67 @@ namespace PanelStandIn
                 a[14] = 1;
             }
             return (RC_OK, a);
+        }
+
+        // BC_OSCILLOSCOPE_START 0xB1 / _STOP 0xB2 / _READ 0xB3 (003 OscilloscopeControl remarks): [u32 ComplexID of the wire's owner]
+        // [u16 analog ID = (wire + 9) << 12 | address << 4 | 0] (TCO.addrGetAddressAnalogID). START begins the recording, STOP ends it,
+        // READ answers the samples since START or the last READ as u16, low byte first (none new: no data).
+        // Stand-in choice: a sample every 20 ms, the low 16 bits of the device's variable 7 (the scanner's default variable, ScannerTask)
+        // as it is at the read; at most OSC_PAGE samples an answer, the rest come with the next. Not recording: READ answers RC_ERROR.
+        (byte, byte[]) Oscilloscope(byte bc, byte[] p)
+        {
+            if (p.Length < 6)
+                return (RC_ERROR, null);
+            ushort id = BitConverter.ToUInt16(p, 4);
+            var dev = BitConverter.ToUInt32(p, 0) == ComplexID ? devices.FirstOrDefault(d => d.Wire == (id >> 12) - 9 && d.Address == (id >> 4 & 0xFF)) : null;
+            if (dev == null)
+                return (RC_ERROROBJECTTYPE, null);
+            var key = (dev.Wire, dev.Address);
+            if (bc == 0xB1)
+                recording[key] = DateTime.Now;
+            else if (bc == 0xB2)
+                recording.Remove(key);
+            else if (!recording.TryGetValue(key, out DateTime from))
+                return (RC_ERROR, null);
+            else
+            {
+                int n = (int)Math.Min((DateTime.Now - from).TotalMilliseconds / 20, OSC_PAGE);
+                recording[key] = from.AddMilliseconds(n * 20);
+                return (RC_OK, Cat(Enumerable.Repeat(U16((ushort)dev.Variables.GetValueOrDefault((byte)7)), n).ToArray()));
+            }
+            return (RC_OK, null);
+        }
+        #endregion
+
+        #region users
+        // BC_PCCMD_USERS 0x94 (005 UserDB.Command): [u8 1 read | 2 write | 3 delete][u16 number][write: the record]; answer to a read: the record
+        // (UserDB.DoRead takes it from ans[4..]). Record (UserDB.DATALENGTH = 52): [u16 number][name 32][access level][reserve][u64 TM][u64 Wiegand].
+        // The users are kept where the whole-configuration write puts them: file 0x1040 (UserDBFile) with the 10-byte header of
+        // RubiconLink.GetFileData (type 0 BIN, FileHID 0xFFFF, version 1), data [u32 count][records]; stand-in choice: ordered by number.
+        // A user not held: RC_USERNOTFOUND.
+        (byte, byte[]) Users(byte[] p)
+        {
+            const ushort USERDB_FILE = 0x1040;
+            const int LEN = 52;
+            if (p.Length < 3 || (p[0] == 2 && p.Length < 3 + LEN))
+                return (RC_ERROR, null);
+            ushort number = BitConverter.ToUInt16(p, 1);
+            var users = new SortedDictionary<ushort, byte[]>();
+            if (files.TryGetValue(USERDB_FILE, out var f) && f.Length >= 10)
+                for (int i = f[0] + 4; i + LEN <= f.Length; i += LEN)
+                    users[BitConverter.ToUInt16(f, i)] = f[i..(i + LEN)];
+            if (p[0] == 1)
+                return users.TryGetValue(number, out var u) ? (RC_OK, u) : (RC_USERNOTFOUND, null);
+            if (p[0] == 2)
+                users[number] = p[3..(3 + LEN)];
+            else if (p[0] != 3)
+                return (RC_UNKNOWCOMMAND, null);
+            else if (!users.Remove(number))
+                return (RC_USERNOTFOUND, null);
+            byte[] data = Cat(U32((uint)users.Count), Cat(users.Values.ToArray()));
+            files[USERDB_FILE] = Cat(new byte[] { 10, 0 }, U16((ushort)data.Length), U16(USERDB_FILE), U16(0xFFFF), U16(1), data);
+            Mirror(USERDB_FILE);
+            return (RC_OK, null);
         }
         #endregion
 

@@ -147,6 +147,20 @@ namespace RubiconTests
             Assert.Empty(panel.Files);
         }
 
+        [Fact]
+        public void OneUserIsWrittenReadBackAndDeleted()
+        {
+            // as Helper.SaveObjectToDevice / ReadObjectFromDevice and MainWindow.RemoveRemoteConfiguration on a user node
+            var link = Connected(NewPanel(1317, 0x30), HW.PPKE9);
+            var user = new UserDB(12, true) { Name = "Петров", AccessLevel = 2, Wiegand = 0x10203 };
+            Assert.Equal(RETCODE.RC_OK, user.DoWrite(link));
+            var back = new UserDB(12, true);
+            Assert.Equal(RETCODE.RC_OK, back.DoRead(link));
+            Assert.Equal(user.Data, back.Data);
+            Assert.Equal(RETCODE.RC_OK, back.DoDelete(link));
+            Assert.Equal(RETCODE.RC_USERNOTFOUND, new UserDB(12, true).DoRead(link));
+        }
+
         [Theory]
         [InlineData(0x10u)]
         [InlineData(0x30u)]
