@@ -229,7 +229,13 @@ namespace RubiconCfg
 										if (cfg.PacketWriteConfig)
 										{
 											System.IO.FileStream fs = null;
-											fs = new System.IO.FileStream(cfg.PacketFile, System.IO.FileMode.Open);
+											try
+											{
+												fs = new System.IO.FileStream(cfg.PacketFile, System.IO.FileMode.Open);
+											}
+											catch (Exception)
+											{
+											}
 											if (fs == null)
 											{
 												cfg.PacketWriteConfig = false;
@@ -262,14 +268,12 @@ namespace RubiconCfg
 													{
 														if (myvis.Areas.Count > 0)
 														{
-															Area area = new Area(0, 0);
-															area.NameEditable = myvis.Areas[0].Name;
+															Area area = myvis.Areas[0];
+															area.AreaID = (tcos.Content as Area).AreaID;
 
 															tcos.ChangeContent(area);
-															tcos.Parent.ChangeContent(area);
 
-															access.Content = new AccessLevel(0, 0);
-															accessLevels.Parent.Content = myvis.AccessLevels[0];
+															access.ChangeContent(myvis.AccessLevels[0]);
 														}
 														else
 														{
@@ -281,14 +285,12 @@ namespace RubiconCfg
 													{
 														if (myvis.Areas.Count > 0)
 														{
-															Area area = new Area((ushort)2, (ushort)cfg.PacketWriteConfigAreaI);
-															area.NameEditable = myvis.Areas[0].Name;
+															Area area = myvis.Areas[0];
+															area.AreaID = (tcos.Content as Area).AreaID;
 
 															tcos.ChangeContent(area);
-															tcos.Parent.ChangeContent(area);
 
-															access.Content = new AccessLevel(0, 0);
-															accessLevels.Parent.Content = myvis.AccessLevels[0];
+															access.ChangeContent(myvis.AccessLevels[0]);
 														}
 														else
 														{
@@ -345,8 +347,7 @@ namespace RubiconCfg
 													RubiconVisualObject users = item.Children.First(x => x.Content is VIRTOBJECTTYPE && (VIRTOBJECTTYPE)x.Content == VIRTOBJECTTYPE.VOT_USERS);
 													RubiconVisualObject user = users.Children[0];
 
-													user.ChangeContent(cfg.PacketFileSrcVar == 0 ? (RubiconSrv.Data.Object)new UserDB() : (RubiconSrv.Data.Object)new UserDBV4());
-													user.Parent.ChangeContent(myvis.User);
+													user.ChangeContent(myvis.User);
 													MainWindow._Window.Dispatcher.Invoke((Action)delegate() { user.Children.Clear(); });
 
 													if (cfg.PacketFileSrcVar == 1)

@@ -1253,7 +1253,6 @@ namespace RubiconCfg
             System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
             startInfo.UseShellExecute = false;
             startInfo.RedirectStandardOutput = true;
-            startInfo.StandardOutputEncoding = System.Text.Encoding.UTF8; // dldr пишет вывод в UTF-8
             startInfo.CreateNoWindow = true;//не создавать окна
             startInfo.FileName = dldrPath;
 

@@ -106,6 +106,11 @@ namespace RubiconServerCtrls
             Copy(_old, _temp);
             DataContext = _temp;
             cbVersion.SelectedValue = _temp.Version;
+            RubiconConfig.Statistic s = _old.Stats; // заполнена Helper.GetStatistic
+            tbStatistic.Text = string.Join(Environment.NewLine, new (RubiconManager.Condition, RubiconConfig.MaxMinObject)[]
+                { (RubiconManager.Condition.CFG, s.Cfg), (RubiconManager.Condition.NET, s.Nets), (RubiconManager.Condition.KA, s.KA2), (RubiconManager.Condition.AREA, s.Area),
+                  (RubiconManager.Condition.FILE, s.File), (RubiconManager.Condition.NODE, s.Node), (RubiconManager.Condition.USER, s.User) }
+                .Select(e => RubiconManager.GetConditionName(e.Item1) + ": " + e.Item2.Value + " из " + e.Item2.Max));
             m_IsInit = false;
         }
 
@@ -126,6 +131,12 @@ namespace RubiconServerCtrls
             to.ProjectViewStatistic = from.ProjectViewStatistic;
             to.ProjectViewAreaStatus = from.ProjectViewAreaStatus;
             to.PacketWriteConfig = from.PacketWriteConfig;
+            to.PacketFile = from.PacketFile;
+            to.PacketFileSrcVar = from.PacketFileSrcVar;
+            to.PacketWriteConfigAreaI = from.PacketWriteConfigAreaI;
+            to.PacketWriteConfigClear = from.PacketWriteConfigClear;
+            to.PacketWriteConfigArea = from.PacketWriteConfigArea;
+            to.PacketWriteConfigUser = from.PacketWriteConfigUser;
         }
 
         public void Back()

@@ -3,12 +3,11 @@
 // "PPK<serial>") as:  dldr i<host> p<port> u|d|c o0x<min> m0x<max> [x<user>]
 // u - write the folder's <id>.rcf files of the file ID range min..max to the panel, d - read the panel's files of that range
 // into the folder, c - list the files that differ or miss on either side; x<user> - only that user of the user base (0x1040).
-// The panel is reached over TCP through RubiconLink. Output: text lines (UTF-8); exit code 0 - done, 1 - error, 2 - differences.
+// The panel is reached over TCP through RubiconLink. Output: text lines (the console's default encoding); exit code 0 - done, 1 - error, 2 - differences.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using RubiconSrv.Data;
 using RubiconSrv.Links;
@@ -21,7 +20,6 @@ namespace dldr
 
         static int Main(string[] args)
         {
-            Console.SetOut(new StreamWriter(Console.OpenStandardOutput(), new UTF8Encoding(false)) { AutoFlush = true });
             string host = null;
             int port = 0;
             char what = ' ';

@@ -55,7 +55,7 @@ namespace RubiconTests
             Assert.True(link.SDKSendNewConfig(new UserDB(3, false) { Name = "Сидоров", Wiegand = 0x1E240 }, false, out error), error);
 
             var al = new AccessLevel(4) { Name = "Склад", IsDeny = true };
-            string path = Packet(0, new Area(3, 0x4001) { NameEditable = "Цех" }, al, new UserDB(7, false) { Name = "Иванов" });
+            string path = Packet(0, new Area(3, 0x4001) { NameEditable = "Цех", Disarm_delay = 55 }, al, new UserDB(7, false) { Name = "Иванов" });
 
             // как Helper.6: PacketWriteConfigArea, затем PacketWriteConfigUser из того же файла
             using (var fs = new FileStream(path, FileMode.Open))
@@ -71,7 +71,9 @@ namespace RubiconTests
                 link.OtherObjs[(int)MR.MR_ACCESSLEVEL] = null;
                 Assert.True(link.SDKSendNewConfig(myvis.AccessLevels[0], false, out error), error);
                 link.OtherObjs[(int)MR.MR_AREASCONFIG] = null;
-                Assert.True(link.SDKSendNewConfig(new Area(3, 0x4002) { NameEditable = myvis.Areas[0].Name }, false, out error), error);
+                Area area = myvis.Areas[0];
+                area.AreaID = 0x4002; // ID области, которую она заменяет (PacketWriteConfigAreaI)
+                Assert.True(link.SDKSendNewConfig(area, false, out error), error);
                 link.RequestDone();
 
                 link.RequestStart();
@@ -88,7 +90,7 @@ namespace RubiconTests
             link.RequestDone();
             Assert.Equal("", errors.ToString());
             Assert.Equal((ushort)0x4002, Assert.Single(ret.OfType<Area>()).AreaID);
-            Assert.Equal("Цех", ret.OfType<Area>().Single().NameEditable);
+            Assert.Equal(("Цех", 55), (ret.OfType<Area>().Single().NameEditable, (int)ret.OfType<Area>().Single().Disarm_delay));
             Assert.Equal((Convert.ToHexString(al.Data), "Склад"), (Convert.ToHexString(ret.OfType<AccessLevel>().Single().Data), ret.OfType<AccessLevel>().Single().Name));
             Assert.Equal(new[] { (3, "Сидоров", 0ul), (7, "Иванов", 0ul) }, ret.OfType<UserDB>().Select(u => ((int)u.Number, u.Name, u.Wiegand)));
 
