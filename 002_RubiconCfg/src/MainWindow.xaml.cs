@@ -173,14 +173,8 @@ namespace RubiconCfg
 
             if (m_Watcher != null)
             {
-                m_Watcher.Dispose();
                 m_Watcher = null;
             }      
-            m_Watcher = new FileSystemWatcher(Properties.Settings.Default.Path) { IncludeSubdirectories = true };
-            m_Watcher.Changed += m_Watcher_Changed;
-            m_Watcher.Created += m_Watcher_Changed;
-            m_Watcher.Deleted += m_Watcher_Deleted;
-            m_Watcher.EnableRaisingEvents = true;
             Thread thr = new Thread(new ThreadStart(CreateNewConf));
             ChangeStatus(5, "numbers end---- ", "", BAD_STATE_TIME);
             thr.IsBackground = true;
@@ -465,18 +459,11 @@ namespace RubiconCfg
             }
         }
 
-        private void AddTCOCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            RubiconVisualObject rvo = tv_Objects == null ? null : tv_Objects.SelectedItem as RubiconVisualObject;
-            e.CanExecute = Properties.Settings.Default.Path != "" && !m_WasChanged && rvo != null &&
-                (rvo.Content is Area || (rvo.Content is VIRTOBJECTTYPE && (VIRTOBJECTTYPE)rvo.Content == VIRTOBJECTTYPE.VOT_AREAS));
-        }
-
         private void AddLinkCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             RubiconVisualObject rvo = tv_Objects.SelectedItem as RubiconVisualObject;
 
-            if (rvo != null && rvo.Content is Area)
+            if (rvo.Content is Area)
             {
                 List<CheckNameElement> locList = Helper.GetLinksSelected(rvo);
                 Dictionary<NameElement, List<CheckNameElement>> remList = Helper.GetLinksSelectedRemote((rvo as RubiconVisualObject).Parent.Parent, (rvo as RubiconVisualObject));
@@ -2011,8 +1998,6 @@ namespace RubiconCfg
 
         private void Window_Activated(object sender, EventArgs e)
         {
-            if (m_WasChanged)
-                SetActionButton(ACTION.REFRESH);
         }
 
         #region ACTION BUTTON

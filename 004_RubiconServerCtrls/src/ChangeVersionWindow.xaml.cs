@@ -53,6 +53,8 @@ namespace RubiconServerCtrls
         /// </summary>
         void m_bwAllConditions_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            buttonOk.IsEnabled = true;
+
             if (e.Cancelled)
             {
                 this.DialogResult = false;

@@ -91,7 +91,7 @@ namespace RubiconSrv.Data
             set { ConfigObject.SetBits(m_Data[0], 4, (byte)value, 2); }
         }
 
-        public ACCPOINTSTATE APState { get { return (ACCPOINTSTATE)ConfigObject.GetBits(m_Data[0], 6, 2); } set { m_Data[0] = ConfigObject.SetBits(m_Data[0], 6, (byte)value, 2); } }
+        public ACCPOINTSTATE APState { get { return (ACCPOINTSTATE)ConfigObject.GetBits(m_Data[0], 6, 2); } set { ConfigObject.SetBits(m_Data[0], 6, (byte)value, 2); } }
 
         public BYPASSSTATE Bypass 
         { 

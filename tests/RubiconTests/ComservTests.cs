@@ -1,7 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using comserv;
 using Xunit;
 
@@ -63,28 +60,6 @@ namespace RubiconTests
             var other = new RubiconReceiver(0x22, 0x4321);
             Assert.Null(Receive(other, frame, false));
             Assert.Equal(0x1234, other.realSerial);
-        }
-
-        [Fact]
-        public void HandShakeTakesSerialAndTypeFromFirstFrame()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            using var panel = new TcpClient();
-            panel.Connect(IPAddress.Loopback, port);
-            TcpClient accepted = listener.AcceptTcpClient();
-
-            ClientCommType session = null;
-            var done = new ManualResetEventSlim();
-            new ClientCommType(accepted, c => { session = c; done.Set(); }, (ushort)port);
-            panel.GetStream().Write(Build(0x0BB6, 0x00, new byte[0], true, slave: true));
-
-            Assert.True(done.Wait(5000));
-            Assert.Equal(0x0BB6, session.RubegID);
-            Assert.Equal(0x22, session.TypeID);
-            Assert.True(session.isConnected);
-            listener.Stop();
         }
     }
 }

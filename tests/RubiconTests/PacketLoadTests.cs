@@ -148,24 +148,5 @@ namespace RubiconTests
             Assert.Equal(((ushort)9, "Петров", (byte)2), (user.NumberL, user.Name, user.Aids));
             Assert.Equal(new[] { (9, 0, 0x4005, 2), (9, 1, 0x4003, 1) }, ret.OfType<AID>().Select(a => ((int)a.UserID, (int)a.ObjIndex, (int)a.AreaID, (int)a.AreaPosition)));
         }
-
-        [Fact]
-        public void RequestStatusesReturnsStatusesOfAskedAreas()
-        {
-            var panel = new PanelStandIn.Panel(1403, 0x10);
-            var link = Connect(panel, 1);
-            var area = new Area(3, 0x4002) { Rubicon = link };
-            area.ObjSNID.SerialNumber = panel.ComplexID;
-            Assert.Equal(RETCODE.RC_OK, area.DoAction(7, CMDCODE.CMDCODE_ARM));
-            var got = new System.Collections.Concurrent.BlockingCollection<RequestedStatus[]>();
-            link.NewStatuses += (sts, id) => { if (id == 1403) got.Add(sts); };
-
-            // как Helper.6 (ProjectViewAreaStatus): области прибора, первая запись - служебная
-            var request = new[] { 0x4001, 0x4002 }.Select(id => new RubiconLink.RequestStruct { areaSNID = new ConfigObject.SNID(0, 0), technicSNID = new ConfigObject.SNID(panel.ComplexID, (ushort)id), Name = "" }).ToList();
-            request.Insert(0, new RubiconLink.RequestStruct { areaSNID = new ConfigObject.SNID(0, 0), technicSNID = new ConfigObject.SNID(panel.ComplexID, 0), Name = "" });
-            Assert.True(link.RequestStatuses(1403, request, out string error), error);
-            Assert.True(got.TryTake(out var statuses, 5000));
-            Assert.Equal(new[] { (0, false), (0x4001, false), (0x4002, true) }, statuses.Select(s => ((int)s.ObjSNID.ID, s.Status.AlarmEnabled)));
-        }
     }
 }

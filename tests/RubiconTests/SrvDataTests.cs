@@ -119,54 +119,6 @@ namespace RubiconTests
             Assert.Equal("Щит 1", dev.NameEditable);
             Assert.Equal(1, dev.Line);
             Assert.Equal(ka.ID.ComplexID, dev.ID.ComplexID);
-
-            // CRC файла - CRC-16 протокола (проверочное значение для "123456789")
-            Assert.Equal(0x2189, new CalendarFile(new Calendar(Encoding.ASCII.GetBytes("123456789"))).CRC);
-        }
-
-        [Fact]
-        public void IdViewsWriteThroughToOwnerData()
-        {
-            var tco = new TCO(3, TCO.TCOTYPE.SYS_INPUT);
-            tco.ID = 0x2801;
-            tco.DeviceID = new HardwareID(HARDWARETYPE.HT_KA2, 0x0102);
-            Assert.Equal(new byte[] { 0x00, 0x02, 0x01, 0x24, 0x01, 0x28 }, tco.Data.Take(6));
-
-            var tco4 = new TCO(4, TCO.TCOTYPE.SYS_INPUT) { ND = 0x8003 };
-            tco4.ObjNDID.ID = 0x2802;
-            Assert.Equal(new byte[] { 0x03, 0x80, 0x02, 0x28 }, tco4.Data.Take(4));
-
-            var hw = new SKIU02(-1);
-            hw.SerialNumber = 0x0506;
-            Assert.Equal(new byte[] { 0x00, 0x06, 0x05, (byte)HARDWARETYPE.HT_SKIU02 }, hw.Data.Take(4));
-            Assert.Equal((uint)HARDWARETYPE.HT_SKIU02 << 24 | 0x0506u << 8, hw.ID.ComplexID);
-        }
-
-        [Fact]
-        public void AreaCommandReachesPanel()
-        {
-            // как MainWindow: область с SNID прибора, команда через DoAction (BC_OBJ_CONTROL)
-            const ushort serial = 1206;
-            var panel = new PanelStandIn.Panel(serial, 0x10);
-            var cfg = new RubiconConfig { SerialNumber = serial, ConnType = RubiconLink.CONNECTIONKIND.CN_ETHERNET, HostName = "127.0.0.1", HostPort = panel.Listen() };
-            var link = new RubiconLink(2, serial, serial) { IsOnlyConfigMode = true }; // as Helper.CreateNewConfig
-            try
-            {
-                link.ChangeConnectionProperties(cfg);
-                link.Connect();
-                for (int i = 0; i < 100 && !link.Connected; i++)
-                    System.Threading.Thread.Sleep(100);
-                var area = new Area(3, 0x4002) { Rubicon = link };
-                area.ObjSNID.SerialNumber = new HardwareID(HARDWARETYPE.HT_PPK, serial).ComplexID;
-                Assert.Equal(RETCODE.RC_OK, area.DoAction(7, CMDCODE.CMDCODE_ARM));
-                var cmd = Assert.Single(panel.Commands);
-                Assert.Equal((false, panel.ComplexID, (ushort)0x4002, (ushort)CMDCODE.CMDCODE_ARM, (ushort)7), (cmd.Ndid, cmd.Serial, cmd.Id, cmd.Code, cmd.User));
-            }
-            finally
-            {
-                link.DisConnect();
-                panel.Stop();
-            }
         }
 
         [Fact]

@@ -21,6 +21,7 @@ namespace RubiconSrv.Links
         public delegate void OnProgressChanged(byte percent, string description);
         public delegate void delegate_ConnectStateChanged(bool state, UInt64 id, string err);
         public delegate void delegate_ConnetionSwitched(string msg, UInt64 id);
+        delegate int delegate_WordStateChanged(int word);
         public delegate void delegate_FindNewSerials(SerialsReply serials, UInt64 id);
         public delegate void delegate_FindStateChanged(bool state, UInt64 id);
         public delegate void delegate_NewEvent(LogEvent[] evt, UInt64 id);
