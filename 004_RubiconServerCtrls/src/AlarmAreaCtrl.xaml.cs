@@ -39,6 +39,10 @@ namespace RubiconServerCtrls
 
         public void Apply()
         {
+            // задержка тушения переносится по уходу фокуса (при переносе на каждый символ первая же цифра заменялась бы на 30),
+            // а Сохранить на панели инструментов и в меню фокус не забирает: недонесенное значение переносим здесь
+            foreach (BindingExpressionBase edit in BindingOperations.GetSourceUpdatingBindings(this))
+                edit.UpdateSource();
             ConfigObject.CopyArray(_temp.Data, _old.Data);
             _old.NameEditable = _temp.NameEditable;
         }

@@ -134,7 +134,11 @@ namespace RubiconServerCtrls
         {
             // новое назначение - параметры по умолчанию для него
             if (e != null && e.TargetObject == cbUsecase && !_IsInit)
+            {
                 CreateUsecaseCtrl(TCOManager.GetUsecaseParams(_temp.Usecase));
+                if (m_UsecaseCtrl == null)
+                    _temp.AdditionParams = TCOManager.GetUsecaseParams(_temp.Usecase);
+            }
             if (Changed != null)
                 Changed();
         }

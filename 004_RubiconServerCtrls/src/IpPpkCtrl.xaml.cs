@@ -26,7 +26,6 @@ namespace RubiconServerCtrls
         /// </summary>
         public List<ushort> PpkSerials
         {
-            get { return cbSerial.ItemsSource as List<ushort>; }
             set { cbSerial.ItemsSource = value; }
         }
 

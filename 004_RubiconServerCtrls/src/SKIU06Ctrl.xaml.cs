@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
-using System.Windows.Data;
 using RubiconSrv.Data;
 
 namespace RubiconServerCtrls
@@ -9,41 +8,25 @@ namespace RubiconServerCtrls
     /// СКИУ-06: общие параметры устройства и 6 реле.
     /// Данные как у СКИУ-02: по 2 байта (High, Low) на реле, затем байт флагов на реле
     /// </summary>
-    public partial class SKIU06Ctrl : UserControl, IServerCtrl
+    public partial class SKIU06Ctrl : HardwareEditorCtrl
     {
-        private SKIU06 _old;
-        private SKIU06 _temp;
         private List<SKIU02.SKIURelayConfig> _relays;
 
         public SKIU06Ctrl()
         {
             InitializeComponent();
-            hardwareCtrl.Changed += Ctrl_Changed;
-            hardwareCtrl.BadData += Ctrl_BadData;
             colStateConnLost.ItemsSource = SKIU02Ctrl.StatesConnLost;
+            InitHardwareCtrl(hardwareCtrl);
         }
 
-        private void Ctrl_BadData()
+        protected override Hardware NewHardware(int line)
         {
-            if (BadData != null) BadData();
+            return new SKIU06(line);
         }
 
-        private void Ctrl_Changed()
+        protected override void Reset()
         {
-            if (Changed != null) Changed();
-        }
-
-        public void Init(ConfigObject obj, bool isCreateNew)
-        {
-            _old = obj as SKIU06;
-            hardwareCtrl.Init(_old, isCreateNew);
-            Reset();
-        }
-
-        private void Reset()
-        {
-            _temp = new SKIU06(_old.Line);
-            ConfigObject.CopyArray(_old.Data, _temp.Data);
+            base.Reset();
             _relays = new List<SKIU02.SKIURelayConfig>();
             for (int i = 0; i < SKIU06.SKIU_RELAYS_MAX_NUM; i++)
             {
@@ -57,17 +40,10 @@ namespace RubiconServerCtrls
                     BreakControl = !ConfigObject.GetBit(flags, 3)
                 });
             }
-            DataContext = _temp;
             dgRelays.ItemsSource = _relays;
         }
 
-        public void Back()
-        {
-            Reset();
-            hardwareCtrl.Back();
-        }
-
-        public void Apply()
+        public override void Apply()
         {
             for (int i = 0; i < _relays.Count; i++)
             {
@@ -78,21 +54,7 @@ namespace RubiconServerCtrls
                 _temp.Data[f] = ConfigObject.SetBit(_temp.Data[f], 2, !_relays[i].ShortControl);
                 _temp.Data[f] = ConfigObject.SetBit(_temp.Data[f], 3, !_relays[i].BreakControl);
             }
-            ConfigObject.CopyArray(_temp.Data, _old.Data);
-            hardwareCtrl.Apply();
-        }
-
-        public void UnInit()
-        {
-            hardwareCtrl.UnInit();
-        }
-
-        public event OnChanged Changed;
-        public event OnChanged BadData;
-
-        private void UserControl_SourceUpdated(object sender, DataTransferEventArgs e)
-        {
-            if (Changed != null) Changed();
+            base.Apply();
         }
 
         // номер реле в заголовке строки

@@ -18,6 +18,7 @@ namespace RubiconServerCtrls
         Script _temp;
         bool _IsInit;
         IInstructionCtrl m_Editor;
+        Script.Instruction m_Shown;
         List<NameElement> m_Objects;
 
         /// <summary>
@@ -136,6 +137,7 @@ namespace RubiconServerCtrls
             _IsInit = true;
             cbKind.SelectedItem = kind;
             m_Editor = null;
+            m_Shown = ins;
             if (kind != null)
             {
                 switch (kind.ID)
@@ -154,12 +156,12 @@ namespace RubiconServerCtrls
         }
 
         /// <summary>
-        /// Перенос правки из редактора в инструкцию
+        /// Перенос правки из редактора в показанную инструкцию; изменение инструкции - Changed
         /// </summary>
         private bool ApplyInstruction(bool showError)
         {
             string result = "";
-            if (m_Editor == null || Selected == null)
+            if (m_Editor == null)
                 return true;
             if (!m_Editor.Verify(ref result))
             {
@@ -169,7 +171,13 @@ namespace RubiconServerCtrls
                     BadData();
                 return false;
             }
+            byte[] data = (byte[])m_Shown.Data.Clone();
             m_Editor.Apply();
+            if (!data.SequenceEqual(m_Shown.Data))
+            {
+                RefreshList(lbInstructions.SelectedIndex);
+                UserControl_SourceUpdated(this, null);
+            }
             return true;
         }
 
@@ -207,7 +215,10 @@ namespace RubiconServerCtrls
         private void lbInstructions_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (!_IsInit)
+            {
+                ApplyInstruction(true);
                 SetEditor(Selected == null ? null : Kinds[KindOf(Selected)], Selected);
+            }
         }
 
         private void cbKind_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -215,8 +226,10 @@ namespace RubiconServerCtrls
             NameElement kind = cbKind.SelectedItem as NameElement;
             if (_IsInit || kind == null || Selected == null)
                 return;
+            m_Editor.Clear();
             Selected.Type = (Script.Instruction.InstructionType)kind.Content;
             SetEditor(kind, Selected);
+            UserControl_SourceUpdated(this, null);
         }
 
         private void bApplyInstruction_Click(object sender, RoutedEventArgs e)
@@ -227,6 +240,7 @@ namespace RubiconServerCtrls
 
         private void bAdd_Click(object sender, RoutedEventArgs e)
         {
+            ApplyInstruction(true);
             int index = lbInstructions.SelectedIndex < 0 ? _temp.Instructions.Count : lbInstructions.SelectedIndex + 1;
             _temp.Instructions.Insert(index, new Script.Instruction());
             OnListChanged(index);
@@ -239,27 +253,6 @@ namespace RubiconServerCtrls
                 return;
             _temp.Instructions.RemoveAt(index);
             OnListChanged(Math.Min(index, _temp.Instructions.Count - 1));
-        }
-
-        private void Move(int delta)
-        {
-            int index = lbInstructions.SelectedIndex;
-            if (index < 0 || index + delta < 0 || index + delta >= _temp.Instructions.Count)
-                return;
-            Script.Instruction ins = _temp.Instructions[index];
-            _temp.Instructions.RemoveAt(index);
-            _temp.Instructions.Insert(index + delta, ins);
-            OnListChanged(index + delta);
-        }
-
-        private void bUp_Click(object sender, RoutedEventArgs e)
-        {
-            Move(-1);
-        }
-
-        private void bDown_Click(object sender, RoutedEventArgs e)
-        {
-            Move(1);
         }
 
         private void UserControl_SourceUpdated(object sender, DataTransferEventArgs e)

@@ -84,6 +84,7 @@ namespace RubiconServerCtrls
         public void Clear()
         {
             m_Instruction.Evcode = 0;
+            m_Instruction.Ndid.ND = 0;
             m_Instruction.Ndid.ID = 0;
             m_Instruction.ArgType = Script.Instruction.ArgumentType.CONSTANT;
         }

@@ -95,8 +95,9 @@ namespace RubiconServerCtrls
         {
             code = 0;
             string[] parts = text.Split(',');
-            ushort series, number;
-            if (parts.Length == 2 && ushort.TryParse(parts[0].Trim(), out series) && ushort.TryParse(parts[1].Trim(), out number))
+            ulong series;
+            ushort number;
+            if (parts.Length == 2 && ulong.TryParse(parts[0].Trim(), out series) && ushort.TryParse(parts[1].Trim(), out number))
             {
                 code = ((ulong)series << 16) | number;
                 return true;

@@ -133,6 +133,7 @@ namespace RubiconServerCtrls
 			m_Instruction.Evcode = 0;
 			m_Instruction.Ndid.ID = 0;
 			m_Instruction.Ndid_Oper.ID = 0;
+			m_Instruction.Argument = 0;
 			m_Instruction.ArgType = Instruction.ArgumentType.CONSTANT;
 		}
 

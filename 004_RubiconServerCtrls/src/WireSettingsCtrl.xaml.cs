@@ -57,6 +57,10 @@ namespace RubiconServerCtrls
 
         public void Apply()
         {
+            // ячейки переносят правку по уходу фокуса (перенос на каждый символ обновлял бы список и снимал фокус с ячейки),
+            // а Сохранить на панели инструментов и в меню фокус не забирает: недонесенное значение переносим здесь
+            foreach (BindingExpressionBase edit in BindingOperations.GetSourceUpdatingBindings(this))
+                edit.UpdateSource();
             List<WireSettings.SNElement> edited = _temp.SerialNumbers;
             if (!_temp.Save())
             {
