@@ -232,6 +232,13 @@ namespace RubiconServerCtrls
             UserControl_SourceUpdated(this, null);
         }
 
+        // правка в редакторе инструкции (до ее переноса): скрипт не сохранен, Сохранить и выход его запишут
+        private void ctnInstruction_Edited(object sender, RoutedEventArgs e)
+        {
+            if (!_IsInit)
+                UserControl_SourceUpdated(this, null);
+        }
+
         private void bApplyInstruction_Click(object sender, RoutedEventArgs e)
         {
             if (ApplyInstruction(true))
