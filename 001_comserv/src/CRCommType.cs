@@ -178,6 +178,7 @@ public class CRCommType:BaseCommType
             catch (Exception ex)
             {
                 run = false;
+                isConnected = false;
                 DateTime dt = DateTime.Now;
                 Debug.WriteLine(
                     port.PortName + ": CRCommType, readThreadLoop, while, " + ex.ToString() + " " + dt);
