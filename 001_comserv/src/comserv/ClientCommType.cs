@@ -69,6 +69,11 @@ namespace comserv
                         }
                         else
                         {
+                            if (client.Client.Poll(0, SelectMode.SelectRead) && !stream.DataAvailable)
+                            {//соединение закрыто удаленной стороной
+                                isConnected = false;
+                                break;
+                            }
                             Thread.Sleep(1);
                         }
                     }
