@@ -237,7 +237,7 @@ namespace comserv
                 *(packet + pos) = (byte)(num >> 8);
                 pos++;
 
-                if(*(packet + pos) == 0xb6)
+                if(*(packet + pos - 1) == 0xb6)
                 {
                     *(packet + pos) = 0; // вставка 0
                     pos++;
@@ -273,7 +273,7 @@ namespace comserv
                 packet[pos] = (byte)(num >> 8);
                 pos++;
 
-                if (packet[pos] == 0xb6)
+                if (packet[pos - 1] == 0xb6)
                 {
                     packet[pos] = 0; // вставка 0
                     pos++;
