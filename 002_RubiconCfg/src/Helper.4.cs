@@ -206,7 +206,9 @@ namespace RubiconCfg
                             link = (parent.Parent.Content as RubiconConfig).Rubicon;
                             rc.ListofAccLevels = new List<AccessLevel> { al };
                             
-                            req = RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS;
+                            req = link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9
+                                ? RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS_V4
+                                : RubiconLink.CONFIGURATIONREQUEST.ACCESSLEVELS;
                             break;
 
                         case VIRTOBJECTTYPE.VOT_USERS:
@@ -597,7 +599,9 @@ namespace RubiconCfg
                     //запись списка областей и контроллера
                     link = (parent.Content as RubiconConfig).Rubicon;
                     rc.ListofAreaFiles = GetAreaFiles(rvo);
-                    req = RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V2;
+                    req = link.InitVersion == RubiconLink.FirmwareVersion.HW_BASE_VERSION.PPKE9
+                        ? RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V4
+                        : RubiconLink.CONFIGURATIONREQUEST.ALL_AREAS_V2;
                 }
 
                 if (rvo != null && rvo.Content is Calendar)
