@@ -551,17 +551,16 @@ namespace RubiconCfg
                 {
                     foreach (var accLevel in rc.ListofAccLevels)
                     {
-                        if (accLevel.ID == 0)
+                        var found = false;
+                        foreach (var childVirObj in rvo.Children)
                         {
-                            foreach (var childVirObj in rvo.Children)
-                            {
-                                if ((childVirObj.Content as AccessLevel).ID != 0) continue;
-                                childVirObj.Content = accLevel;
-                                exist = true;
-                                break;
-                            }
-                            exist = true;
+                            if ((childVirObj.Content as AccessLevel).ID != accLevel.ID) continue;
+                            childVirObj.Content = accLevel;
+                            found = true;
+                            break;
                         }
+                        if (accLevel.ID == 0) exist = true;
+                        if (found) continue;
                         var newVirtAccLevel = new RubiconVisualObject(accLevel.Name, accLevel, rvo, false);
                         rvo.Children.Add(newVirtAccLevel);
                     }
@@ -618,6 +617,7 @@ namespace RubiconCfg
                     foreach(var hardware in rc.RS485Settings.Devices)
                     {
                         if (hardware.FileID != (rvo.Content as Hardware).FileID) continue;
+                        var oldHardware = rvo.Content;
 
                         if ((rvo.Content as Hardware).HWType != hardware.HWType)
                         {
@@ -637,7 +637,7 @@ namespace RubiconCfg
                         //Замена программного объекта
                         for (var i = 0; i < (rvo.Parent.Content as RS485Settings).Devices.Count; i++)
                         {
-                            if (rvo.Content != (rvo.Parent.Content as RS485Settings).Devices[i]) continue;
+                            if (oldHardware != (rvo.Parent.Content as RS485Settings).Devices[i]) continue;
                             (rvo.Parent.Content as RS485Settings).Devices[i] = hardware;
                             break;
                         }
