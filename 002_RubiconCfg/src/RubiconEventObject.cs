@@ -23,7 +23,7 @@ namespace RubiconCfg {
         private string AdditionalCommandData(LogEvent le, Dictionary<ulong, string> AllUsersNames, Dictionary<ulong, string> AllDevicesNames, ulong sn)
         {
             string res = "";
-            if (le.AdditionParams != null && le.AdditionParams.Length < 4)
+            if (le.AdditionParams == null || le.AdditionParams.Length < 4)
                 return res;
             switch (le.Command)
             {
@@ -187,7 +187,7 @@ namespace RubiconCfg {
                 m_background = Helper.GetTCOColorType(logEvent.Status);
                 return;
             }
-            if (logEvent.node.ID > 16384 && logEvent.node.ID < 20480)
+            if (logEvent.node.ID > 16384 && logEvent.node.ID < 24576)
             {
                 m_logevent = Helper.GetAreaHint(logEvent.Status);
                 m_background = Helper.GetAreaColorType(logEvent.Status);
