@@ -172,7 +172,14 @@ namespace RubiconScannerCtrl
             dlg.Filter = "Проект сбора данных (*.xml)|*.xml";
             dlg.FileName = project.ProjectName;
             if (dlg.ShowDialog(Window.GetWindow(this)) == true)
-                project.Save(dlg.FileName);
+                try
+                {
+                    project.Save(dlg.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(Window.GetWindow(this), ex.Message, "Ошибка!", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
         }
 
         private void btnStart_Click(object sender, RoutedEventArgs e)

@@ -43,7 +43,7 @@ namespace RubiconScannerCtrl
                 writer.Close();
             }
             catch
-            {}
+            { throw; }
         }
 
         public static ScannerProject Load(string filename)
