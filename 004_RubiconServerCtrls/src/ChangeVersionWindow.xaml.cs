@@ -53,7 +53,7 @@ namespace RubiconServerCtrls
         /// </summary>
         void m_bwAllConditions_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            buttonOk.IsEnabled = true;
+            buttonOk.IsEnabled = false;
 
             if (e.Cancelled)
             {
