@@ -48,6 +48,7 @@ namespace RubiconServerCtrls
 
 		public void Back()
 		{
+			Reset();
 			hardwareCtrl.Back();
 		}
 
