@@ -75,6 +75,7 @@ namespace RubiconServerCtrls
     public void Back()
     {
       hardwareCtrl.Back();
+      Reset();
     }
 
     public void Apply()
