@@ -69,7 +69,7 @@ namespace RubiconServerCtrls
         {
             for (int i = 0; i < _temp.Lines.Count; i++)
             {
-                _temp.Lines[i].Data.CopyTo(_old.Data, 0); // Копируем данные из временного класса в порт класса
+                _temp.Lines[i].Data.CopyTo(_old.Lines[i].Data, 0); // Копируем данные из временного класса в порт класса
             }
         }
 
