@@ -518,6 +518,7 @@ namespace RubiconServerCtrls
                     };
 
                     // команда на удаление
+                    this.BindError = string.Empty;
                     RaiseRemoveDeviceEvent((listDevices.SelectedItem as RubiconSrv.Data.RkLadoga.RkDevice).Address);
 
                     // если никаих серьезных ошибок не произошло (в команде выставляется сообщение об ошибке)
