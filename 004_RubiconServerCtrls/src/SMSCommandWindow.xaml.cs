@@ -76,7 +76,7 @@ namespace RubiconServerCtrls
 				{
 					foreach (TCOElement t in TCOList)
 					{
-						if (t.TCO.ID == m_Command.TC.ID && h.FileID == m_Command.TC.ND)
+						if (t.TCO.ID == m_Command.TC.ID && t.TCO.DeviceID.ComplexID == h.ID.ComplexID && comboTc.ItemsSource != null)
 						{
 							foreach (NameElement c in comboTc.ItemsSource)
 								if (c.Content == t.TCO)
