@@ -183,19 +183,19 @@ namespace RubiconSrv.Data
                         byte[] localdata = new byte[AreaLink.DATALENGTH];
                         Array.Clear(localdata, 0, AreaLink.DATALENGTH);
                         Array.Copy(data, tcoOffset, localdata, 0, localdata.Length - adlen);
-                        TCOs.Add(new AreaLink(new Area(m_FileVersion, localdata), localdata));
+                        TCOs.Add(new AreaLink(new Area(m_FileVersion, localdata) { NameEditable = name }, localdata) { m_PcName = name });
                     }
                     else if (snid.ID >= 0x3001 && snid.ID <= 0x37FF)
                     {
                         byte[] localdata = new byte[12];
                         Array.Copy(data, tcoOffset, localdata, 0, localdata.Length);
-                        TCOs.Add(new ScriptLink(m_FileVersion, localdata, ""));
+                        TCOs.Add(new ScriptLink(m_FileVersion, localdata, name) { m_PcName = name });
                     }
                     else if (snid.ID == 0x1700)
                     {
                         byte[] localdata = new byte[12];
                         Array.Copy(data, tcoOffset, localdata, 0, localdata.Length);
-                        TCOs.Add(new TCO(m_FileVersion, localdata) { TCOType = TCO.TCOTYPE.SYS_INPUT });
+                        TCOs.Add(new TCO(m_FileVersion, localdata, name) { TCOType = TCO.TCOTYPE.SYS_INPUT });
                     }
                     else
                     {
@@ -248,7 +248,7 @@ namespace RubiconSrv.Data
                     byte[] localdata = new byte[8];
                     Array.Copy(data, dataOffset, localdata, 0, localdata.Length);
 
-                    if (tco_ndid.ID > FirstIndex && tco_ndid.ID <= LastIndex)
+                    if (tco_ndid.ID > FirstIndex && tco_ndid.ID <= LastIndexV4)
                     {
                         Area area = new Area(m_FileVersion, localdata) { NameEditable = tcoName };
                         TCOs.Add(new AreaLink(area, localdata));

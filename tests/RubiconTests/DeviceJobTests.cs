@@ -121,7 +121,8 @@ namespace RubiconTests
             rc.NDevices = new List<Hardware> { ka };
             var tco = new TCO(4, TCO.TCOTYPE.SYS_OUTPUT) { ND = 0x8001, NameEditable = "Сирена" };
             tco.ID = 0x2201;
-            rc.ListofAreaFiles = new List<AreaFile> { new AreaFile(new Area(4, 0x4001) { NameEditable = "Склад", Disarm_delay = 55 }, new List<TCO> { tco }) };
+            var areaLink = new AreaLink(new Area(4, 0x5001), null); // V4 areas reach 0x5FFF
+            rc.ListofAreaFiles = new List<AreaFile> { new AreaFile(new Area(4, 0x4001) { NameEditable = "Склад", Disarm_delay = 55 }, new List<TCO> { tco, areaLink }) };
             rc.ListofUsers_v2 = new List<UserDB> { new UserDB(5, false) { Name = "Иванов" } };
             rc.ListofAccLevels = new List<AccessLevel> { new AccessLevel(4, 3) { IsDeny = true } };
             rc.ListofTimeZone = new List<TimeZone> { new TimeZone(2) };
@@ -134,8 +135,10 @@ namespace RubiconTests
             Assert.Equal((ka.ID.ComplexID, 1, "Щит 1"), (dev.ID.ComplexID, dev.Line, dev.NameEditable));
             var af = Assert.Single(back.ListofAreaFiles);
             Assert.Equal(((ushort)0x4001, "Склад", 55), (af.Area.AreaID, af.Area.NameEditable, (int)af.Area.Disarm_delay));
-            var tco2 = Assert.Single(af.TCOs);
+            Assert.Equal(2, af.TCOs.Count);
+            var tco2 = af.TCOs[0];
             Assert.Equal(tco.Data.Take(8), tco2.Data); // V4 area file: 8 bytes a TCO and its name
+            Assert.Equal(0x5001, Assert.IsType<AreaLink>(af.TCOs[1]).Area.AreaID);
             Assert.Equal("Сирена", tco2.NameEditable);
             Assert.Equal("Иванов", Assert.Single(back.ListofUsers_v2).Name);
             var al = Assert.Single(back.ListofAccLevels); // V4 access level files are 0x9000 | ID

@@ -40,7 +40,9 @@ namespace RubiconTests
             rc.RS485Settings = new RS485Settings(19200, new List<Hardware> { skiu });
             var area = new Area(3, 0x4001) { NameEditable = "Склад", Disarm_delay = 55 };
             var tco = new TCO(3, TCO.TCOTYPE.SYS_OUTPUT) { ID = 0x2101, DeviceID = skiu.ID, m_PcName = "Сирена" };
-            rc.ListofAreaFiles = new List<AreaFile> { new AreaFile(area, new List<TCO> { tco }) };
+            var areaLink = new AreaLink(new Area(3, 0x4002), null) { m_PcName = "Соседняя" };
+            var script = new ScriptLink(3, (ushort)0x3001, skiu.ID.ComplexID) { m_PcName = "Сценарий" };
+            rc.ListofAreaFiles = new List<AreaFile> { new AreaFile(area, new List<TCO> { tco, areaLink, script }) };
             var user = new UserDB(5, false) { Name = "Иванов", AccessLevel = 3, IButton = 0x0123456789AB };
             rc.ListofUsers_v2 = new List<UserDB> { user };
             rc.ListofAccLevels = new List<AccessLevel> { new AccessLevel(3) { IsDeny = true } };
@@ -68,10 +70,13 @@ namespace RubiconTests
             Assert.Equal(0x4001, af.Area.AreaID);
             Assert.Equal("Склад", af.Area.NameEditable);
             Assert.Equal(55, af.Area.Disarm_delay);
-            var tco2 = Assert.Single(af.TCOs);
+            Assert.Equal(3, af.TCOs.Count);
+            var tco2 = af.TCOs[0];
             Assert.Equal(tco.Data, tco2.Data);
             Assert.Equal("Сирена", tco2.PcNameTco);
             Assert.Equal(skiu.ID.ComplexID, tco2.DeviceID.ComplexID);
+            // the names of the links come back, so that the next save writes them again
+            Assert.Equal(new[] { "Соседняя", "Сценарий" }, new[] { Assert.IsType<AreaLink>(af.TCOs[1]).m_PcName, Assert.IsType<ScriptLink>(af.TCOs[2]).m_PcName });
             var user2 = Assert.Single(back.ListofUsers_v2);
             Assert.Equal(5, user2.Number);
             Assert.Equal("Иванов", user2.Name);
