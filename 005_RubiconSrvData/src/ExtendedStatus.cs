@@ -71,32 +71,32 @@ namespace RubiconSrv.Data
         public FIRESTATE FireState 
         { 
             get { return (FIRESTATE)ConfigObject.GetBits(m_Data[0], 0, 2); } 
-            set { ConfigObject.SetBits(m_Data[0], 0, (byte)value, 2); }
+            set { m_Data[0] = ConfigObject.SetBits(m_Data[0], 0, (byte)value, 2); }
         }
         public EXTINGUISHINGSTATE ExtinguichingState 
         { 
             get { return (EXTINGUISHINGSTATE)ConfigObject.GetBits(m_Data[0], 6, 2); }
-            set { ConfigObject.SetBits(m_Data[0], 6, (byte)value, 2); }
+            set { m_Data[0] = ConfigObject.SetBits(m_Data[0], 6, (byte)value, 2); }
         }
 
         public ALARMSTATE AlarmState 
         { 
             get { return (ALARMSTATE)ConfigObject.GetBits(m_Data[0], 2, 2); }
-            set { ConfigObject.SetBits(m_Data[0], 2, (byte)value, 2); }
+            set { m_Data[0] = ConfigObject.SetBits(m_Data[0], 2, (byte)value, 2); }
         }
 
         public TROUBLESTATE TroubleState 
         { 
             get { return (TROUBLESTATE)ConfigObject.GetBits(m_Data[0], 4, 2); }
-            set { ConfigObject.SetBits(m_Data[0], 4, (byte)value, 2); }
+            set { m_Data[0] = ConfigObject.SetBits(m_Data[0], 4, (byte)value, 2); }
         }
 
-        public ACCPOINTSTATE APState { get { return (ACCPOINTSTATE)ConfigObject.GetBits(m_Data[0], 6, 2); } set { ConfigObject.SetBits(m_Data[0], 6, (byte)value, 2); } }
+        public ACCPOINTSTATE APState { get { return (ACCPOINTSTATE)ConfigObject.GetBits(m_Data[0], 6, 2); } set { m_Data[0] = ConfigObject.SetBits(m_Data[0], 6, (byte)value, 2); } }
 
         public BYPASSSTATE Bypass 
         { 
             get { return (BYPASSSTATE)ConfigObject.GetBits(m_Data[1], 0, 2); }
-            set { ConfigObject.SetBits(m_Data[1], 0, (byte)value, 2); }
+            set { m_Data[1] = ConfigObject.SetBits(m_Data[1], 0, (byte)value, 2); }
         }
 
 
