@@ -44,7 +44,7 @@ namespace RubiconSrv.Data
 
         public override UInt16 FileVersion
         {
-            get { return m_FileVersion; }
+            get { return m_FileVersion != 0 ? m_FileVersion : DefaultFileVersion; }
             set { m_FileVersion = value; }
         }
 
