@@ -340,6 +340,7 @@ namespace RubiconSrv.Data
 
                     
 
+                    BindCompleted(false, "Не удалось получить конфигурацию устройства.");
                 }
                 else
                 {
