@@ -142,6 +142,7 @@ namespace RubiconSrv.Links
 			}
 			if ((sw & STATEWORD.SW_EVENT) == STATEWORD.SW_EVENT)
 			{
+				rETCODE = RETCODE.RC_OK;
 				while (rETCODE == RETCODE.RC_OK)
 				{
 					if (WithoutSnid)
@@ -206,6 +207,7 @@ namespace RubiconSrv.Links
 					return;
 				}
 				byte b = 0;
+				rETCODE = RETCODE.RC_OK;
 				while (rETCODE == RETCODE.RC_OK)
 				{
 					if (WithoutSnid)
