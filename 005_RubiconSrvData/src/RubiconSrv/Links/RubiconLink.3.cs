@@ -130,7 +130,7 @@ namespace RubiconSrv.Links
                     result = "Включить технологичексие выходы";
                     break;
                 case CMDCODE.EVCODE_TECH_SIGNAL_OFF:
-                    result = "Включить технологичексие входы";
+                    result = "Выключить технологичексие выходы";
                     break;
                 case CMDCODE.CMDCODE_ON_SIRENS:
                     result = "Включить звуковое оповещение";
