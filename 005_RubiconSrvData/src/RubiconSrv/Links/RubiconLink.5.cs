@@ -99,8 +99,12 @@ namespace RubiconSrv.Links
                     }
                 case CONFIGURATIONREQUEST.AISETTINGSWITHWIRE:
                     {
-                        RemoveConfigurationFromOutSystem(CONFIGURATIONREQUEST.AISETTINGS, param, rc, outSys, progress);
-                        RemoveConfigurationFromOutSystem(CONFIGURATIONREQUEST.WIRESETTINGS_V2, 0, rc, outSys, progress);
+                        string aiErr = RemoveConfigurationFromOutSystem(CONFIGURATIONREQUEST.AISETTINGS, param, rc, outSys, progress);
+                        string wireErr = RemoveConfigurationFromOutSystem(CONFIGURATIONREQUEST.WIRESETTINGS_V2, 0, rc, outSys, progress);
+                        if (aiErr != "" || wireErr != "")
+                        {
+                            return aiErr != "" ? aiErr : wireErr;
+                        }
                         break;
                     }
                 case CONFIGURATIONREQUEST.AISETTINGS:
@@ -241,6 +245,10 @@ namespace RubiconSrv.Links
                 foreach (var fileInfo in filesInfo)
                 {
                     list.Add(new Filepackable { FileID = (FILEIDS)fileInfo.ID, FileVersion = fileInfo.Version, hdrCRC = fileInfo.CRC16, hdrDatasize = fileInfo.Size });
+                    if (fileInfo.ID == UInt16.MaxValue)
+                    {
+                        return;
+                    }
                     from = (UInt16)(fileInfo.ID + 1);
                 }
             } while (filesInfo != null && filesInfo.Count > 0);
