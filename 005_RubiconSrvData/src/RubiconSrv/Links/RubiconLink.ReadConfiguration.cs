@@ -288,7 +288,10 @@ namespace RubiconSrv.Links
 
                            else
                            {
-                               finfo = GetFilesList(0x5000, 0x5fff, outSys == OUTSYSTEM.FILESYSTEM);
+                               if (request == CONFIGURATIONREQUEST.RS485_NDEVICE)
+                                   finfo = GetFilesList(0x8000, 0x8FFF, outSys == OUTSYSTEM.FILESYSTEM);
+                               else
+                                   finfo = GetFilesList(0x5000, 0x5fff, outSys == OUTSYSTEM.FILESYSTEM);
                            }
                            
 
