@@ -18,6 +18,11 @@ namespace RubiconSrv.Links
         /// </summary>
         public object[] OtherObjs { get; } = new object[Enum.GetValues(typeof(MODIFICATIONREQUEST)).Length];
 
+        /// <summary>
+        /// Список OtherObjs прочитан с ошибкой - при следующем обращении читается заново
+        /// </summary>
+        private readonly bool[] otherObjFailed = new bool[Enum.GetValues(typeof(MODIFICATIONREQUEST)).Length];
+
         public bool IsConnected
         {
             get { return Connected; }
@@ -44,8 +49,9 @@ namespace RubiconSrv.Links
 
         private void ReadOtherObj(MODIFICATIONREQUEST mr, StringBuilder errors, DelegateErrorMessage errorMessage)
         {
-            if (OtherObjs[(int)mr] != null)
+            if (OtherObjs[(int)mr] != null && !otherObjFailed[(int)mr])
                 return;
+            int errorsBefore = errors.Length;
             string error = "";
             RubiconContent rc = new RubiconContent(InitVersion);
             object obj = null;
@@ -88,6 +94,7 @@ namespace RubiconSrv.Links
                 if (errorMessage != null)
                     errorMessage(error);
             }
+            otherObjFailed[(int)mr] = errors.Length > errorsBefore;
             OtherObjs[(int)mr] = obj;
         }
 
@@ -251,8 +258,11 @@ namespace RubiconSrv.Links
         private AIDList GetAIDList(out string error)
         {
             error = "";
-            if (OtherObjs[(int)MODIFICATIONREQUEST.MR_AIDLISTV4] == null)
+            if (OtherObjs[(int)MODIFICATIONREQUEST.MR_AIDLISTV4] == null || otherObjFailed[(int)MODIFICATIONREQUEST.MR_AIDLISTV4])
+            {
                 OtherObjs[(int)MODIFICATIONREQUEST.MR_AIDLISTV4] = new AIDList(ReadListFile(AIDList.FILEID, out error));
+                otherObjFailed[(int)MODIFICATIONREQUEST.MR_AIDLISTV4] = error != "";
+            }
             return (AIDList)OtherObjs[(int)MODIFICATIONREQUEST.MR_AIDLISTV4];
         }
 
