@@ -556,6 +556,7 @@ namespace RubiconSrv.Links
             byte[] inBuff = new byte[8];
 
             BitConverter.GetBytes(sn).CopyTo(inBuff, 0);
+            BitConverter.GetBytes(id).CopyTo(inBuff, 4);
 
 
             RETCODE rc = DoBaseCommand(BASECOMMAND.BC_TEXTINFO, inBuff, out data);
