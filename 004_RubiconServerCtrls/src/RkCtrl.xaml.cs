@@ -413,6 +413,7 @@ namespace RubiconServerCtrls
         public void Back()
         {
             hardwareCtrl.Back();
+            Reset();
         }
 
         public void Apply()

@@ -51,6 +51,7 @@ namespace RubiconServerCtrls
     public void Back()
     {
       hardwareCtrl.Back();
+      Reset();
     }
 
     public void Apply()

@@ -50,6 +50,7 @@ namespace RubiconServerCtrls
 		public void Back()
 		{
 			hardwareCtrl.Back();
+			Reset();
 		}
 
 		public void Apply()

@@ -62,7 +62,7 @@ namespace RubiconServerCtrls
             this.DataContext = _temp;
         }
 
-        public void Back() { hardwareCtrl.Back(); }
+        public void Back() { hardwareCtrl.Back(); Reset(); }
 
         public void Apply()
         {
