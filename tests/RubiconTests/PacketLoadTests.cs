@@ -10,7 +10,7 @@ using MR = RubiconSrv.Data.MODIFICATIONREQUEST;
 
 namespace RubiconTests
 {
-    // Пакетная загрузка и сравнение конфигурации при подключении (002 Helper.6 link_ConnectStateChanged) против стенда ППК
+    // Пакетная загрузка и сравнение конфигурации при подключении (002 Helper link_ConnectStateChanged) против стенда ППК
     public class PacketLoadTests : IDisposable
     {
         readonly string m_Dir = Path.Combine(Path.GetTempPath(), "packet_" + Guid.NewGuid().ToString("N"));
@@ -57,7 +57,7 @@ namespace RubiconTests
             var al = new AccessLevel(4) { Name = "Склад", IsDeny = true };
             string path = Packet(0, new Area(3, 0x4001) { NameEditable = "Цех", Disarm_delay = 55 }, al, new UserDB(7, false) { Name = "Иванов" });
 
-            // как Helper.6: PacketWriteConfigArea, затем PacketWriteConfigUser из того же файла
+            // как Helper.link_ConnectStateChanged: PacketWriteConfigArea, затем PacketWriteConfigUser из того же файла
             using (var fs = new FileStream(path, FileMode.Open))
             {
                 link.RequestStart();

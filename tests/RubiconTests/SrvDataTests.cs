@@ -55,7 +55,7 @@ namespace RubiconTests
             rc.AISettings = new AISettings();
             rc.WireSettings1 = new WireSettings(new[] { 1, 2 }.Select(a => new WireSettings.SNElement { Address = (byte)a, Type = SIS_ADDR.SIS_ADDR_A2DPI, SerialNumber = (uint)(100 + a) }).ToList());
             Assert.True(rc.WireSettings1.Save());
-            if (rc.WireSettings1.SerialNumbers.Count == 0) rc.WireSettings1 = null; // как Helper.4
+            if (rc.WireSettings1.SerialNumbers.Count == 0) rc.WireSettings1 = null; // как Helper.GetObjectToSave
             rc.UdpSettings = new UDPServerSettings { Port = 2005 };
 
             Assert.Equal("", link.WriteConfigurationToDisk(REQ.ALL_V2, 0, rc));
