@@ -11,53 +11,53 @@ namespace RubiconSrv.Links
 	{
 		public List<RequestedStatusV4> RequestStatusV4(List<RequestStructV4> reqStr, ushort userID)
 		{
-			List<RequestedStatusV4> list = new List<RequestedStatusV4>();
-			int num = (reqStr.Count >= 20) ? 20 : reqStr.Count;
-			int num2 = 0;
-			byte[] array = new byte[1 + 8 * num];
-			int num3 = 0;
-			while (num != 0)
+			List<RequestedStatusV4> statuses = new List<RequestedStatusV4>();
+			int count = (reqStr.Count >= 20) ? 20 : reqStr.Count;
+			int startPos = 0;
+			byte[] inBuff = new byte[1 + 8 * count];
+			int p = 0;
+			while (count != 0)
 			{
-				RequestStructV4 requestStructV = reqStr[num2 + num3 * 20];
-				Array.Copy(requestStructV.area.Data, requestStructV.area.m_Index, array, 1 + 8 * num2, 4);
-				Array.Copy(requestStructV.node.Data, requestStructV.node.m_Index, array, 1 + 8 * num2 + 4, 4);
-				if (num2 == num - 1)
+				RequestStructV4 str = reqStr[startPos + p * 20];
+				Array.Copy(str.area.Data, str.area.m_Index, inBuff, 1 + 8 * startPos, 4);
+				Array.Copy(str.node.Data, str.node.m_Index, inBuff, 1 + 8 * startPos + 4, 4);
+				if (startPos == count - 1)
 				{
-					array[0] = (byte)num;
-					BitConverter.GetBytes(userID).CopyTo(array, 1);
-					byte[] array2;
-					RETCODE rETCODE = DoBaseCommand(BASECOMMAND.BC_NDID_INFO, array, out array2);
-					if (rETCODE != RETCODE.RC_OK || array2 == null || array2.Length < 5)
+					inBuff[0] = (byte)count;
+					BitConverter.GetBytes(userID).CopyTo(inBuff, 1);
+					byte[] data;
+					RETCODE rc = DoBaseCommand(BASECOMMAND.BC_NDID_INFO, inBuff, out data);
+					if (rc != RETCODE.RC_OK || data == null || data.Length < 5)
 					{
 						break;
 					}
-					byte[] array3 = array2.Skip(4).ToArray<byte>();
-					byte b = array3[0];
-					for (int i = 0; i < (int)b; i++)
+					byte[] body = data.Skip(4).ToArray<byte>();
+					byte n = body[0];
+					for (int i = 0; i < n; i++)
 					{
-						byte[] array4 = new byte[RequestedStatusV4.STATUSLENGTH];
-						if (array3.Length - 1 - array4.Length * i < array4.Length)
+						byte[] buff = new byte[RequestedStatusV4.STATUSLENGTH];
+						if (body.Length - 1 - buff.Length * i < buff.Length)
 						{
 							break;
 						}
-						Array.Copy(array3, 1 + array4.Length * i, array4, 0, array4.Length);
-						list.Add(new RequestedStatusV4(array4));
+						Array.Copy(body, 1 + buff.Length * i, buff, 0, buff.Length);
+						statuses.Add(new RequestedStatusV4(buff));
 					}
-					if (num != 20)
+					if (count != 20)
 					{
 						break;
 					}
-					num3++;
-					num = ((reqStr.Count - num3 * num >= 20) ? 20 : (reqStr.Count - num3 * num));
-					num2 = 0;
-					array = new byte[1 + 8 * num];
+					p++;
+					count = ((reqStr.Count - p * count >= 20) ? 20 : (reqStr.Count - p * count));
+					startPos = 0;
+					inBuff = new byte[1 + 8 * count];
 				}
 				else
 				{
-					num2++;
+					startPos++;
 				}
 			}
-			return list;
+			return statuses;
 		}
 
 		public CONNECTIONKIND ConnectionKind { get; set; }
@@ -92,44 +92,44 @@ namespace RubiconSrv.Links
 		private void AnilizeStateWord(STATEWORD sw)
 		{
 			this.tick = 0;
-			RETCODE rETCODE = RETCODE.RC_OK;
-			byte[] array = null;
+			RETCODE rc = RETCODE.RC_OK;
+			byte[] data = null;
 			if ((sw & STATEWORD.SW_STARTSERIALS) == STATEWORD.SW_STARTSERIALS)
 			{
 				if (FindStateChanged != null)
 				{
 					FindStateChanged(true, ID);
 				}
-				STATEWORD sTATEWORD = sw;
-				uint num = uint.MaxValue;
-				while ((sTATEWORD & STATEWORD.SW_STARTSERIALS) == STATEWORD.SW_STARTSERIALS)
+				STATEWORD stateWord = sw;
+				uint lastSerial = uint.MaxValue;
+				while ((stateWord & STATEWORD.SW_STARTSERIALS) == STATEWORD.SW_STARTSERIALS)
 				{
-					byte[] bytes = BitConverter.GetBytes(num);
-					rETCODE = DoBaseCommand(BASECOMMAND.BC_GET_FIND_SERIALS, bytes, out array);
-					if (array == null || array.Length <= 0)
+					byte[] bytes = BitConverter.GetBytes(lastSerial);
+					rc = DoBaseCommand(BASECOMMAND.BC_GET_FIND_SERIALS, bytes, out data);
+					if (data == null || data.Length <= 0)
 					{
 						break;
 					}
-					sTATEWORD = (STATEWORD)array[0];
-					if (array != null && array.Length > 4)
+					stateWord = (STATEWORD)data[0];
+					if (data != null && data.Length > 4)
 					{
-						SerialsReply serialsReply = new SerialsReply(array.Skip(4).ToArray<byte>());
+						SerialsReply serialsReply = new SerialsReply(data.Skip(4).ToArray<byte>());
 						if (serialsReply.Num > 0)
 						{
-							num = serialsReply.serials[serialsReply.Num - 1].SerialNumber;
+							lastSerial = serialsReply.serials[serialsReply.Num - 1].SerialNumber;
 							if (NewSerialsFind != null)
 							{
 								NewSerialsFind(serialsReply, ID);
 							}
 						}
 					}
-					if (rETCODE == RETCODE.RC_ENDOFOBJECTLIST)
+					if (rc == RETCODE.RC_ENDOFOBJECTLIST)
 					{
 						Thread.Sleep(TimeSpan.FromMilliseconds(100.0));
 					}
 					else
 					{
-						if (rETCODE != RETCODE.RC_OK)
+						if (rc != RETCODE.RC_OK)
 						{
 							break;
 						}
@@ -142,35 +142,35 @@ namespace RubiconSrv.Links
 			}
 			if ((sw & STATEWORD.SW_EVENT) == STATEWORD.SW_EVENT)
 			{
-				rETCODE = RETCODE.RC_OK;
-				while (rETCODE == RETCODE.RC_OK)
+				rc = RETCODE.RC_OK;
+				while (rc == RETCODE.RC_OK)
 				{
 					if (WithoutSnid)
 					{
-						rETCODE = DoBaseCommand(BASECOMMAND.BC_NDID_NEW_EVENTS, BitConverter.GetBytes(m_EventIndex), out array);
-						if (array == null || rETCODE != RETCODE.RC_OK || array.Length <= 9)
+						rc = DoBaseCommand(BASECOMMAND.BC_NDID_NEW_EVENTS, BitConverter.GetBytes(m_EventIndex), out data);
+						if (data == null || rc != RETCODE.RC_OK || data.Length <= 9)
 						{
 							break;
 						}
 						int i = 5;
-						int num2 = (int)array[4];
-						while (num2 > 0)
+						int eventCount = data[4];
+						while (eventCount > 0)
 						{
-							num2--;
-							if (array.Length - i < 19)
+							eventCount--;
+							if (data.Length - i < 19)
 							{
 								break;
 							}
-							int num3 = (int)array[i];
+							int recordLength = data[i];
 							i++;
-							if (array.Length - i < num3)
+							if (data.Length - i < recordLength)
 							{
 								break;
 							}
-							byte[] array2 = new byte[num3];
-							Array.Copy(array, i, array2, 0, num3);
-							i += num3;
-							LogEventRecord logEventRecord = new LogEventRecord(array2, WithoutSnid);
+							byte[] record = new byte[recordLength];
+							Array.Copy(data, i, record, 0, recordLength);
+							i += recordLength;
+							LogEventRecord logEventRecord = new LogEventRecord(record, WithoutSnid);
 							m_EventIndex = logEventRecord.EventIndex;
 							if (NewLogEvent != null)
 							{
@@ -183,18 +183,18 @@ namespace RubiconSrv.Links
 					}
 					else
 					{
-						rETCODE = DoBaseCommand(BASECOMMAND.BC_GET_EVENTS_LIC, BitConverter.GetBytes(m_EventIndex), out array);
-						if (array == null || rETCODE != RETCODE.RC_OK || array.Length <= 7)
+						rc = DoBaseCommand(BASECOMMAND.BC_GET_EVENTS_LIC, BitConverter.GetBytes(m_EventIndex), out data);
+						if (data == null || rc != RETCODE.RC_OK || data.Length <= 7)
 						{
 							break;
 						}
-						LogEventRecord logEventRecord2 = new LogEventRecord(array.Skip(4).ToArray<byte>(), WithoutSnid);
-						m_EventIndex = logEventRecord2.EventIndex;
+						LogEventRecord logEventRecord = new LogEventRecord(data.Skip(4).ToArray<byte>(), WithoutSnid);
+						m_EventIndex = logEventRecord.EventIndex;
 						if (NewLogEvent != null)
 						{
 							NewLogEvent(new LogEvent[]
 							{
-								logEventRecord2.Event
+								logEventRecord.Event
 							}, ID);
 						}
 					}
@@ -206,48 +206,48 @@ namespace RubiconSrv.Links
 				{
 					return;
 				}
-				byte b = 0;
-				rETCODE = RETCODE.RC_OK;
-				while (rETCODE == RETCODE.RC_OK)
+				byte sequence = 0;
+				rc = RETCODE.RC_OK;
+				while (rc == RETCODE.RC_OK)
 				{
 					if (WithoutSnid)
 					{
-						rETCODE = DoBaseCommand(BASECOMMAND.BC_NDID_REP_STATUS, new byte[]
+						rc = DoBaseCommand(BASECOMMAND.BC_NDID_REP_STATUS, new byte[]
 						{
-							b
-						}, out array);
+							sequence
+						}, out data);
 					}
 					else
 					{
-						rETCODE = DoBaseCommand(BASECOMMAND.BC_GET_STATUS, new byte[]
+						rc = DoBaseCommand(BASECOMMAND.BC_GET_STATUS, new byte[]
 						{
-							b
-						}, out array);
+							sequence
+						}, out data);
 					}
-					if (array == null)
+					if (data == null)
 					{
 						return;
 					}
-					if (rETCODE != RETCODE.RC_OK || array.Length <= 5)
+					if (rc != RETCODE.RC_OK || data.Length <= 5)
 					{
 						break;
 					}
 					if (WithoutSnid)
 					{
-						RequestedStatusReplyV4 requestedStatusReplyV = new RequestedStatusReplyV4(array.Skip(4).ToArray<byte>());
-						b = requestedStatusReplyV.Sequence;
+						RequestedStatusReplyV4 replyV4 = new RequestedStatusReplyV4(data.Skip(4).ToArray<byte>());
+						sequence = replyV4.Sequence;
 						if (NewStatusesV4 != null)
 						{
-							NewStatusesV4(requestedStatusReplyV.Statuses, ID);
+							NewStatusesV4(replyV4.Statuses, ID);
 						}
 					}
 					else
 					{
-						RequestedStatusReply requestedStatusReply = new RequestedStatusReply(array.Skip(4).ToArray<byte>());
-						b = requestedStatusReply.Sequence;
+						RequestedStatusReply reply = new RequestedStatusReply(data.Skip(4).ToArray<byte>());
+						sequence = reply.Sequence;
 						if (NewStatuses != null)
 						{
-							NewStatuses(requestedStatusReply.Statuses, ID);
+							NewStatuses(reply.Statuses, ID);
 						}
 					}
 				}
@@ -261,9 +261,8 @@ namespace RubiconSrv.Links
 			{
 				cmd = new byte[0];
 			}
-			int num = 0;
-			num = m_CRProxy.DoBaseCommand((byte)bc, cmd, out ans);
-			if (num != 0)
+			int ret = m_CRProxy.DoBaseCommand((byte)bc, cmd, out ans);
+			if (ret != 0)
 			{
 				return RETCODE.RC_CMDNOTCONNECTED;
 			}
@@ -321,24 +320,24 @@ namespace RubiconSrv.Links
 		public RETCODE DoRequestSystemTime(out DateTime dateTime)
 		{
 			dateTime = DateTime.MinValue;
-			byte[] array;
-			RETCODE rETCODE = DoBaseCommand(BASECOMMAND.BC_GET_CONFIGOBJ, new byte[]
+			byte[] data;
+			RETCODE rc = DoBaseCommand(BASECOMMAND.BC_GET_CONFIGOBJ, new byte[]
 			{
 				5,
 				1
-			}, out array);
+			}, out data);
 			dateTime = DateTime.Now;
-			if (rETCODE == RETCODE.RC_OK && array != null && array.Length >= 10)
+			if (rc == RETCODE.RC_OK && data != null && data.Length >= 10)
 			{
-				dateTime = Clock.UnpackTime(BitConverter.ToUInt32(array, 6));
+				dateTime = Clock.UnpackTime(BitConverter.ToUInt32(data, 6));
 			}
-			return rETCODE;
+			return rc;
 		}
 
 		public RETCODE DoSetSystemTime(DateTime dateTime)
 		{
-			byte[] array;
-			byte[] array2 = new byte[]
+			byte[] answer;
+			byte[] request = new byte[]
 			{
 				5,
 				2,
@@ -347,9 +346,8 @@ namespace RubiconSrv.Links
 				0,
 				0
 			};
-			BitConverter.GetBytes(Clock.PackTime(dateTime)).CopyTo(array2, 2);
-			RETCODE result = DoBaseCommand(BASECOMMAND.DC_CONFIGOBJ, array2, out array);
-			return result;
+			BitConverter.GetBytes(Clock.PackTime(dateTime)).CopyTo(request, 2);
+			return DoBaseCommand(BASECOMMAND.DC_CONFIGOBJ, request, out answer);
 		}
 
 		public RETCODE DoFindSerials(bool mode, ushort userID, ushort wireID, uint sn)
@@ -359,7 +357,7 @@ namespace RubiconSrv.Links
 				ObjSNID = new ConfigObject.SNID(sn, wireID),
 				Rubicon = this
 			};
-			return rubiconConfigObject.DoAction(userID, mode ? CMDCODE.CMDCODE_FIND_ON : CMDCODE.EVCODE_FIND_OFF, BitConverter.GetBytes(4294967295u));
+			return rubiconConfigObject.DoAction(userID, mode ? CMDCODE.CMDCODE_FIND_ON : CMDCODE.EVCODE_FIND_OFF, BitConverter.GetBytes(uint.MaxValue));
 		}
 
 		public RETCODE DoFindSerialsV4(bool mode, ushort userID, ushort wireID, ushort nd)
@@ -370,7 +368,7 @@ namespace RubiconSrv.Links
 				ObjNDID = new ConfigObject.NDID(nd, wireID),
 				Rubicon = this
 			};
-			return rubiconConfigObject.DoAction(userID, mode ? CMDCODE.CMDCODE_FIND_ON : CMDCODE.EVCODE_FIND_OFF, BitConverter.GetBytes(4294967295u));
+			return rubiconConfigObject.DoAction(userID, mode ? CMDCODE.CMDCODE_FIND_ON : CMDCODE.EVCODE_FIND_OFF, BitConverter.GetBytes(uint.MaxValue));
 		}
 
 		internal string SaveFile(IFilepackable pack, out byte[] data, out string fileName)
@@ -397,8 +395,8 @@ namespace RubiconSrv.Links
 			{
 				pack.FileVersion = 1;
 			}
-			byte b = 10;
-			list.Add(b);
+			byte headerSize = 10;
+			list.Add(headerSize);
 			list.Add((byte)pack.FileType);
 			list.AddRange(BitConverter.GetBytes((ushort)pack.FileID));
 			list.AddRange(BitConverter.GetBytes(pack.FileHID));
@@ -410,55 +408,54 @@ namespace RubiconSrv.Links
 
 		internal static void GetFileHeader(IFilepackable pack, byte[] data)
 		{
-			byte b = data[0];
+			byte headerSize = data[0];
 			pack.FileType = (FILETYPE)data[1];
 			pack.FileDataSize = BitConverter.ToUInt16(data, 2);
 			if (pack.FileDataSize == 0)
 			{
-				pack.FileDataSize = (ushort)(data.Length - (int)b);
+				pack.FileDataSize = (ushort)(data.Length - headerSize);
 			}
 			pack.FileID = (FILEIDS)BitConverter.ToUInt16(data, 4);
 			pack.FileHID = BitConverter.ToUInt16(data, 6);
 			pack.FileVersion = BitConverter.ToUInt16(data, 8);
-			byte[] array = new byte[(int)pack.FileDataSize];
-			Array.Copy(data, (int)b, array, 0, array.Length);
-			pack.FileData = array;
+			byte[] fileData = new byte[pack.FileDataSize];
+			Array.Copy(data, headerSize, fileData, 0, fileData.Length);
+			pack.FileData = fileData;
 		}
 
 		public static HARDWARETYPE ConvertHartdwareStringToType(string typeName)
 		{
-			string left = typeName;
-			if (left != null)
+			if (typeName != null)
 			{
-				if (left == "ППК")
+				if (typeName == "ППК")
 				{
 					return HARDWARETYPE.HT_PPK;
 				}
-				if (left == "СКАШ")
+				if (typeName == "СКАШ")
 				{
 					return HARDWARETYPE.HT_SKASH;
 				}
-				if (left == "БИС-Р")
+				if (typeName == "БИС-Р")
 				{
 					return HARDWARETYPE.HT_BISR;
 				}
-				if (left == "БИС-01")
+				if (typeName == "БИС-01")
 				{
 					return HARDWARETYPE.HT_BIS01;
 				}
-				if (left == "КА2")
+				if (typeName == "КА2")
 				{
 					return HARDWARETYPE.HT_KA2;
 				}
-				if (left == "СКИУ-01")
+				if (typeName == "СКИУ-01")
 				{
 					return HARDWARETYPE.HT_SKIU01;
 				}
-				if (left == "СКИУ-02")
+				if (typeName == "СКИУ-02")
 				{
 					return HARDWARETYPE.HT_SKIU02;
 				}
-				if (left == "СКИУ-06")
+				if (typeName == "СКИУ-06")
 				{
 					return HARDWARETYPE.HT_SKIU06;
 				}
@@ -519,8 +516,7 @@ namespace RubiconSrv.Links
 
 		public static string ConvertSisAddrTypeToStringFull(SIS_ADDR addr)
 		{
-			SIS_ADDR sIS_ADDR = addr;
-			switch (sIS_ADDR)
+			switch (addr)
 			{
 			case SIS_ADDR.SIS_ADDR_ISM1:
 				return "ИСМ1";
@@ -537,8 +533,7 @@ namespace RubiconSrv.Links
 
 		public static string ConvertSisAddrTypeToString(SIS_ADDR addr)
 		{
-			SIS_ADDR sIS_ADDR = addr;
-			switch (sIS_ADDR)
+			switch (addr)
 			{
 			case SIS_ADDR.SIS_ADDR_MKZ:
 				return "МКЗ";
