@@ -35,7 +35,7 @@ namespace RubiconSrv.Links
                     }
                 case CONFIGURATIONREQUEST.ALL_AREAS_V4:
                     {
-                        GetFilesFromTo(outSys, filesToRemove, (param == 0) ? RubiconSrv.Data.Area.FirstID : (UInt16)param, (param == 0) ? (UInt16)24575 : (UInt16)param);
+                        GetFilesFromTo(outSys, filesToRemove, (param == 0) ? RubiconSrv.Data.Area.FirstID : (UInt16)param, (param == 0) ? AreaFile.LastIndexV4 : (UInt16)param);
                         break;
                     }
                 case CONFIGURATIONREQUEST.ALL_USERS:
@@ -52,7 +52,7 @@ namespace RubiconSrv.Links
                     {
                         if (param == 0)
                         {
-                            GetFilesFromToByLine(outSys, filesToRemove, 32768, 36863, 6401);
+                            GetFilesFromToByLine(outSys, filesToRemove, HardwareFile.FirstIndexV4, HardwareFile.LastIndexV4, 6401);
                         }
                         else
                         {
@@ -64,7 +64,7 @@ namespace RubiconSrv.Links
                     {
                         if (param == 0)
                         {
-                            GetFilesFromToByLine(outSys, filesToRemove, 32768, 36863, 6402);
+                            GetFilesFromToByLine(outSys, filesToRemove, HardwareFile.FirstIndexV4, HardwareFile.LastIndexV4, 6402);
                         }
                         else
                         {
@@ -76,7 +76,7 @@ namespace RubiconSrv.Links
                     {
                         if (param == 0)
                         {
-                            GetFilesFromToByLine(outSys, filesToRemove, 32768, 36863, 6403);
+                            GetFilesFromToByLine(outSys, filesToRemove, HardwareFile.FirstIndexV4, HardwareFile.LastIndexV4, 6403);
                         }
                         else
                         {
@@ -89,7 +89,7 @@ namespace RubiconSrv.Links
                         if (param == 0)
                         {
                             temp = GetRS485Settings(rc, param);
-                            GetFilesFromTo(outSys, filesToRemove, 20480, 24575);
+                            GetFilesFromTo(outSys, filesToRemove, HardwareFile.FirstIndex, HardwareFile.LastIndex);
                         }
                         else
                         {

@@ -146,11 +146,11 @@ namespace RubiconSrv.Links
                 case CONFIGURATIONREQUEST.ALL_AREAS_V4:
                 case CONFIGURATIONREQUEST.ONE_AREA:
                     {
-                        UInt16 firstId = 0x4000;
-                        UInt16 lastIdEx = 0x4FFF;
+                        UInt16 firstId = AreaFile.FirstIndex;
+                        UInt16 lastIdEx = AreaFile.LastIndex;
 
                         if (request == CONFIGURATIONREQUEST.ALL_AREAS_V4)
-                            lastIdEx = 0x5FFF;
+                            lastIdEx = AreaFile.LastIndexV4;
                         else
                         {
                             ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_LIGHT, param, rc, outSys, progress);
@@ -259,7 +259,7 @@ namespace RubiconSrv.Links
                                             rc.RS485Lines = new List<RS485Line>();
                                         rc.RS485Lines.Add(rs_485_line.RS485Line);
                                     }
-                                    finfo = GetFilesList(0x8000, 0x8FFF, outSys == OUTSYSTEM.FILESYSTEM, 0x1901);
+                                    finfo = GetFilesList(HardwareFile.FirstIndexV4, HardwareFile.LastIndexV4, outSys == OUTSYSTEM.FILESYSTEM, 0x1901);
                                 }
                                 if (request == CONFIGURATIONREQUEST.RS485_SETTINGS_2)
                                 {
@@ -270,7 +270,7 @@ namespace RubiconSrv.Links
                                             rc.RS485Lines = new List<RS485Line>();
                                         rc.RS485Lines.Add(rs_485_line.RS485Line);
                                     }
-                                    finfo = GetFilesList(0x8000, 0x8FFF, outSys == OUTSYSTEM.FILESYSTEM, 0x1902);
+                                    finfo = GetFilesList(HardwareFile.FirstIndexV4, HardwareFile.LastIndexV4, outSys == OUTSYSTEM.FILESYSTEM, 0x1902);
                                 }
                                 if (request == CONFIGURATIONREQUEST.RS485_SETTINGS_3)
                                 {
@@ -281,7 +281,7 @@ namespace RubiconSrv.Links
                                             rc.RS485Lines = new List<RS485Line>();
                                         rc.RS485Lines.Add(rs_485_line.RS485Line);
                                     }
-                                    finfo = GetFilesList(0x8000, 0x8FFF, outSys == OUTSYSTEM.FILESYSTEM, 0x1903);
+                                    finfo = GetFilesList(HardwareFile.FirstIndexV4, HardwareFile.LastIndexV4, outSys == OUTSYSTEM.FILESYSTEM, 0x1903);
                                 }
 
                            }
@@ -289,9 +289,9 @@ namespace RubiconSrv.Links
                            else
                            {
                                if (request == CONFIGURATIONREQUEST.RS485_NDEVICE)
-                                   finfo = GetFilesList(0x8000, 0x8FFF, outSys == OUTSYSTEM.FILESYSTEM);
+                                   finfo = GetFilesList(HardwareFile.FirstIndexV4, HardwareFile.LastIndexV4, outSys == OUTSYSTEM.FILESYSTEM);
                                else
-                                   finfo = GetFilesList(0x5000, 0x5fff, outSys == OUTSYSTEM.FILESYSTEM);
+                                   finfo = GetFilesList(HardwareFile.FirstIndex, HardwareFile.LastIndex, outSys == OUTSYSTEM.FILESYSTEM);
                            }
                            
 
@@ -316,13 +316,13 @@ namespace RubiconSrv.Links
                             if (request == CONFIGURATIONREQUEST.RS485_SETTINGS_1 || request == CONFIGURATIONREQUEST.RS485_SETTINGS_2 ||
                                 request == CONFIGURATIONREQUEST.RS485_SETTINGS_3 || request == CONFIGURATIONREQUEST.RS485_NDEVICE)
                             {
-                                    if (f.ID < 0x8000 || f.ID > 0x8FFF)
+                                    if (f.ID < HardwareFile.FirstIndexV4 || f.ID > HardwareFile.LastIndexV4)
                                         continue;
                             }
 
                             else 
                             {
-                                    if (f.ID < 0x5000 || f.ID > 0x5fff)
+                                    if (f.ID < HardwareFile.FirstIndex || f.ID > HardwareFile.LastIndex)
                                         continue;
                             }
 
@@ -458,7 +458,7 @@ namespace RubiconSrv.Links
                                 }
 
                                 if (hw != null)
-                                    if (hf.FileHID == 20480)
+                                    if (hf.FileHID == HardwareFile.FirstIndex)
                                     {
                                         if (request == CONFIGURATIONREQUEST.RS485_SETTINGS)
                                         {
