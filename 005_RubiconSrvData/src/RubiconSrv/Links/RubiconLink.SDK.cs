@@ -257,12 +257,9 @@ namespace RubiconSrv.Links
 
         private AIDList GetAIDList(out string error)
         {
-            error = "";
-            if (OtherObjs[(int)MODIFICATIONREQUEST.MR_AIDLISTV4] == null || otherObjFailed[(int)MODIFICATIONREQUEST.MR_AIDLISTV4])
-            {
-                OtherObjs[(int)MODIFICATIONREQUEST.MR_AIDLISTV4] = new AIDList(ReadListFile(AIDList.FILEID, out error));
-                otherObjFailed[(int)MODIFICATIONREQUEST.MR_AIDLISTV4] = error != "";
-            }
+            StringBuilder errors = new StringBuilder();
+            ReadOtherObj(MODIFICATIONREQUEST.MR_AIDLISTV4, errors, null);
+            error = errors.ToString().TrimEnd();
             return (AIDList)OtherObjs[(int)MODIFICATIONREQUEST.MR_AIDLISTV4];
         }
 
