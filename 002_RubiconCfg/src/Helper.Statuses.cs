@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Forms;
@@ -32,10 +32,10 @@ namespace RubiconCfg
                         }
                         git=false;
                     }
-                    if(git&&rvo.State==RubiconVisualObject.OBJECTSTATE.OS_WRITED)
-                    {
-                        rvo.State=RubiconVisualObject.OBJECTSTATE.OS_SAVED;
-                    }
+                }
+                if(git&&rvo.State==RubiconVisualObject.OBJECTSTATE.OS_WRITED)
+                {
+                    rvo.State=RubiconVisualObject.OBJECTSTATE.OS_SAVED;
                 }
             }
             foreach(RubiconVisualObject rvo1 in rvo.Children)
