@@ -1441,16 +1441,16 @@ namespace RubiconCfg
                 System.Windows.MessageBox.Show(this, Properties.Resources.DevNotConnected, Title, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
             }
-            bool remove = true;
-            if (rvo.Content is RubiconConfig || rvo.Content is RubiconSrv.Data.Calendar || rvo.Content is VIRTOBJECTTYPE)
-            {
-                remove = RemoveLocalConfiguration(rvo);
-            }
             bool allRead = (e.Parameter != null && e.Parameter.ToString() == "all");
             if (allRead)
             {
                 if (System.Windows.MessageBox.Show(this, Properties.Resources.ObjectsWilBeRemoved, Title, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                     return;
+            }
+            bool remove = true;
+            if (rvo.Content is RubiconConfig || rvo.Content is RubiconSrv.Data.Calendar || rvo.Content is VIRTOBJECTTYPE)
+            {
+                remove = RemoveLocalConfiguration(rvo);
             }
             
             if (remove)
