@@ -397,10 +397,10 @@ namespace RubiconSrv.Links
                     actionProgress(wordIndex, string.Format("Идет удаление устройства с адреса: {0}.", address));
 
                 }
-            }
 
-            if (!m_BindProcess) ret = RETCODE.RC_OK;
-            m_BindProcess = false;
+                if (!m_BindProcess) ret = RETCODE.RC_OK;
+                m_BindProcess = false;
+            }
             return ret;
         }
 
@@ -428,9 +428,9 @@ namespace RubiconSrv.Links
 
                     actionProgress(wordIndex, string.Format("Идет очищение всей конфигурации устройства."));
                 }
+                if (!m_BindProcess) ret = RETCODE.RC_OK;
+                m_BindProcess = false;
             }
-            if (!m_BindProcess) ret = RETCODE.RC_OK;
-            m_BindProcess = false;
             return ret;
         }
 
