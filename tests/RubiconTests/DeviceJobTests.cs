@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -22,9 +23,9 @@ namespace RubiconTests
 
         public void Dispose() => m_Cleanup.ForEach(a => a());
 
-        Panel NewPanel(ushort serial, uint hw)
+        Panel NewPanel(ushort serial, uint hw, string storeDir = null)
         {
-            var panel = new Panel(serial, hw);
+            var panel = new Panel(serial, hw, storeDir);
             m_Cleanup.Add(panel.Stop);
             return panel;
         }
@@ -148,6 +149,14 @@ namespace RubiconTests
 
             Assert.Equal("", link.RemoveConfiguration(REQ.ALL_V4, 0, back));
             Assert.Empty(panel.Files);
+
+            // a settings file that can't be read fails the whole read
+            string dir = Path.Combine(Path.GetTempPath(), "panel_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "1010.rcf"), new byte[] { 1, 2 });
+            var bad = Connected(NewPanel(1307, 0x30, dir), HW.PPKE9);
+            m_Cleanup.Add(() => Directory.Delete(dir, true));
+            Assert.Equal("Ошибка при чтении основных настроек", bad.ReadConfiguration(REQ.ALL_V4, 0, new RubiconLink.RubiconContent(HW.PPKE9)));
         }
 
         [Fact]

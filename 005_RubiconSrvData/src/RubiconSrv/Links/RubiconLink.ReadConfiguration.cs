@@ -22,6 +22,8 @@ namespace RubiconSrv.Links
 
             RETCODE ret = RETCODE.RC_OK;
             byte progressValue = 1;
+            string subError = "";
+            Action<string> keepSubError = e => { if (subError == "" && outSys != OUTSYSTEM.FILESYSTEM && e != ConvertRetCodeToString(RETCODE.RC_FILENOTFOUND)) subError = e; };
 
             switch (request)
             {
@@ -34,30 +36,30 @@ namespace RubiconSrv.Links
                         if(request == CONFIGURATIONREQUEST.ALL_V4)
                         {
                             ShowProgress(progress, progressValue, "Чтение устройств RS485-1...");
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_1, param, rc, outSys, progress);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_1, param, rc, outSys, progress));
                             ShowProgress(progress, progressValue, "Чтение устройств RS485-2...");
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_2, param, rc, outSys, progress);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_2, param, rc, outSys, progress));
                             ShowProgress(progress, progressValue, "Чтение устройств RS485-3...");
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_3, param, rc, outSys, progress);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_3, param, rc, outSys, progress));
                         }
                         else
                         {
                             ShowProgress(progress, progressValue, "Чтение устройств RS-485...");
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS, param, rc, outSys, progress);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS, param, rc, outSys, progress));
                         }
 
                         progressValue = 16;
                         ShowProgress(progress, progressValue, "Чтение настроек меню...");
-                        ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.COM_SETTINGS, param, rc, outSys, null);
+                        keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.COM_SETTINGS, param, rc, outSys, null));
 
                         progressValue = 32;
                         ShowProgress(progress, progressValue, "Чтение областей...");
 
                         if(request == CONFIGURATIONREQUEST.ALL_V2)
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.ALL_AREAS_V2, param, rc, outSys, progress);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.ALL_AREAS_V2, param, rc, outSys, progress));
 
                         if (request == CONFIGURATIONREQUEST.ALL_V4)
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.ALL_AREAS_V4, param, rc, outSys, progress);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.ALL_AREAS_V4, param, rc, outSys, progress));
 
                         if( rc.Version == FirmwareVersion.HW_BASE_VERSION.NONE
                             || rc.Version == FirmwareVersion.HW_BASE_VERSION.UNKNOWN
@@ -67,7 +69,7 @@ namespace RubiconSrv.Links
                         {
                             progressValue = 48;
                             ShowProgress(progress, progressValue, "Чтение настроек адресных шлейфов...");
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.AISETTINGS, param, rc, outSys, null);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.AISETTINGS, param, rc, outSys, null));
                         }
 
                         if (request == CONFIGURATIONREQUEST.ALL_V2 || request == CONFIGURATIONREQUEST.ALL_V4)
@@ -80,7 +82,7 @@ namespace RubiconSrv.Links
                             {
                                 progressValue = 52;
                                 ShowProgress(progress, progressValue, "Чтение адресных шлейфов прибора...");
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.WIRESETTINGS_V2, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.WIRESETTINGS_V2, param, rc, outSys, null));
                             }
 
                             if (rc.Version == FirmwareVersion.HW_BASE_VERSION.PPKTEBOX
@@ -89,51 +91,51 @@ namespace RubiconSrv.Links
                             {
                                 progressValue = 52;
                                 ShowProgress(progress, progressValue, "Чтение настроек Ethernet...");
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.IPSETTINGS, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.IPSETTINGS, param, rc, outSys, null));
                                 progressValue = 56;
                                 ShowProgress(progress, progressValue, "Чтение настроек Udp сервера...");
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.UDPSETTINGS, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.UDPSETTINGS, param, rc, outSys, null));
                                 progressValue = 58;
                                 ShowProgress(progress, progressValue, "Чтение настроек RS-232...");
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS232_SETTINGS, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS232_SETTINGS, param, rc, outSys, null));
                                 progressValue = 62;
                                 ShowProgress(progress, progressValue, "Чтение смс команд");
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.SMS, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.SMS, param, rc, outSys, null));
                                 progressValue = 63;
                                 ShowProgress(progress, progressValue, "Чтение ip устройств");
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.IP_DEVICES, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.IP_DEVICES, param, rc, outSys, null));
                             }
 
                             if (rc.Version == FirmwareVersion.HW_BASE_VERSION.PPKE)
                             {
                                 progressValue = 68;
                                 ShowProgress(progress, progressValue, "Чтение режима периферии");
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.PERIPHERYCONF, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.PERIPHERYCONF, param, rc, outSys, null));
                             }
 
                             progressValue = 69;
                             ShowProgress(progress, progressValue, "Чтение списка уровней доступа...");
                             if (request == CONFIGURATIONREQUEST.ALL_V4)
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.ACCESSLEVELS_V4, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.ACCESSLEVELS_V4, param, rc, outSys, null));
                             else
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.ACCESSLEVELS, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.ACCESSLEVELS, param, rc, outSys, null));
 
                             progressValue = 72;
                             ShowProgress(progress, progressValue, "Чтение списка пользователей...");
                             if (request == CONFIGURATIONREQUEST.ALL_V4)
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.USERS_V4, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.USERS_V4, param, rc, outSys, null));
                             else
-                                ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.USERS_V2, param, rc, outSys, null);
+                                keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.USERS_V2, param, rc, outSys, null));
 
 
                             progressValue = 86;
                             ShowProgress(progress, progressValue, "Чтение календаря и временных графиков...");
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.CALENDAR, param, rc, outSys, null);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.CALENDAR, param, rc, outSys, null));
                             
 
                             progressValue = 96;
                             ShowProgress(progress, progressValue, "Чтение скриптов...");
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.SCRIPTS, param, rc, outSys, null);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.SCRIPTS, param, rc, outSys, null));
                             
 
                         }
@@ -153,7 +155,7 @@ namespace RubiconSrv.Links
                             lastIdEx = AreaFile.LastIndexV4;
                         else
                         {
-                            ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_LIGHT, param, rc, outSys, progress);
+                            keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.RS485_SETTINGS_LIGHT, param, rc, outSys, progress));
                         }
 
                         //все области
@@ -483,8 +485,8 @@ namespace RubiconSrv.Links
 
                 case CONFIGURATIONREQUEST.AISETTINGSWITHWIRE:
                     {
-                        ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.AISETTINGS, param, rc, outSys, null);
-                        ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.WIRESETTINGS_V2, param, rc, outSys, null);
+                        keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.AISETTINGS, param, rc, outSys, null));
+                        keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.WIRESETTINGS_V2, param, rc, outSys, null));
                         break;
                     }
                 case CONFIGURATIONREQUEST.AISETTINGS:
@@ -619,7 +621,7 @@ namespace RubiconSrv.Links
 
                         rc.IPDeviceSettings = ss.IPDeviceSettings;
 
-                        ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.IP_DEVICES, param, rc, outSys, progress);
+                        keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.IP_DEVICES, param, rc, outSys, progress));
                         break; //case CONFIGURATIONREQUEST.IPSETTINGS:
                     }
 
@@ -737,7 +739,7 @@ namespace RubiconSrv.Links
                         if (cs != null)
                             rc.Calendar = cs.Calendar;
                
-                        ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.TIMEZONE, param, rc, outSys, progress);
+                        keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.TIMEZONE, param, rc, outSys, progress));
                         break; //case CONFIGURATIONREQUEST.CALENDAR:
                     }
 
@@ -779,6 +781,8 @@ namespace RubiconSrv.Links
             }
             ShowProgress(progress, 100, "");
 
+            if (subError != "")
+                return subError;
             if (ret == RETCODE.RC_OK || ret == RETCODE.RC_EOF)
                 return "";
             else
