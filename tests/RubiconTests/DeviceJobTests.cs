@@ -307,6 +307,11 @@ namespace RubiconTests
             Assert.Equal((true, ""), Next(done));
             Assert.Empty(panel.Bound);
             Assert.Empty(rk.Devices);
+
+            // a stop command that fails is reported, not taken for a removal or an erase
+            link.DisConnect();
+            Assert.Equal(RETCODE.RC_CMDNOTCONNECTED, link.DoRieltaRemove(rk.ID.ComplexID, 3, (p, m) => { }));
+            Assert.Equal(RETCODE.RC_CMDNOTCONNECTED, link.DoRieltaErase(rk.ID.ComplexID, (p, m) => { }));
         }
     }
 }
