@@ -242,10 +242,6 @@ namespace RubiconCfg
 											}
 											else
 											{
-												if (cfg.PacketWriteConfigClear)
-												{
-													MainWindow._Window.Dispatcher.Invoke((Action)delegate() { Helper.ClearConfigurationRecurcive(item.Children); }); // дерево меняется в потоке окна
-												}
 												if (cfg.PacketWriteConfigArea)
 												{
 													cfg.Rubicon.RequestStart();
@@ -386,6 +382,10 @@ namespace RubiconCfg
 													cfg.Rubicon.RequestDone();
 												}
 
+												if (cfg.PacketWriteConfigClear)
+												{
+													MainWindow._Window.Dispatcher.Invoke((Action)delegate() { Helper.ClearConfigurationRecurcive(item.Children); }); // дерево меняется в потоке окна, после загрузки: она берёт область, уровень доступа и пользователя из дерева
+												}
 												fs.Close();
 											}
 										}
