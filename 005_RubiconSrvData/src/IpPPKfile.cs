@@ -39,7 +39,7 @@ namespace RubiconSrv.Data
         public override Byte[] FileData
         {
             get { return IpPpk.Data; }
-            set { IpPpk = new IpPpk(value); }
+            set { IpPpk = new IpPpk(value) { FileId = (UInt16)FileID }; }
         }
 
         public override UInt16 FileVersion
