@@ -485,8 +485,8 @@ namespace RubiconSrv.Links
 
                 case CONFIGURATIONREQUEST.AISETTINGSWITHWIRE:
                     {
-                        keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.AISETTINGS, param, rc, outSys, null));
-                        keepSubError(ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.WIRESETTINGS_V2, param, rc, outSys, null));
+                        ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.AISETTINGS, param, rc, outSys, null);
+                        ReadConfigurationFromOutSystem(CONFIGURATIONREQUEST.WIRESETTINGS_V2, param, rc, outSys, null);
                         break;
                     }
                 case CONFIGURATIONREQUEST.AISETTINGS:
